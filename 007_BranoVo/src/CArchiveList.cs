@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// Ordered list of strings read back through a single forward cursor (m_nIndex); get() walks it and
 /// goto_beginning() rewinds it.
 /// </summary>
-class CArchiveList
+public class CArchiveList
 {
     public List<string> m_strList = new List<string>();
 
@@ -149,4 +149,11 @@ class CArchiveList
     }
 
 
+}
+
+public enum arcList_mode
+{
+    arc_none = 0,
+    arc_read = 1,
+    arc_write = 2
 }

@@ -1,7 +1,7 @@
 /// <summary>
 /// Holds the source/destination paths and the command type that derived transfers set.
 /// </summary>
-class CFTBase
+public class CFTBase
 {
     protected string m_strSource_parent_path;
     protected string m_strDest_parent_path;
@@ -12,3 +12,5 @@ class CFTBase
 
     }
 }
+
+public enum ft_type { ft_upload, ft_download }

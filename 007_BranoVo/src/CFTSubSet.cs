@@ -154,6 +154,30 @@ class CFTSubSet : CFTBase
         MInstance.UpdateUI("File transfer successfully completed");
     }
 
+    /// <summary>
+    /// Sends the size and the list and takes the viewer's acks, or on resume finishes the file the
+    /// viewer names; then sends each file left in the list until the viewer stops the transfer.
+    /// </summary>
+    public void SendFiles(bool resume)
+    {
+        if (resume)
+        {
+            InitiateResumeBackupH2V();
+        }
+        else
+        {
+            DoUpload();
+            send_upload_list_info_to_Viewer();
+            get_upload_list_ack();
+        }
+        foreach (string filePath in m_ftList.ToList())
+        {
+            if (App.stopFT)
+                break;
+            StartFileTransfer(filePath);
+        }
+    }
+
     public void AfterResume()
     {
 

@@ -21,6 +21,7 @@ class CFileTransfer : CFTBase
     private Socket rpcSock;
     private CFTSubSet mainSet;
     private long TotalSize;
+    private List<string> m_SentList = new List<string>();
     private BranoVo.MainWindow MInstance;
 
     public CFileTransfer(BranoVo.MainWindow MainInstance)
@@ -172,6 +173,7 @@ class CFileTransfer : CFTBase
             }
 
             nItemCout += (sList.Count());
+            m_SentList.AddRange(sList);
             sList.Clear();
             nResult = m_file_lst_enum.GetNextSet(ref sList, 1000);
         }
@@ -199,6 +201,24 @@ class CFileTransfer : CFTBase
             MInstance.UpdateUI("File transfer stopped");
         }
         return nResult;
+    }
+
+    //*******************************************/
+    //*  CFileTransfer::SendFiles()             //*
+    //*                                         //*
+    //*  purpose: sends the listed files        //*
+    //*  through a set; on resume the set sends //*
+    //*  the file the viewer names, then the    //*
+    //*  rest                                   //*
+    //*******************************************/
+    public void SendFiles(bool resume)
+    {
+        if (mainSet == null || !resume)
+        {
+            List<string> files = m_SentList.Where(File.Exists).ToList();
+            mainSet = new CFTSubSet(MInstance, ft_type.ft_upload, ref files, rpcSock, TotalSize);
+        }
+        mainSet.SendFiles(resume);
     }
 
     //*******************************************/

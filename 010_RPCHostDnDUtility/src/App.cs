@@ -3,7 +3,6 @@ using System.Data;
 using System.Text;
 using System.Windows;
 using RPCHostDnDUtility.CommonClasses;
-using MsgPackWrapper;
 using System.IO;
 using System.Diagnostics;
 

@@ -417,6 +417,12 @@ namespace RPCHostDnDUtility
 
                             case 52:
                                 {
+                                    int FTSuccessfulNew = 0;
+                                    if (App.H2VPartialTransferFailure)
+                                    {
+                                        FTSuccessfulNew = -1;
+                                    }
+                                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FTSuccessfulNew), 4);
                                     this.Dispatcher.Invoke(DispatcherPriority.DataBind, new MethodInvoker(() =>
                                     {
                                         DnDCenterProgress.Text = "File transfer successfully completed.";
@@ -431,12 +437,6 @@ namespace RPCHostDnDUtility
                                         }));
                                     }
 
-                                    int FTSuccessfulNew = 0;
-                                    if (App.H2VPartialTransferFailure)
-                                    {
-                                        FTSuccessfulNew = -1;
-                                    }
-                                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FTSuccessfulNew), 4);
                                     V2HResumePath = string.Empty;
                                     this.Dispatcher.Invoke(DispatcherPriority.DataBind, new MethodInvoker(() =>
                                     {

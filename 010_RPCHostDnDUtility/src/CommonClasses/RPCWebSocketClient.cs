@@ -82,7 +82,7 @@ namespace RPCHostDnDUtility.CommonClasses
         /// </summary>
         void ws_OnMessage(object sender, MessageEventArgs e)
         {
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -103,7 +103,7 @@ namespace RPCHostDnDUtility.CommonClasses
                     }
                 }
             }
-            else if (e.Type == Opcode.Text)
+            else if (e.IsText)
             {
                 // Status replies are matched by substring, so the exact quoting and spacing must
                 // match or the message falls through to the text queue.
@@ -221,11 +221,11 @@ namespace RPCHostDnDUtility.CommonClasses
                 RPCHostDnDLog.WriteLogFile("Send: strData is null");
                 return false;
             }
-            bool success = ws.Send(strData);
+            bool success = Send(() => ws.Send(strData));
             if(success == false)
             {
                 Thread.Sleep(10);
-                success = ws.Send(strData);
+                success = Send(() => ws.Send(strData));
                 if(success == false)
                 {
                     RPCHostDnDLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState);
@@ -246,11 +246,11 @@ namespace RPCHostDnDUtility.CommonClasses
                 RPCHostDnDLog.WriteLogFile("Send: byteData is null");
                 return false;
             }
-            bool success = ws.Send(byteData);
+            bool success = Send(() => ws.Send(byteData));
             if(success == false)
             {
                 Thread.Sleep(10);
-                success = ws.Send(byteData);
+                success = Send(() => ws.Send(byteData));
                 if (success == false)
                 {
                     RPCHostDnDLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState);
@@ -258,6 +258,16 @@ namespace RPCHostDnDUtility.CommonClasses
                 }
             }
             return true;
+        }
+
+        // The package's Send returns nothing and throws when the socket is not open: a send counts
+        // as done when the socket was open before it and still is after it.
+        private bool Send(Action send)
+        {
+            if (ws.ReadyState != WebSocketState.Open)
+                return false;
+            send();
+            return ws.ReadyState == WebSocketState.Open;
         }
 
         public void CloseConnection()
@@ -277,13 +287,4 @@ namespace RPCHostDnDUtility.CommonClasses
         Tls11 = 768,
         Tls12 = 3072
     }
-
-    enum arcList_mode
-    {
-        arc_none = 0,
-        arc_read = 1,
-        arc_write = 2
-    }
-
-    public enum ft_type { ft_upload, ft_download }
 }
