@@ -40,7 +40,7 @@ namespace BitmapWriter
             jobID = jobId;
 
             // Prepare the filename and path for the documents being created
-            filePath = DocumentFolder + @"\" + jobID.ToString();
+            filePath = Path.Combine(DocumentFolder, jobID.ToString());
 
             string directory = filePath;
 
@@ -54,7 +54,7 @@ namespace BitmapWriter
         {
             // Each page becomes "<DocumentFolder>\<jobID>\<PageNumber>.bmp", e.g. job 7 page 3
             // gives "...\7\3.bmp"; a repeated page number overwrites the earlier file.
-            string fileName = filePath + @"\" + PageNumber.ToString() + ".bmp";
+            string fileName = Path.Combine(filePath, PageNumber.ToString() + ".bmp");
 
             Bitmap image;
             try

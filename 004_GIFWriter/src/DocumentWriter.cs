@@ -50,9 +50,8 @@ namespace GIFWriter
         {
             jobID = jobId;
             // Each job ID gets its own subfolder, so pages from separate jobs never overwrite each
-            // other. The folder is built by plain string concatenation, so a null DocumentFolder
-            // turns into an empty string and the folder ends up relative to the current directory.
-            filePath = DocumentFolder + "\\" + jobID.ToString();
+            // other. DocumentFolder must be set first: Path.Combine throws on null.
+            filePath = Path.Combine(DocumentFolder, jobID.ToString());
             if (!Directory.Exists(filePath))
             {
                 // CreateDirectory would also succeed if the folder already existed, so this check
@@ -97,7 +96,7 @@ namespace GIFWriter
                 myEncoderParameters.Param[1] = myEncoderParameter1;
                 // An existing file with the same page number in this job's folder is replaced. The
                 // path depends on filePath, so startDocument has to run first.
-                orgBMP.Save(filePath + "\\" + PageNumber.ToString() + ".gif", codecInfo, myEncoderParameters);
+                orgBMP.Save(Path.Combine(filePath, PageNumber.ToString() + ".gif"), codecInfo, myEncoderParameters);
             }
 
             catch (Exception e)

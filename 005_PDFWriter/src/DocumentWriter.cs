@@ -78,7 +78,8 @@ namespace PDFWriter
                 return false;
             }
 
-            XImage xbitmap = XImage.FromGdiPlusImage(bmp);
+            data.Position = 0;
+            XImage xbitmap = XImage.FromStream(data);
             // A square image is treated as portrait.
             if (bmp.Width > bmp.Height)
             { page.Orientation = PageOrientation.Landscape; }
@@ -86,7 +87,7 @@ namespace PDFWriter
             { page.Orientation = PageOrientation.Portrait; }
 
             // The image is drawn at the top-left corner and is not scaled to the page.
-            gfx.DrawImage(xbitmap, new Point(0, 0));
+            gfx.DrawImage(xbitmap, new XPoint(0, 0));
 
             bmp.Dispose();
             return true;

@@ -41,7 +41,7 @@ namespace PNGWriter
             jobID = jobId;
             // Each job gets its own subfolder named by the numeric job ID, so a job ID that
             // repeats writes into the same folder and overwrites pages with matching numbers.
-            filePath = this.DocumentFolder + @"\" + jobID;
+            filePath = Path.Combine(this.DocumentFolder, jobID.ToString());
             if (!System.IO.Directory.Exists(filePath))
             {
                 System.IO.Directory.CreateDirectory(filePath);
@@ -55,7 +55,7 @@ namespace PNGWriter
                 Bitmap bitmap = new Bitmap(data);
                 // Pages are saved as "<PageNumber>.png", so page 3 of job 42 becomes
                 // "...\42\3.png".
-                bitmap.Save(filePath + @"\" + PageNumber + ".png", System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Save(Path.Combine(filePath, PageNumber + ".png"), System.Drawing.Imaging.ImageFormat.Png);
 			}
 			catch ( Exception PNGex )
 			{

@@ -41,7 +41,7 @@ namespace TIFFWriter
             jobID = jobId;
             // Each job gets its own folder named by job ID, so Document.tif from different jobs
             // never overwrite each other.
-            filePath = DocumentFolder + @"\" + jobID.ToString();
+            filePath = Path.Combine(DocumentFolder, jobID.ToString());
             if (!Directory.Exists(filePath))
             {
                 Directory.CreateDirectory(filePath);
@@ -83,7 +83,7 @@ namespace TIFFWriter
                     // The first page is saved with MultiFrame so the file stays open for later
                     // SaveAdd calls on the same tiff object; without it each page would produce a
                     // single-frame file.
-                    tiff.Save(filePath + @"\Document.tif", encoderInfo, encoderParameters);
+                    tiff.Save(Path.Combine(filePath, "Document.tif"), encoderInfo, encoderParameters);
                 }
                 else
                 {
