@@ -247,7 +247,7 @@ namespace TruePrintServer
             string documentPath = string.Empty;
             if (DocumentName.IndexOfAny(Path.GetInvalidFileNameChars()) != -1)
             {
-                documentPath = filepath + @"\" + DocumentName + "_" + DateTime.Now.Year + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + ".pdf";
+                documentPath = filepath + @"\" + JobId + @"\" + "Document.pdf";
                 LogWriter.MakeLogEntry("SendMessageTORPCService - Document name " + documentPath.ToString());
             }
             else

@@ -104,6 +104,7 @@ namespace ViewerHostKeyPopup
                 this.ApplicationCloseTimer = new DispatcherTimer();
                 this.ApplicationCloseTimer.Interval = TimeSpan.FromMilliseconds(30000);
                 this.ApplicationCloseTimer.Tick += new EventHandler(this.ApplicationCloseTimer_Elapsed);
+                this.ApplicationCloseTimer.Start();
                 this.HostkeyGrid.Visibility = Visibility.Collapsed;
                 this.popUpMessageGrid.Visibility = Visibility.Collapsed;
                 this.ProgressGrid.Visibility = Visibility.Visible;
