@@ -1,10 +1,5 @@
 using Microsoft.Win32;
 using ObriTo.RPC_Components;
-using ObriTo.RPC_Components.Host;
-using ObriTo.RPC_Components.Host.Internal;
-using ObriTo.Tilebar;
-using ObriTo.web_socket;
-using ObriTo.web_socket.send_message;
 using System;
 using System.Collections.Generic;
 using System.ServiceProcess;
@@ -30,10 +25,6 @@ using Cursors = System.Windows.Input.Cursors;
 using System.ComponentModel;
 using Size = System.Windows.Size;
 using System.Windows.Media.Animation;
-using CustomRPC;
-using Logger;
-using CustomControls;
-using ObriTo.PropertyBag;
 using ObriTo;
 using Prop = ObriTo.Properties;
 using System.Windows.Media;
@@ -140,10 +131,11 @@ namespace ObriTo
                         RPCSuiteLog.WriteLogFile("ProxyFullListArray 12: ");
                         this.LoadPoxyDict();
 
-                        string refToken = string.Empty;
-                        string accToken = string.Empty;
+                        string proxyUser = string.Empty;
+                        string proxyPassword = string.Empty;
+                        GetProxyCredentials(ref proxyUser, ref proxyPassword);
                         int result = m_rpcViewer.LoginAndDisplayHostList(MACID, username.Text, App.m_LoginPassword,
-                             ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, refToken, accToken,aT);
+                             ref OnlineList, ref InsessionList, ref OfflineList, ref m_isNewAccount, ref m_currentHostList, proxyUser, proxyPassword,aT);
                         bool refreshHost = false;
                         if (result == 1 || result == -3)
                         {

@@ -17,7 +17,6 @@ using System.Security.Principal;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Web.Caching;
 using System.Web.Script.Serialization;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,12 +25,12 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using System.Windows.Interactivity;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using System.ComponentModel.Design;
 using System.Windows.Markup;
 
+using RootObject = ObriTo.Login2FAuthentication.RootObject;
 namespace ObriTo
 {
     /// <summary>

@@ -1,13 +1,4 @@
-using Entity;
-using GalaSoft.MvvmLight;
 using Microsoft.Win32;
-
-using Ninja.Business.PCIssues;
-using Ninja.Framework.FTDeploy.Client;
-using Ninja.Framework.ScreenRecorder;
-using Ninja.Framework;
-using Ninja.Framework.Webdav;
-
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -35,10 +26,6 @@ using System.Windows.Threading;
 using WebSocketSharp;
 using Point = System.Windows.Point;
 using Label = System.Windows.Controls.Label;
-
-using System.Windows.Interactivity;
-using GalaSoft.MvvmLight.Messaging;
-
 namespace ObriTo
 {
     /// <summary>

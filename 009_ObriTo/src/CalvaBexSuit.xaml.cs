@@ -5,26 +5,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading;
 using ObriTo.Common;
-using ObriTo.Extensions;
 using System.ComponentModel;
 using System.Windows.Input;
 using Microsoft.Win32;
 using System.Management;
 using System.Net;
-using ObriTo.Class;
-using TightVNCAPIWrapper;
 using System.Net.Security;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Windows.Threading;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
-
-using ObriTo.Common.RPCAccount;
-using ObriTo.Common.pShortcut;
-using System.Web.UI.WebControls;
 using System.Windows.Controls.Primitives;
-using RPCUpgrade;
 using System.Reflection;
 using static System.Web.HttpUtility;
 using System.Runtime;
@@ -477,12 +469,12 @@ namespace ObriTo
                         ViewerWhiteboardToolbarThreadDict.Remove(Pipe_HostDesc);
                         wr1.Close();
                     }
+                    if (RemotePartnerUpgrade != null)
+                    {
+                        RemotePartnerUpgrade.Close();
+                        RemotePartnerUpgrade = null;
+                    }
                 }));
-                if (RemotePartnerUpgrade != null)
-                {
-                    RemotePartnerUpgrade.Close();
-                    RemotePartnerUpgrade = null;
-                }
             }
 
             else if (statusID == "2000")
@@ -818,10 +810,8 @@ namespace ObriTo
                         {
                             RemotePartnerUpgrade = new PartnerUpgrade("1", HostDescForUpdate);
                             RemotePartnerUpgrade.Show();
+                            RemotePartnerUpgrade.Closed += (s, e) => RemotePartnerUpgrade = null;
                         }));
-                    // The field is cleared right after the window is shown, so the null check
-                    // above never blocks a second upgrade window.
-                    RemotePartnerUpgrade = null;
                 }
             } catch(Exception ex) { RPCSuiteLog.WriteLogFile("exception launching for update: " + ex.ToString()); }
         }

@@ -18,6 +18,7 @@ using System.Management;
 using System.Security.Cryptography;
 using System.Windows.Media.Imaging;
 
+using TalnoVikLog = ObriTo.RPCSuiteLog;
 namespace ObriTo
 {
     /// <summary>

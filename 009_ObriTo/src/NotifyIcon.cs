@@ -12,7 +12,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using GalaSoft.MvvmLight.Messaging;
 using System.Management;
 using System.ServiceProcess;
 using System.Collections.Generic;
@@ -484,7 +483,7 @@ namespace ObriTo
                 // prs back to null when the window signals that it has closed.
                 if (prs == null)
                 {
-                    CalvaBexSuit RMP = new CalvaBexSuit();
+                    CalvaBexSuit RMP = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                     RMP.WindowState = WindowState.Minimized;
                     prs = new ProxySettings();
                     prs.Show();

@@ -357,7 +357,7 @@ namespace ObriTo
         /// <param name="e"></param>
         private void RemoveButton_Click(object sender, RoutedEventArgs e)
         {
-            CalvaBexSuit remote = new CalvaBexSuit();
+            CalvaBexSuit remote = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
             RPCMessageBox msgbox = new RPCMessageBox();
             remote.DisableEnableControl(false);
             PersonalKeyGrid.IsEnabled = false;

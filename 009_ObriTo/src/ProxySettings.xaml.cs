@@ -9,8 +9,6 @@ using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Interop;
-using RPCSuite;
-
 namespace ObriTo
 {
     /// <summary>
@@ -257,6 +255,7 @@ namespace ObriTo
             RPCMessageBox RPCMessageBox = new RPCMessageBox(displayString, displayType, header);
             parent.Opacity = 0.7;
             parent.IsHitTestVisible = false;
+            RPCMessageBox.ShowInWindow(parent, RPCMessageBox, () => RPCMessageBox.ShowHandlerDialog(displayString, displayType, header));
             if (parent != null)
             {
                 parent.Opacity = 1;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Management;
 using System.ServiceProcess;
 using System.IO;
-using RPCSuite;
-
 namespace ObriTo
 {
     public class RPCSuiteLog

@@ -1,4 +1,3 @@
-using GalaSoft.MvvmLight.Messaging;
 using ObriTo.Common;
 using System;
 using System.Collections.Generic;
@@ -364,7 +363,7 @@ namespace ObriTo
                     // Each message box disables the main window controls and this grid around
                     // ShowHandlerDialog and re-enables them afterwards, so the pairs of calls must
                     // stay together in this order.
-                    CalvaBexSuit suiteObj = new CalvaBexSuit();
+                    CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                     suiteObj.DisableEnableControl(false);
                     this.RPCMessageBox.SetParent(this);
                     WakeOnLANGrid.IsEnabled = false;
@@ -378,7 +377,7 @@ namespace ObriTo
             else
             {
                 LocalMachineList.Items.Refresh();
-                CalvaBexSuit suiteObj = new CalvaBexSuit();
+                CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                 suiteObj.DisableEnableControl(false);
                 this.RPCMessageBox.SetParent(this);
                 WakeOnLANGrid.IsEnabled = false;
@@ -525,7 +524,7 @@ namespace ObriTo
                 }
                 else
                 {
-                    CalvaBexSuit suiteObj = new CalvaBexSuit();
+                    CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                     suiteObj.DisableEnableControl(false);
                     this.RPCMessageBox.SetParent(this);
                     WakeOnLANGrid.IsEnabled = false;
@@ -538,7 +537,7 @@ namespace ObriTo
             {
                 if (string.IsNullOrEmpty(PublicIpAddress.Text))
                 {
-                    CalvaBexSuit suiteObj = new CalvaBexSuit();
+                    CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                     suiteObj.DisableEnableControl(false);
                     this.RPCMessageBox.SetParent(this);
                     WakeOnLANGrid.IsEnabled = false;
@@ -591,7 +590,7 @@ namespace ObriTo
                             }
                             else
                             {
-                                CalvaBexSuit suiteObj = new CalvaBexSuit();
+                                CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                                 suiteObj.DisableEnableControl(false);
                                 this.RPCMessageBox.SetParent(this);
                                 WakeOnLANGrid.IsEnabled = false;
@@ -605,7 +604,7 @@ namespace ObriTo
                     }
                     else
                     {
-                        CalvaBexSuit suiteObj = new CalvaBexSuit();
+                        CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                         suiteObj.DisableEnableControl(false);
                         this.RPCMessageBox.SetParent(this);
                         WakeOnLANGrid.IsEnabled = false;
@@ -664,7 +663,7 @@ namespace ObriTo
             }
             else
             {
-                CalvaBexSuit suiteObj = new CalvaBexSuit();
+                CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                 suiteObj.DisableEnableControl(false);
                 this.RPCMessageBox.SetParent(this);
                 WakeOnLANGrid.IsEnabled = false;
@@ -886,7 +885,7 @@ namespace ObriTo
                     catch (System.ArgumentException argException)
                     {
                         RPCSuiteLog.WriteLogFile("Exception for WOL: " + argException.ToString());
-                        CalvaBexSuit suiteObj = new CalvaBexSuit();
+                        CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                         suiteObj.DisableEnableControl(false);
                         WakeOnLANGrid.IsEnabled = false;
                         this.RPCMessageBox.SetParent(this);
@@ -901,7 +900,7 @@ namespace ObriTo
             else
             {
                 RPCSuiteLog.WriteLogFile("No hosts found for WOL");
-                CalvaBexSuit suiteObj = new CalvaBexSuit();
+                CalvaBexSuit suiteObj = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
                 suiteObj.DisableEnableControl(false);
                 this.RPCMessageBox.SetParent(this);
                 WakeOnLANGrid.IsEnabled = false;

@@ -15,7 +15,7 @@ namespace ObriTo.Common
         public static readonly Object _lockObject = new Object();
         public static bool ShowMsgBox(Window parent, string displayString, int displayType = 1, string header = "")
         {
-            new RPCMessageBox(displayString, displayType, header);
+            RPCMessageBox box = new RPCMessageBox(displayString, displayType, header);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -29,6 +29,7 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
+            RPCMessageBox.ShowInWindow(parent, box, () => box.ShowHandlerDialog(displayString, displayType, header));
             if (parent != null)
             {
                 parent.Opacity = 1;
@@ -39,7 +40,7 @@ namespace ObriTo.Common
 
         public static bool ShowMsgBoxWithNote(Window parent, string displayString,string note, int displayType = 1, string header = "")
         {
-            new RPCMessageBox(displayString, note, displayType, header);
+            RPCMessageBox box = new RPCMessageBox(displayString, note, displayType, header);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -53,6 +54,7 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
+            RPCMessageBox.ShowInWindow(parent, box, () => box.ShowHandlerDialogWithNote(parent, displayString, note, displayType, header));
             if (parent != null)
             {
                 parent.Opacity = 1;
@@ -63,7 +65,7 @@ namespace ObriTo.Common
 
         public static bool UpgradeForMaxHostReached(Window parent)
         {
-            new RPCMessageBox(1);
+            RPCMessageBox box = new RPCMessageBox(1);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -77,6 +79,7 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
+            RPCMessageBox.ShowInWindow(parent, box, () => box.UpgradeForMaxHostReached(parent));
             if (parent != null)
             {
                 parent.Opacity = 1;
@@ -87,7 +90,7 @@ namespace ObriTo.Common
 
         public static bool AboutCalvaBex(Window parent)
         {
-            new RPCMessageBox(2);
+            RPCMessageBox box = new RPCMessageBox(2);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -101,6 +104,7 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
+            RPCMessageBox.ShowInWindow(parent, box, () => box.AboutCalvaBex());
             bool retVal = true;
             if (parent != null)
             {

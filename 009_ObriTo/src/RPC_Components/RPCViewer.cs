@@ -16,7 +16,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Net;
 using System.Windows.Forms;
-using RPCCommon;
 using ObriTo.Common;
 
 namespace ObriTo.RPC_Components
