@@ -25,7 +25,7 @@ namespace BranoVo
 
         string IniSection = "RegSettings Instant";
 
-        IniFile ini = new IniFile("JALVERASettings.ini");
+        IniFile ini = new IniFile("RPCSettings.ini");
 
         public ConfigureOnetimeAccess()
         {
