@@ -206,12 +206,13 @@ namespace ObriTo
         /// <summary>Signs out: stops the list threads and the relay socket and shows the sign-in.</summary>
         private void HandleLogOut()
         {
+            Thread caller = Thread.CurrentThread;
             Dispatcher.Invoke(new Action(() =>
             {
                 foreach (Thread t in new[] { SuiteWebsocketForRefreshThread, AccessTokenCheckThread, SuitePingThread, RemoveHostReceiveEventthread,
                     ChangePersonalKeyEventThread, EndSessionReceiveEventthread, RenameReceiveEventthread, SendMessageToHostEventthread })
                 {
-                    if (t != null && t.IsAlive && t != Thread.CurrentThread)
+                    if (t != null && t.IsAlive && t != caller)
                         t.Abort();
                 }
                 if (webSockForHostList != null)
@@ -732,6 +733,7 @@ namespace ObriTo
                 return;
             string result = string.Empty;
             string newName = ChangeComputerName(this, host.MachineName, string.Empty, ref result);
+            RenameComputer = null;
             if (string.IsNullOrEmpty(newName) || newName == "failed" || newName == host.MachineName)
                 return;
             if (host.SelfComputer == Visibility.Visible)

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using System.Xml.Linq;
 using Microsoft.Win32;
 
 namespace ObriTo
@@ -163,6 +165,17 @@ namespace ObriTo
             this.PersonalKey.SetParent(this);
             this.PromptForHostKey.SetParent(this);
             this.WakeOnLAN.SetParent(this);
+
+            // The user names and session IDs used before, as StartLogin keeps them.
+            try
+            {
+                XElement stored = XElement.Load(App.dataPath + @"StoredValues.xml");
+                StoredSessionIDCompleteList.AddRange(stored.Elements("SessionIDs").Elements("sessionID").Select(x => x.Value));
+                StoredUsernameCompleteList.AddRange(stored.Elements("Usernames").Elements("Username").Select(x => x.Value));
+            }
+            catch (Exception)
+            {
+            }
 
             notifyIcon = new NotifyIcon(TrayState());
             notifyIcon.openEvent += OpenFromTray;

@@ -136,12 +136,13 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// nTimeout is ignored; this blocks until a text frame is queued.
+        /// nTimeout is ignored; this blocks until a text frame is queued or the connection is lost
+        /// (then it gives null).
         /// </summary>
         public string RecieveDataAsString(int nTimeout = 0)
         {
             string textData = string.Empty;
-            while (_textMessageQueue.Count <= 0)
+            while (_textMessageQueue.Count <= 0 && isConnected)
                 Thread.Sleep(100);
 
             _textMessageQueue.TryDequeue(out textData);
