@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 public class IniFileTests : IDisposable
@@ -83,5 +84,31 @@ public class IniFileTests : IDisposable
         {
             Directory.SetCurrentDirectory(before);
         }
+    }
+
+    [Fact]
+    public void TwoWritersAndAReaderOnThreadsLoseNothing()
+    {
+        IniFile ini = new IniFile(file);
+        Exception failure = null;
+        Thread[] threads =
+        {
+            new Thread(() => Run(() => { for (int i = 0; i < 300; i++) ini.Write("DroppedFileTransferRate1", i.ToString(), "S"); })),
+            new Thread(() => Run(() => { for (int i = 0; i < 300; i++) ini.Write("DroppedFilePath" + (i % 50), i.ToString(), "S"); })),
+            new Thread(() => Run(() => { for (int i = 0; i < 300; i++) ini.Read("DroppedFileTransferRate1", "S"); })),
+        };
+        void Run(Action work)
+        {
+            try { work(); }
+            catch (Exception e) { failure = e; }
+        }
+        foreach (Thread thread in threads)
+            thread.Start();
+        foreach (Thread thread in threads)
+            thread.Join();
+        Assert.Null(failure);
+        Assert.Equal("299", ini.Read("DroppedFileTransferRate1", "S"));
+        for (int i = 0; i < 50; i++)
+            Assert.Equal((250 + i).ToString(), ini.Read("DroppedFilePath" + i, "S"));
     }
 }
