@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// Ordered list of strings read back through a single forward cursor (m_nIndex); get() walks it and
 /// goto_beginning() rewinds it.
 /// </summary>
-public class CArchiveList
+class CArchiveList
 {
     public List<string> m_strList = new List<string>();
 
@@ -151,7 +151,7 @@ public class CArchiveList
 
 }
 
-public enum arcList_mode
+enum arcList_mode
 {
     arc_none = 0,
     arc_read = 1,

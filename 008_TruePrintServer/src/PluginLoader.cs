@@ -25,8 +25,6 @@ namespace TruePrintServer
             Type type = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PDFWriter.dll")).GetType("PDFWriter.DocumentWriter", true);
             object writer = Activator.CreateInstance(type);
             type.InvokeMember("Initialize", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, writer, new object[] { new PrintHost() });
-            type.InvokeMember("DocumentFolder", BindingFlags.SetProperty | BindingFlags.Public | BindingFlags.Instance, null, writer,
-                new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\CalvaBex\Print" });
             return writer;
         }
     }

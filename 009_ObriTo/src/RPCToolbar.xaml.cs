@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using System.Windows.Input;
 
 namespace ObriTo
 {
@@ -14,7 +13,6 @@ namespace ObriTo
     {
         private readonly string m_hostDesc;
         private readonly CalvaBexSuit m_suite;
-        private readonly bool m_healthDataAlive;
         private Process m_viewerProcess;
 
         public RPCToolbar(string hostDesc, string msg, string pid, CalvaBexSuit suite, bool hdLaunch, bool sysInfoAlive, string hostOSVer, int winOrMac)
@@ -22,7 +20,6 @@ namespace ObriTo
             InitializeComponent();
             m_hostDesc = hostDesc;
             m_suite = suite;
-            m_healthDataAlive = sysInfoAlive;
             HostText.Text = hostDesc;
             HostText.ToolTip = msg;
             // winOrMac is the host's MachineOS: 1 Windows, 2 Mac (0 when unknown).
@@ -50,7 +47,6 @@ namespace ObriTo
         public void ShowSystemInfo()
         {
             SystemInfoButton.Visibility = Visibility.Visible;
-            SystemInfoButton.ToolTip = m_healthDataAlive ? "Live data is on" : null;
         }
 
         private void SystemInfoButton_Click(object sender, RoutedEventArgs e)
@@ -77,17 +73,6 @@ namespace ObriTo
             Rect workArea = SystemParameters.WorkArea;
             Left = workArea.Left + (workArea.Width - ActualWidth) / 2;
             Top = workArea.Top;
-        }
-
-        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            try
-            {
-                DragMove();
-            }
-            catch (InvalidOperationException)
-            {
-            }
         }
 
         private void Window_Closed(object sender, EventArgs e)

@@ -1,12 +1,11 @@
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Media;
 
 namespace ObriTo.Notification
 {
     /// <summary>
     /// A toast in the lower right corner of the work area with the message of a pipe message
-    /// (2003); the main window closes it after its timer runs out, a click closes it sooner.
+    /// (2003); the main window closes it after its timer runs out.
     /// </summary>
     public partial class ScreenShotNotification : Window
     {
@@ -26,11 +25,6 @@ namespace ObriTo.Notification
             Rect workArea = SystemParameters.WorkArea;
             Left = workArea.Right - Width;
             Top = workArea.Bottom - Height;
-        }
-
-        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            Close();
         }
     }
 }

@@ -61,7 +61,5 @@ public class PipeBlockTests
     {
         object plugin = PluginLoader.Load();
         Assert.Equal("PDFWriter.DocumentWriter", plugin.GetType().FullName);
-        string folder = (string)plugin.GetType().GetProperty("DocumentFolder").GetValue(plugin);
-        Assert.EndsWith(@"\CalvaBex\Print", folder);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using zlib;
 
@@ -30,13 +29,6 @@ namespace RPCViewerDnDUtility.CommonClasses
             }
         }
 
-        private static byte[] GetBytes(string str)
-        {
-            byte[] bytes = new byte[str.Length * 2];
-            Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
-            return bytes;
-        }
-
         public byte[] uncompressFileAndWriteToFile(byte[] inData)
         {
             if (inData == null)
@@ -52,35 +44,6 @@ namespace RPCViewerDnDUtility.CommonClasses
                 outZStream.finish();
                 return outMemoryStream.ToArray();
             }
-        }
-
-        public byte[] uncompressFile(string inFile, string outFile)
-        {
-            int data = 0;
-            int endfile = -1;
-            Stream toOutPutS = new MemoryStream();
-
-            ZInputStream inStream = new ZInputStream(File.Open(inFile, FileMode.Open, FileAccess.Read));
-            while (endfile != (data = inStream.Read()))//while there is still data in the input stream
-            {
-                Byte b = (Byte)data; //convert it to an 8-bit bitptr
-                toOutPutS.WriteByte(b);//and write it to the output stream that we will write to a file
-            }
-
-            int lenght = Convert.ToInt32(toOutPutS.Length);
-            byte[] bytes = new byte[lenght];
-
-            toOutPutS.Position = 0;
-            toOutPutS.Read(bytes, 0, lenght);// The bytes you want.
-            inStream.Close();
-            toOutPutS.Close();
-
-            using (StreamWriter streamWriter = new StreamWriter(outFile))
-            {
-                streamWriter.BaseStream.Write(bytes, 0, bytes.Length);
-            }
-
-            return bytes;
         }
     }
 }

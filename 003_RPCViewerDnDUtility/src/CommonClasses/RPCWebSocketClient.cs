@@ -216,31 +216,6 @@ namespace RPCViewerDnDUtility.CommonClasses
         /// Returns false only for null input. A failed send is retried once after 10 ms, and a
         /// second failure throws SocketException instead of returning false.
         /// </summary>
-        public bool SendData(string strData)
-        {
-            if (strData == null)
-            {
-                RPCViewerDnDLog.WriteLogFile("Send: strData is null");
-                return false;
-            }
-            bool success = Send(() => ws.Send(strData));
-            if(success == false)
-            {
-                Thread.Sleep(10);
-                success = Send(() => ws.Send(strData));
-                if(success == false)
-                {
-                    RPCViewerDnDLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState);
-                    throw new SocketException();
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Same contract as the string overload: false only for null, one retry, then
-        /// SocketException.
-        /// </summary>
         public bool SendData(Byte[] byteData)
         {
             if (byteData == null)

@@ -1,17 +1,14 @@
-using System.Net.Sockets;
 using System.Threading;
 namespace RPCViewerDnDUtility.CommonClasses
 {
     /// <summary>
-    /// Process-wide holder for whichever transport is active. App.connType chooses between the raw
-    /// socket (1, 3) and the websocket (2, 4, 5); any other value makes Send and Receive do
-    /// nothing.
+    /// Process-wide holder of the viewer's websocket, its only transport. Send and Receive use it
+    /// when App.connType is 2, 4 or 5; any other value makes them do nothing.
     /// </summary>
     public class SocketCommunication
     {
         private static SocketCommunication instance;
 
-        private Socket m_lanSock;
         private RPCWebSocketClient m_WebSock;
 
         private SocketCommunication()
@@ -37,105 +34,20 @@ namespace RPCViewerDnDUtility.CommonClasses
         }
         #endregion
 
-        public void SetSocketObject(Socket sock)
-        {
-            m_lanSock = sock;
-        }
-
         public void SetSocketObject(RPCWebSocketClient webSock)
         {
             m_WebSock = webSock;
         }
 
         /// <summary>
-        /// True if either transport reports a connection. For the websocket this is the flag set by
-        /// server replies, not the socket state.
-        /// </summary>
-        public bool CheckIfConnected()
-        {
-            bool IsConnected1 = false;
-            bool IsConnected2 = false;
-
-            if(m_lanSock != null)
-            {
-                if(m_lanSock.Connected)
-                    IsConnected1 = true;
-            }
-
-            if(m_WebSock != null)
-            {
-                if (m_WebSock.isConnected)
-                    IsConnected2 = true;
-            }
-
-            return IsConnected1 | IsConnected2;
-        }
-
-        /// <summary>
-        /// On the raw socket this fills ArrToSend up to SizeToSend bytes, looping because Receive
-        /// may return fewer. On the websocket it replaces ArrToSend with the next whole queued
-        /// frame, whatever its length; SizeToSend only has to be positive there. A size of zero or
-        /// less receives nothing.
+        /// Replaces ArrToSend with the next whole queued websocket frame, whatever its length;
+        /// SizeToSend only has to be positive. A size of zero or less receives nothing.
         /// </summary>
         public void Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0)
         {
-            int tempSize = SizeToSend;
             if (SizeToSend > 0)
             {
-                if (App.connType == 1 || App.connType == 3)
-                {
-                    if (m_lanSock != null)
-                    {
-                        if(timeOut < 0)
-                        {
-                            // A ReceiveTimeout of 0 means no timeout, so a negative timeOut blocks
-                            // until all bytes arrive.
-                            m_lanSock.ReceiveTimeout = 0;
-                            int rec;
-                            while (tempSize > 0)
-                            {
-                                int indexToSend = SizeToSend - tempSize;
-                                if (indexToSend < 0)
-                                {
-                                    RPCViewerDnDLog.WriteLogFile("Error: Data Received More than Required");
-                                    return;
-                                }
-
-                                // If the peer closes, Receive returns 0, tempSize stops shrinking
-                                // and this loop never ends.
-                                rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
-                                tempSize -= rec;
-                            }
-
-                        }
-                        else
-                        {
-                            //For Popups to go out if no response is received
-                            m_lanSock.ReceiveTimeout = 20000;
-                            int rec;
-                            while (tempSize > 0)
-                            {
-                                int indexToSend = SizeToSend - tempSize;
-                                if (indexToSend < 0)
-                                {
-                                    RPCViewerDnDLog.WriteLogFile("Error: Data Received More than Required");
-                                    return;
-                                }
-
-                                // After 20 s without data Receive throws SocketException, which
-                                // propagates to the caller.
-                                rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
-                                tempSize -= rec;
-                            }
-                        }
-                    }
-                    else
-                    {
-                        RPCViewerDnDLog.WriteLogFile("LAN: Socket null");
-                    }
-
-                }
-                else if (App.connType == 2 || App.connType == 4 || App.connType == 5)
+                if (App.connType == 2 || App.connType == 4 || App.connType == 5)
                 {
                     if (m_WebSock != null)
                     {
@@ -173,21 +85,7 @@ namespace RPCViewerDnDUtility.CommonClasses
         {
             if (SizeToSend > 0)
             {
-                if (App.connType == 1 || App.connType == 3)
-                {
-                    if (m_lanSock != null)
-                    {
-                        // Only the first SizeToSend bytes are sent on the raw socket, while the
-                        // websocket branch sends the whole array regardless of SizeToSend.
-                        m_lanSock.Send(ArrToSend, SizeToSend, SocketFlags.None);
-                    }
-                    else
-                    {
-                        RPCViewerDnDLog.WriteLogFile("LAN: (send) Socket null");
-                    }
-
-                }
-                else if (App.connType == 2 || App.connType == 4 || App.connType == 5)
+                if (App.connType == 2 || App.connType == 4 || App.connType == 5)
                 {
                     if (m_WebSock != null)
                     {

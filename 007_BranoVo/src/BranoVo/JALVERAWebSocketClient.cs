@@ -13,9 +13,9 @@ namespace WebSocketClient
 {
     /// <summary>
     /// BranoVo's copy of the suite's relay websocket client.
-    /// Wraps a websocket-sharp connection and splits incoming frames into a binary queue and a text
-    /// queue that callers poll. isConnected is set only by server text replies, close and error,
-    /// never by opening the socket.
+    /// Wraps a websocket-sharp connection and queues incoming binary frames for callers to poll;
+    /// text frames are read only as status replies. isConnected is set only by those replies,
+    /// close and error, never by opening the socket.
     /// </summary>
     public class JALVERAWebSocketClient
     {
@@ -23,7 +23,6 @@ namespace WebSocketClient
         private WebSocket ws;
         private Object _handle;
         private ConcurrentQueue<byte[]> _binaryMessageQueue;
-        private ConcurrentQueue<string> _textMessageQueue;
 
         public bool isConnected;
   
@@ -51,7 +50,6 @@ namespace WebSocketClient
                 ws.OnClose += new EventHandler<CloseEventArgs>(ws_OnClose);
                 ws.SslConfiguration.EnabledSslProtocols = sslTlsVersions;
                 _binaryMessageQueue = new ConcurrentQueue<byte[]>();
-                _textMessageQueue = new ConcurrentQueue<string>();
                 // A null proxy URL means a direct connection; the proxy must be set before
                 // Connect.
                 if (urlProxy != null)
@@ -80,7 +78,7 @@ namespace WebSocketClient
 
         /// <summary>
         /// Runs on the websocket-sharp receive thread. Binary frames are queued in arrival order;
-        /// text frames are either status replies or queued for RecieveDataAsString.
+        /// text frames other than the status replies are dropped.
         /// </summary>
         void ws_OnMessage(object sender, MessageEventArgs e)
         {
@@ -108,7 +106,7 @@ namespace WebSocketClient
             else if (e.IsText)
             {
                 // Status replies are matched by substring, so the exact quoting and spacing must
-                // match or the message falls through to the text queue.
+                // match or the message is dropped.
                 if (e.Data.Contains("\"success_code\":\"201\""))
                 {
                     this.isConnected = true;
@@ -125,10 +123,6 @@ namespace WebSocketClient
                     catch (Exception)
                     {
                     }
-                }
-                else
-                {
-                    _textMessageQueue.Enqueue(e.Data);
                 }
             }
         }
@@ -199,47 +193,8 @@ namespace WebSocketClient
         }
 
         /// <summary>
-        /// nTimeout is ignored; this blocks until a text frame is queued.
-        /// </summary>
-        public string RecieveDataAsString(int nTimeout = 0)
-        {
-            string textData = string.Empty;
-            while (_textMessageQueue.Count <= 0)
-                Thread.Sleep(100);
-
-            _textMessageQueue.TryDequeue(out textData);
-            
-            return textData;
-        }
-
-        /// <summary>
         /// Returns false only for null input. A failed send is retried once after 10 ms, and a
         /// second failure throws SocketException instead of returning false.
-        /// </summary>
-        public bool SendData(string strData)
-        {
-            if (strData == null)
-            {
-                RPCFTLog.WriteLogFile("Send: strData is null");
-                return false;
-            }
-            bool success = Send(() => ws.Send(strData));
-            if(success == false)
-            {
-                Thread.Sleep(10);
-                success = Send(() => ws.Send(strData));
-                if(success == false)
-                {
-                    RPCFTLog.WriteLogFile("Send Failed... readyState of socket is " + ws.ReadyState);
-                    throw new SocketException();
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Same contract as the string overload: false only for null, one retry, then
-        /// SocketException.
         /// </summary>
         public bool SendData(Byte[] byteData)
         {

@@ -40,7 +40,7 @@ namespace ObriTo.Common
 
         public static bool ShowMsgBoxWithNote(Window parent, string displayString,string note, int displayType = 1, string header = "")
         {
-            RPCMessageBox box = new RPCMessageBox(displayString, note, displayType, header);
+            new RPCMessageBox(displayString, note, displayType, header);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -54,7 +54,6 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
-            RPCMessageBox.ShowInWindow(parent, box, () => box.ShowHandlerDialogWithNote(parent, displayString, note, displayType, header));
             if (parent != null)
             {
                 parent.Opacity = 1;
@@ -65,7 +64,7 @@ namespace ObriTo.Common
 
         public static bool UpgradeForMaxHostReached(Window parent)
         {
-            RPCMessageBox box = new RPCMessageBox(1);
+            new RPCMessageBox(1);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -79,7 +78,6 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
-            RPCMessageBox.ShowInWindow(parent, box, () => box.UpgradeForMaxHostReached(parent));
             if (parent != null)
             {
                 parent.Opacity = 1;
@@ -90,7 +88,7 @@ namespace ObriTo.Common
 
         public static bool AboutCalvaBex(Window parent)
         {
-            RPCMessageBox box = new RPCMessageBox(2);
+            new RPCMessageBox(2);
             if (parent != null)
             {
                 if (parent.WindowState == WindowState.Minimized)
@@ -104,7 +102,6 @@ namespace ObriTo.Common
                     parent.IsHitTestVisible = false;
                 }
             }
-            RPCMessageBox.ShowInWindow(parent, box, () => box.AboutCalvaBex());
             bool retVal = true;
             if (parent != null)
             {
