@@ -15,8 +15,8 @@ namespace ObriTo
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
-            // Must run after base.OnInitialized. Any code that runs before this point sees every
-            // element field as null.
+            // Must run after base.OnInitialized. No element's handler is attached before this
+            // point.
             ConnectLayoutElements();
         }
 
@@ -34,9 +34,9 @@ namespace ObriTo
 
         /// <summary>
         /// Binds every named element to its field and attaches all event handlers in one pass.
-        /// These fields hold null until this method has run, so no handler or helper may touch them
-        /// earlier. Renaming or retyping an element in the markup means changing its string and
-        /// type argument here as well. Handlers are attached with += and nothing detaches them, so
+        /// The markup's InitializeComponent has already set these fields; this looks the same
+        /// elements up by name, and no handler runs before it. Renaming or retyping an element in
+        /// the markup means changing its string and type argument here as well. Handlers are attached with += and nothing detaches them, so
         /// calling this method a second time would attach each handler twice.
         /// </summary>
         private void ConnectLayoutElements()

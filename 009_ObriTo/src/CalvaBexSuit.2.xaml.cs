@@ -480,6 +480,12 @@ namespace ObriTo
 
                             RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " Old User Account");
                         }
+                        else if (result == -6)//Trusted device
+                        {
+                            this.Trustedwindow_Grid.Visibility = Visibility.Visible;
+
+                            RPCSuiteLog.WriteLogFile(DateTime.Now.ToString() + " Trusted device info");
+                        }
                         else if (App.HasPasswordChanged)
                         {
                             //On password change handling

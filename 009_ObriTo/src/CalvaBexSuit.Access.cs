@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -141,6 +142,11 @@ namespace ObriTo
         private bool TryAutoEnablingHost(ref bool hostnamechanged)
         {
             CRAErrorText.Text = "";
+            // The key box is empty on this path: the personal key already stored is handed on, so
+            // that the registration keeps it (the set-up page clears the box when it opens).
+            string storedKey = string.Empty;
+            DecryptPasswords(ini.Read("Access Password", "RegSettings"), ref storedKey);
+            hostHostKey.Password = storedKey;
             TryEnablingHost();
             string error = CRAErrorText.Text;
             hostnamechanged = error.StartsWith("Computer name already exists") || error.StartsWith("Invalid Computer Name");
@@ -187,10 +193,18 @@ namespace ObriTo
                     if (ini.Read("Login", "DesktopIconClick") != "true" || App.HasPasswordChanged)
                         continue;
                     string accessToken = string.Empty;
-                    if (!new ServerCommunicator(this).CheckIfATValid(ref accessToken) && !string.IsNullOrEmpty(accessToken))
+                    try
                     {
-                        RPCSuiteLog.WriteLogFile("MonitorAccountCredentialChanges : token refused");
-                        HandlePasswordChangeMsg();
+                        if (!new ServerCommunicator(this).CheckIfATValid(ref accessToken) && !string.IsNullOrEmpty(accessToken))
+                        {
+                            RPCSuiteLog.WriteLogFile("MonitorAccountCredentialChanges : token refused");
+                            HandlePasswordChangeMsg();
+                        }
+                    }
+                    catch (WebException ex)
+                    {
+                        // The service wasn't reached: the token wasn't refused, the next check tells.
+                        RPCSuiteLog.WriteLogFile("MonitorAccountCredentialChanges : " + ex.Message);
                     }
                 }
             }
@@ -260,7 +274,7 @@ namespace ObriTo
                     completed.Reset();
                     failed.Reset();
                     Process.Start(new ProcessStartInfo(App.InstallPath + "BranoVo.exe", "OTA 1"));
-                    registered = completed.WaitOne(60000) && !failed.WaitOne(0);
+                    registered = WaitHandle.WaitAny(new WaitHandle[] { completed, failed }, 60000) == 0 && !failed.WaitOne(0);
                 }
             }
             catch (Exception ex)
@@ -579,7 +593,10 @@ namespace ObriTo
         {
             try
             {
-                if (!AccessRules.UpdateReminderDue())
+                // The user's own check from the tray isn't held back by the reminder.
+                bool fromTray = App.bFromtray;
+                App.bFromtray = false;
+                if (!fromTray && !AccessRules.UpdateReminderDue())
                 {
                     RPCSuiteLog.WriteLogFile("Version check : reminder not due");
                     return;

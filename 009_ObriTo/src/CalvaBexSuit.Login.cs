@@ -127,17 +127,9 @@ namespace ObriTo
             password.Focus();
         }
 
-        private void UsernameIntellisense_MouseEnter(object sender, MouseEventArgs e)
-        {
-            if (Mouse.OverrideCursor != Cursors.Wait)
-                Mouse.OverrideCursor = Cursors.Hand;
-        }
+        private void UsernameIntellisense_MouseEnter(object sender, MouseEventArgs e) { SetHandCursor(true); }
 
-        private void UsernameIntellisense_MouseLeave(object sender, MouseEventArgs e)
-        {
-            if (Mouse.OverrideCursor != Cursors.Wait)
-                Mouse.OverrideCursor = Cursors.Arrow;
-        }
+        private void UsernameIntellisense_MouseLeave(object sender, MouseEventArgs e) { SetHandCursor(false); }
 
         private void ForgotPasswordButton_Click(object sender, RoutedEventArgs e)
         {

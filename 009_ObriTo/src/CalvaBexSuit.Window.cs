@@ -388,7 +388,7 @@ namespace ObriTo
         private void SetHandCursor(bool hand)
         {
             // The wait cursor is never replaced while a request is in progress.
-            if (this.Cursor != Cursors.Wait)
+            if (Mouse.OverrideCursor != Cursors.Wait)
                 Mouse.OverrideCursor = hand ? Cursors.Hand : Cursors.Arrow;
         }
 

@@ -29,7 +29,8 @@ namespace ObriTo
     {
         private void ConnectFunction(HostListData heldItem)
         {
-            // The status flag is set before any validation and is not reset in this method.
+            // The status flag is set before any validation (it holds the list's refresh back) and is
+            // cleared again where the connect doesn't start.
             OnlineGridExpanded = false;
 
             try
@@ -58,7 +59,10 @@ namespace ObriTo
                     }
                 }
                 if (Cancelled)
+                {
+                    updatingConnectionStatus = false;
                     return;
+                }
 
                 // Without a key, or when key changes are not allowed, the default "0000" is
                 // forced. A key the user typed is replaced in the second case.
@@ -73,6 +77,7 @@ namespace ObriTo
                 {
                     heldItem.ErrorHostKey = "Incorrect Key";
                     heldItem.ShowErrorHostKey = Visibility.Visible;
+                    updatingConnectionStatus = false;
                 }
                 else
                 {
@@ -139,6 +144,7 @@ namespace ObriTo
                         heldItem.ShowConnectButton = Visibility.Visible;
                         heldItem.ShowArrowIcon = Visibility.Collapsed;
                         heldItem.ShowState = Visibility.Visible;
+                        updatingConnectionStatus = false;
                     }
                 }
             }

@@ -6,7 +6,8 @@ namespace ObriTo
     /// <summary>
     /// One computer of the host list, as RPCViewer fills it and the list's item template shows
     /// it. Every change is announced, so a row updates while it is on screen. Strings start
-    /// empty and Visibility values collapsed.
+    /// empty and Visibility values collapsed, but for a row's defaults: 50 px high with the
+    /// Connect button shown, and the Connect and close-viewer buttons enabled.
     /// </summary>
     public class HostListData : INotifyPropertyChanged
     {
@@ -49,13 +50,13 @@ namespace ObriTo
             get { return _blockMessage; }
             set { _blockMessage = value; OnPropertyChanged("BlockMessage"); }
         }
-        private bool _closeViewerButtonEnable;
+        private bool _closeViewerButtonEnable = true;
         public bool CloseViewerButtonEnable
         {
             get { return _closeViewerButtonEnable; }
             set { _closeViewerButtonEnable = value; OnPropertyChanged("CloseViewerButtonEnable"); }
         }
-        private bool _connectButtonEnable;
+        private bool _connectButtonEnable = true;
         public bool ConnectButtonEnable
         {
             get { return _connectButtonEnable; }
@@ -97,7 +98,7 @@ namespace ObriTo
             get { return _gridBgColour; }
             set { _gridBgColour = value; OnPropertyChanged("GridBgColour"); }
         }
-        private int _gridHeight;
+        private int _gridHeight = 50;
         public int GridHeight
         {
             get { return _gridHeight; }
@@ -205,7 +206,7 @@ namespace ObriTo
             get { return _showArrowIcon; }
             set { _showArrowIcon = value; OnPropertyChanged("ShowArrowIcon"); }
         }
-        private Visibility _showConnectButton = Visibility.Collapsed;
+        private Visibility _showConnectButton = Visibility.Visible;
         public Visibility ShowConnectButton
         {
             get { return _showConnectButton; }

@@ -56,9 +56,10 @@ namespace ObriTo
         /// </summary>
         public void FetchHostList(string MacID, string username, string password, ref string result, ref bool isNewUser, ref string hostCount, ref string user2FA, string proxyUser, string proxyPassword, bool b2FAEnable)
         {
-            if (string.IsNullOrEmpty(password))
+            if (string.IsNullOrEmpty(password) && username == ini.Read("Username", "DesktopIconClick"))
             {
-                // The sign-in at start (desktop icon) has no password: the kept token stands for it.
+                // The sign-in at start (desktop icon) has no password: the token kept for its user
+                // stands for it. It throws WebException when the service can't be reached.
                 string token = string.Empty;
                 result = CheckIfATValid(ref token) ? "SUCCESS" : "AUTHENTICATION FAILED";
                 return;
@@ -268,21 +269,17 @@ namespace ObriTo
 
         #region Token and host
 
-        /// <summary>True when the service still takes the stored access token, which goes to accessToken.</summary>
+        /// <summary>
+        /// True when the service still takes the stored access token, which goes to accessToken;
+        /// false when none is stored or the service refuses it. Throws WebException when the
+        /// service can't be reached, which is no refusal.
+        /// </summary>
         public bool CheckIfATValid(ref string accessToken)
         {
             accessToken = ini.Read("ViewerAT", "AT");
             if (string.IsNullOrEmpty(accessToken))
                 return false;
-            try
-            {
-                return PostData(CheckAT_post, Form("at", accessToken), null, null).Contains("Success");
-            }
-            catch (WebException ex)
-            {
-                RPCSuiteLog.WriteLogFile("CheckIfATValid : " + ex.Message);
-                return false;
-            }
+            return PostData(CheckAT_post, Form("at", accessToken), null, null).Contains("Success");
         }
 
         /// <summary>
