@@ -69,7 +69,8 @@ namespace BitmapWriter
                 return false;
             }
 
-            image.Save(fileName);
+            using (image)
+                image.Save(fileName);
 
             return true;
 

@@ -69,7 +69,7 @@ namespace GIFWriter
             try
             {
                 //Convert the bitmap data to a .Net Bimap object
-                Bitmap orgBMP = new Bitmap(data);
+                using Bitmap orgBMP = new Bitmap(data);
 
                 // Get the GIF encoder.
 
@@ -91,7 +91,7 @@ namespace GIFWriter
 
                 EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, 2L);
                 EncoderParameter myEncoderParameter1 = new EncoderParameter(Encoder.Quality, 0L);
-                EncoderParameters myEncoderParameters = new EncoderParameters(2);
+                using EncoderParameters myEncoderParameters = new EncoderParameters(2);
                 myEncoderParameters.Param[0] = myEncoderParameter;
                 myEncoderParameters.Param[1] = myEncoderParameter1;
                 // An existing file with the same page number in this job's folder is replaced. The

@@ -64,7 +64,6 @@ namespace PDFWriter
         public bool writePage(int PageNumber, System.IO.MemoryStream data)
         {
             PdfPage page = PDFDocument.AddPage();
-            XGraphics gfx = XGraphics.FromPdfPage(page);
             Bitmap bmp;
             try
             {
@@ -85,6 +84,7 @@ namespace PDFWriter
             { page.Orientation = PageOrientation.Landscape; }
             else
             { page.Orientation = PageOrientation.Portrait; }
+            XGraphics gfx = XGraphics.FromPdfPage(page);
 
             // The image is drawn at the top-left corner and is not scaled to the page.
             gfx.DrawImage(xbitmap, new XPoint(0, 0));
@@ -130,6 +130,8 @@ namespace PDFWriter
 
             // send file path
             Send(pfilePath, lFilePath);
+            m_loclahostSock.Shutdown(SocketShutdown.Both);
+            m_loclahostSock.Close();
         }
 
         public void Send(byte[] ArrToSend, int SizeToSend)

@@ -52,7 +52,7 @@ namespace PNGWriter
         {
 			try
 			{
-                Bitmap bitmap = new Bitmap(data);
+                using Bitmap bitmap = new Bitmap(data);
                 // Pages are saved as "<PageNumber>.png", so page 3 of job 42 becomes
                 // "...\42\3.png".
                 bitmap.Save(Path.Combine(filePath, PageNumber + ".png"), System.Drawing.Imaging.ImageFormat.Png);

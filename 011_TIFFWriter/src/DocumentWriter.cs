@@ -53,7 +53,7 @@ namespace TIFFWriter
         {
             try
             {
-                Bitmap page1 = new Bitmap(data);
+                using Bitmap page1 = new Bitmap(data);
 
                 MemoryStream dataMemoryStream = new MemoryStream();
                 EncoderParameters encoderParameters;
@@ -87,7 +87,7 @@ namespace TIFFWriter
                 }
                 else
                 {
-                    Image pg = Image.FromStream(dataMemoryStream);
+                    using Image pg = Image.FromStream(dataMemoryStream);
                     EncoderParameter param1;
                     encoderParameters = new EncoderParameters(2);
                     // FrameDimensionPage tells SaveAdd to append a page frame; compression is
@@ -111,6 +111,7 @@ namespace TIFFWriter
                     tiff.SaveAdd(pg, encoderParameters);
 
                 }
+                encoderParameters.Dispose();
             }
             catch (Exception ex)
             {
@@ -124,12 +125,14 @@ namespace TIFFWriter
         {
             if (tiff != null)
             {
-                // Flush closes the multi-frame file; pages added after this would not be written
-                // to it.
+                // Flush closes the multi-frame file; the image is then released, so the next job
+                // starts from its own page 1.
                 EncoderParameter param = new EncoderParameter(System.Drawing.Imaging.Encoder.SaveFlag, (long)EncoderValue.Flush);
-                EncoderParameters EncoderParameters = new EncoderParameters(1);
+                using EncoderParameters EncoderParameters = new EncoderParameters(1);
                 EncoderParameters.Param[0] = param;
                 tiff.SaveAdd(EncoderParameters);
+                tiff.Dispose();
+                tiff = null;
             }
             return true;
         }
