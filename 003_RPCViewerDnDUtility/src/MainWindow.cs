@@ -1330,7 +1330,7 @@ namespace RPCViewerDnDUtility
                             }
                             catch (Exception)
                             {
-                                bRetry = true;
+                                bRetry = webSock.isConnected;
                             }
                         } while (bRetry);
                         {
@@ -1350,7 +1350,7 @@ namespace RPCViewerDnDUtility
                         }
                         catch (Exception)
                         {
-                            bRetry1 = true;
+                            bRetry1 = webSock.isConnected;
                         }
                     } while (bRetry1);
                     break;
@@ -1535,10 +1535,7 @@ namespace RPCViewerDnDUtility
                     SocketCommunication.GetInstance.Receive(ref compressedLenArr, sizeof(Int32), 0);
                     int compressedLen = BitConverter.ToInt32(compressedLenArr, 0);
                     RPCViewerDnDLog.WriteLogFile("Compressed len: " + compressedLen.ToString());
-                    if (compressedLen == 0)
-                    {
-                        isEmptyFile = true;
-                    }
+                    isEmptyFile = compressedLen == 0;
 
                     //Compression enabled
                     if (App.connType == 2 || App.connType == 4)
@@ -2238,7 +2235,7 @@ namespace RPCViewerDnDUtility
             }
             RPCViewerDnDLog.WriteLogFile("Waiting for websocket connection.");
 
-            new System.Threading.Timer(new System.Threading.TimerCallback(TimeOutForWS), null, 30000, -1);
+            System.Threading.Timer wsTimer = new System.Threading.Timer(new System.Threading.TimerCallback(TimeOutForWS), null, 30000, -1);
             while (!webSock.isConnected)
             {
                 if (WSFailed)
@@ -2249,6 +2246,7 @@ namespace RPCViewerDnDUtility
 
             if (!WSFailed)
             {
+                wsTimer.Dispose();
                 IsWSConnSuccess = true;
                 RPCViewerDnDLog.WriteLogFile("Websocket connection established.");
                 SocketCommunication.GetInstance.SetSocketObject(webSock);

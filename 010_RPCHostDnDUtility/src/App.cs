@@ -47,15 +47,13 @@ namespace RPCHostDnDUtility
             try
             {
                 string fullprocessname = Process.GetCurrentProcess().MainModule.FileName;
-                // Only the file name after the last backslash is compared. The first check ignores
-                // case and the second does not, so a different-case "BranoVo.exe" leaves
-                // Productname empty.
+                // Only the file name after the last backslash is compared, ignoring case.
                 string processName=fullprocessname.Substring(fullprocessname.LastIndexOf('\\') + 1);
                 if (processName.ToLower() == "rpchelpdeskfthost.exe")
                 {
                     Productname = "Helpdesk";
                 }
-                else if (processName == "branovo.exe")
+                else if (processName.ToLower() == "branovo.exe")
                 {
                     Productname = "RPC";
                 }
@@ -174,27 +172,32 @@ namespace RPCHostDnDUtility
 
                     //Decrypt hostKey
                     DecryptAttribute(e.Args[7].ToString(),ref hostkey);
-                    // Args[8] is the only argument treated as optional; when it is absent,
-                    // bestProxy stays empty and the default relay below applies.
+                    // Args[8] is optional; when it is absent, bestProxy stays empty and the
+                    // default relay below applies.
                     if (NoOfArguements > 8)
                     {
                         DecryptAttribute(e.Args[8].ToString(), ref bestProxy);
                     }
                     RPCHostDnDLog.WriteLogFile("best Proxy: " + bestProxy);
-                    // Args[9] and Args[10] are indexed without a length check, so a launch with
-                    // only 8 or 9 arguments throws here; the outer catch logs it and startup
-                    // continues with whatever fields were already set.
-                    RPCHostDnDLog.WriteLogFile("best Proxy Args[9]: " + e.Args[9].ToString());
-                    DecryptAttribute(e.Args[9].ToString(), ref destClickPath);
-                    RPCHostDnDLog.WriteLogFile("destClickPath: " + destClickPath.ToString());
-                    // A decoded value of "1" means no destination path was given and is mapped to
-                    // an empty string.
-                    if (destClickPath == "1")
+                    // Args[9] and Args[10] are optional too; when absent, destClickPath and
+                    // multipleCount stay empty.
+                    if (NoOfArguements > 9)
                     {
-                        RPCHostDnDLog.WriteLogFile("destClickPath= null");
-                        destClickPath = "";
+                        RPCHostDnDLog.WriteLogFile("best Proxy Args[9]: " + e.Args[9].ToString());
+                        DecryptAttribute(e.Args[9].ToString(), ref destClickPath);
+                        RPCHostDnDLog.WriteLogFile("destClickPath: " + destClickPath.ToString());
+                        // A decoded value of "1" means no destination path was given and is mapped to
+                        // an empty string.
+                        if (destClickPath == "1")
+                        {
+                            RPCHostDnDLog.WriteLogFile("destClickPath= null");
+                            destClickPath = "";
+                        }
                     }
-                    DecryptAttribute(e.Args[10].ToString(), ref multipleCount);
+                    if (NoOfArguements > 10)
+                    {
+                        DecryptAttribute(e.Args[10].ToString(), ref multipleCount);
+                    }
 
                     RPCHostDnDLog.WriteLogFile("MCounterString " + multipleCount.ToString());
                     

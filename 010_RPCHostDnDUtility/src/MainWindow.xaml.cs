@@ -1348,10 +1348,7 @@ namespace RPCHostDnDUtility
                     byte[] len = new byte[4];
                     CommonClasses.SocketCommunication.GetInstance.Receive(ref len, 4);
                     int fileLength = BitConverter.ToInt32(len, 0);
-                    if (fileLength < 1)
-                    {
-                        bufferContentIsNull = true;
-                    }
+                    bufferContentIsNull = fileLength < 1;
                     if (App.connType == 2 || App.connType == 4)
                     {
                         if (!bufferContentIsNull)
@@ -1493,6 +1490,7 @@ namespace RPCHostDnDUtility
             }
             else
             {
+                fs.Close();
                 try
                 {
                     if (File.Exists(tmpFilePath))

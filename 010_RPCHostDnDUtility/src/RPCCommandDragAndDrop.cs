@@ -115,7 +115,7 @@ namespace RPCHostDnDUtility
         }
 
         /// <remarks/>
-        [XmlElement(Order = 4)]
+        [XmlElement(Order = 5)]
         public long isDir
         {
             get

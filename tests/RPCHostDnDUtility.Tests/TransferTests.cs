@@ -1,5 +1,8 @@
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Serialization;
+using RPCHostDnDUtility;
 using RPCHostDnDUtility.CommonClasses;
 using Xunit;
 
@@ -33,5 +36,16 @@ public class TransferTests
         Assert.Equal(1008, cipher.Length);
         Assert.NotEqual(plain, cipher.Take(1000).ToArray());
         Assert.Equal(plain, tool.DecryptData(cipher));
+    }
+
+    [Fact]
+    public void DragAndDropResponse_ReadsCompressedSizeThenIsDir()
+    {
+        XmlSerializer serializer = new XmlSerializer(typeof(RPCCommandResponseDragAndDrop));
+        string xml = "<message><responseDragAndDropMessage><action>1</action><name>a.txt</name><location>C:\\in</location>"
+            + "<filesizeInBytes>10</filesizeInBytes><compressedSize>7</compressedSize><isDir>1</isDir></responseDragAndDropMessage></message>";
+        ResponseDragAndDropMessage item = ((RPCCommandResponseDragAndDrop)serializer.Deserialize(new StringReader(xml))).Items[0];
+        Assert.Equal(7, item.compressedSize);
+        Assert.Equal(1, item.isDir);
     }
 }

@@ -116,6 +116,8 @@ namespace RPCHostDnDUtility.CommonClasses
                 //send file end info
                 SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
                 stream.Dispose();
+                m_ftList.Remove(filePath);
+                excludedFileList.Remove(filePath);
                 return;
             }
             while (bytesRead > 0)
@@ -155,6 +157,8 @@ namespace RPCHostDnDUtility.CommonClasses
 
             if (excludedFileList.Contains(filePath))
                 excludedFileList.Remove(filePath);
+
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
         }
 
         public int send_upload_list_info_to_Viewer()
@@ -305,14 +309,6 @@ namespace RPCHostDnDUtility.CommonClasses
                 bytesRead = 0;
             }
 
-            if (bytesRead == 0)
-            {
-                //send file end info
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
-                stream.Dispose();
-                return;
-            }
-
             SocketCommunication.GetInstance.Send(lenBufSrc, 4);
             SocketCommunication.GetInstance.Send(bufPathSrc, pathlenSrc);
 
@@ -320,6 +316,16 @@ namespace RPCHostDnDUtility.CommonClasses
 
             SocketCommunication.GetInstance.Send(lastWriteTimeBufCont, 4);
             SocketCommunication.GetInstance.Send(strlwtBufCont, lastWriteTimeLenCont);
+
+            if (bytesRead == 0)
+            {
+                //send file end info
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+                stream.Dispose();
+                m_ftList.Remove(strSourceFilePath);
+                excludedFileList.Remove(strSourceFilePath);
+                return;
+            }
 
             while (bytesRead > 0)
             {

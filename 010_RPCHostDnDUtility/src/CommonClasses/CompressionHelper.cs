@@ -61,11 +61,13 @@ namespace RPCHostDnDUtility.CommonClasses
             int endfile = -1;
             Stream toOutPutS = new MemoryStream();
 
-            ZInputStream inStream = new ZInputStream(File.Open(inFile, FileMode.Open, FileAccess.Read));
-            while (endfile != (data = inStream.Read()))//while there is still data in the input stream
+            using (ZInputStream inStream = new ZInputStream(File.Open(inFile, FileMode.Open, FileAccess.Read)))
             {
-                Byte b = (Byte)data; //convert it to an 8-bit bitptr
-                toOutPutS.WriteByte(b);//and write it to the output stream that we will write to a file
+                while (endfile != (data = inStream.Read()))//while there is still data in the input stream
+                {
+                    Byte b = (Byte)data; //convert it to an 8-bit bitptr
+                    toOutPutS.WriteByte(b);//and write it to the output stream that we will write to a file
+                }
             }
 
             int lenght = Convert.ToInt32(toOutPutS.Length);
@@ -73,7 +75,6 @@ namespace RPCHostDnDUtility.CommonClasses
 
             toOutPutS.Position = 0;
             toOutPutS.Read(bytes, 0, lenght);// The bytes you want.
-            inStream.Close();
             toOutPutS.Close();
 
             using (StreamWriter streamWriter = new StreamWriter(outFile))

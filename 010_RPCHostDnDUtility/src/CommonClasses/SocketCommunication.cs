@@ -102,9 +102,13 @@ namespace RPCHostDnDUtility.CommonClasses
                                     return;
                                 }
 
-                                // If the peer closes, Receive returns 0, tempSize stops shrinking
-                                // and this loop never ends.
+                                // If the peer closes, Receive returns 0; that ends the wait with
+                                // SocketException.
                                 rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
+                                if (rec == 0)
+                                {
+                                    throw new SocketException((int)SocketError.ConnectionReset);
+                                }
                                 tempSize -= rec;
                             }
 
@@ -123,9 +127,13 @@ namespace RPCHostDnDUtility.CommonClasses
                                     return;
                                 }
 
-                                // After 20 s without data Receive throws SocketException, which
-                                // propagates to the caller.
+                                // After 20 s without data, or when the peer closes (Receive
+                                // returns 0), SocketException propagates to the caller.
                                 rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
+                                if (rec == 0)
+                                {
+                                    throw new SocketException((int)SocketError.ConnectionReset);
+                                }
                                 tempSize -= rec;
                             }
                         }
