@@ -140,9 +140,16 @@ namespace ViewerHostKeyPopup
                 ObjBhsDialog = new BlankHostScreenPopUpDialog();
                 ObjBhsDialog.DriverPath = DriverPath;
                 ObjBhsDialog.IsUninstallDriver = true;
-                ObjBhsDialog.ExecuteBlankHostScreenDriverInstall(DriverPath, false);
-                ObjBhsDialog.Close();
+                try
+                {
+                    ObjBhsDialog.ExecuteBlankHostScreenDriverInstall(DriverPath, false);
+                }
+                catch (Exception excep)
+                {
+                    Log.WriteLogFile("Exception @ silent install [" + excep.ToString() + "]");
+                }
                 ObjBhsDialog.Closed += (sender2, args) => mutex.Close();
+                ObjBhsDialog.Close();
             }
             else if (IsInstallDriver)
             {
@@ -157,9 +164,16 @@ namespace ViewerHostKeyPopup
                 ObjBhsDialog = new BlankHostScreenPopUpDialog();
                 ObjBhsDialog.DriverPath = DriverPath;
                 ObjBhsDialog.IsUninstallDriver = true;
-                ObjBhsDialog.ExecuteBlankHostScreenDriverUnInstall(DriverPath);
-                ObjBhsDialog.Close();
+                try
+                {
+                    ObjBhsDialog.ExecuteBlankHostScreenDriverUnInstall(DriverPath);
+                }
+                catch (Exception excep)
+                {
+                    Log.WriteLogFile("Exception @ silent uninstall [" + excep.ToString() + "]");
+                }
                 ObjBhsDialog.Closed += (sender2, args) => mutex.Close();
+                ObjBhsDialog.Close();
             }
             else if (flag)
             {

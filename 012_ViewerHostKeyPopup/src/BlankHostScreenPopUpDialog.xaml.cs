@@ -57,9 +57,16 @@ namespace ViewerHostKeyPopup
         {
             Log.WriteLogFile("BlankHostScreenPopUpDialog InstallDriver");
             
-            ExecuteBlankHostScreenDriverInstall(DriverPath, true);
-            //This should be set to 1 only if installation is from the applaunch and not done automatically
-            ini.Write("InstallDisplayDriver", "1", "General Settings");
+            try
+            {
+                ExecuteBlankHostScreenDriverInstall(DriverPath, true);
+                //This should be set to 1 only if installation is from the applaunch and not done automatically
+                ini.Write("InstallDisplayDriver", "1", "General Settings");
+            }
+            catch (Exception excep)
+            {
+                Log.WriteLogFile("Exception @ InstallDriver [" + excep.ToString() + "]");
+            }
             
             Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(delegate()
             {
@@ -256,7 +263,7 @@ namespace ViewerHostKeyPopup
         public int ExecuteBlankHostScreenDriverUnInstall(string a_DriverPath)
         {
             string InstallPath = "";
-            string DriverCommand = "";
+            string DriverCommand = App.InstallPath + @"\";
             try
             {
                 bool isWOW6432 = false;
@@ -277,8 +284,8 @@ namespace ViewerHostKeyPopup
                         if (key != null)
                         {
                             // A missing value throws here and the empty catch swallows it.
-                            // DriverCommand then stays empty, and Devcon.exe is started by bare
-                            // name.
+                            // DriverCommand then stays this program's folder, where install
+                            // runs Devcon.exe from.
                             InstallPath = key.GetValue("InstallPath").ToString();
                             if (InstallPath != null)
                             {

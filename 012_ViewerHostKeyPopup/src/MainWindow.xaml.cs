@@ -25,6 +25,8 @@ namespace ViewerHostKeyPopup
 
         private DispatcherTimer ApplicationCloseTimer;
 
+        private DispatcherTimer dispatcherTimer;
+
         private RoutedEventArgs es;
 
         private const UInt16 EWX_LOGOFF = 0;
@@ -140,7 +142,7 @@ namespace ViewerHostKeyPopup
             this.MessageName.Text = MessageName;
             this.DisplayMessage.Text = DisplayMessage;
             m_KeyOk.Content = Content;
-            DispatcherTimer dispatcherTimer = new DispatcherTimer();
+            dispatcherTimer = new DispatcherTimer();
             dispatcherTimer.Tick += (object senderAr, EventArgs eAr) =>
             {
                 dispatcherTimer_Tick(senderAr, eAr, MessageName);
@@ -246,6 +248,8 @@ namespace ViewerHostKeyPopup
 
         private void m_KeyOk_Click(object sender, RoutedEventArgs e)
         {
+            if (dispatcherTimer != null)
+                dispatcherTimer.Stop();
             if (App.cmdvalue == "7")
             {
                 ExitWindowsEx(EWX_LOGOFF, 0);
@@ -428,6 +432,7 @@ namespace ViewerHostKeyPopup
                 catch (Exception exe)
                 {
                     System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at AddToHostDescriptionXML 1:  " + exe.Message.ToString() + " ]");
+                    return;
                 }
 
                 try
