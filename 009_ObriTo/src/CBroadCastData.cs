@@ -125,8 +125,8 @@ namespace ObriTo
 		}
 
 		/// <summary>
-		/// No check is made here. A value that is not an IP address fails later, at parse time, in
-		/// the sender.
+		/// No check is made here. The sender looks up a value that is not an IP address as a host
+		/// name; one that does not resolve fails there.
 		/// </summary>
 		public void AddIPAddress(string sIPAddr)
 		{

@@ -47,7 +47,9 @@ namespace ObriTo
 			{
 				try
 				{
-					IPEndPoint localBCast = new IPEndPoint(IPAddress.Parse(sBCast), bcData.GetPort());
+					// An address is taken as it is; a public domain name is looked up (IPv4, as
+					// the socket is).
+					IPEndPoint localBCast = new IPEndPoint(Array.Find(Dns.GetHostAddresses(sBCast), a => a.AddressFamily == AddressFamily.InterNetwork), bcData.GetPort());
 
 					// Each address gets 4 sends 4 seconds apart, so every address blocks the
 					// caller for about 16 seconds.
@@ -73,6 +75,7 @@ namespace ObriTo
 					RPCSuiteLog.WriteLogFile("rpc::WOL : Message : " + ex.Message);
 				}
 			}
+			uSocket.Close();
 
 			RPCSuiteLog.WriteLogFile("rpc::WOL : Broadcast completed.");
 			

@@ -405,8 +405,8 @@ namespace ObriTo
                 }
                 timerViewerClose.Interval = TimeSpan.FromMilliseconds(7000);
                 timerViewerClose.IsEnabled = true;
-                // The handler is added again on every error pass. The one timer can therefore end
-                // up with several copies of Timer_TickViewerClose.
+                // The one timer keeps one Timer_TickViewerClose however often this error comes.
+                timerViewerClose.Tick -= Timer_TickViewerClose;
                 timerViewerClose.Tick += Timer_TickViewerClose;
                 RPCSuiteLog.WriteLogFile("{0} RPCSuite : Setup Unattaneded Access : Unable to contact Server");
             }
@@ -727,6 +727,7 @@ namespace ObriTo
                     DisableEnableControl(false);
                     this.RPCMessageBox.ShowHandlerDialog("Unable to Rename, please try later",1,"");
                     DisableEnableControl(true);
+                    RenameComputer = null;
                     return string.Empty;
                 }
                 RenameComputer = null;

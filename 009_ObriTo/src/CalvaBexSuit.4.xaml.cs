@@ -591,6 +591,8 @@ namespace ObriTo
                 // Unchecking by the user clears WOLMID in the RegSettings section.
                 ini.Write("WOLMID", "", "RegSettings");
             }
+            // The flag covers one uncheck from code only.
+            ignoreUncheck = false;
         }
 
         private void ConfigureForWOL_Click(object sender, RoutedEventArgs e)
@@ -775,6 +777,11 @@ namespace ObriTo
             string fullOSName = Environment.OSVersion.ToString();
             try
             {
+                // Server editions are told apart by the product type Windows reports.
+                OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
+                osVersionInfo.dwOSVersionInfoSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(OSVERSIONINFOEX));
+                GetVersionEx(ref osVersionInfo);
+                bool server = osVersionInfo.wProductType == VER_NT_SERVER;
                 // Only the major and minor version are used. For example, 6.1 gives "Windows 7"
                 // and 6.3 gives "Windows 8.1".
                 switch (Environment.OSVersion.Version.Major)
@@ -798,7 +805,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                                if (server)
                                 {
                                     fullOSName = "Windows Server 2003";
                                 }
@@ -818,7 +825,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                                if (server)
                                 {
                                     fullOSName = "Windows Server 2008";
                                 }
@@ -836,7 +843,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                                if (server)
                                 {
                                     fullOSName = "Windows Server 2008 R2";
                                 }
@@ -855,7 +862,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                                if (server)
                                 {
                                     fullOSName = "Windows Server 2012";
                                 }
@@ -873,7 +880,7 @@ namespace ObriTo
                         {
                             try
                             {
-                                if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                                if (server)
                                 {
                                     fullOSName = "Windows Server 2012 R2";
                                 }
@@ -892,7 +899,7 @@ namespace ObriTo
                     case 10:
                         try
                         {
-                            if (Environment.OSVersion.Platform.ToString().Equals('3'))
+                            if (server)
                             {
                                 fullOSName = "Windows Server 2016";
                             }

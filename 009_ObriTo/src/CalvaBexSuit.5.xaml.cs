@@ -60,7 +60,7 @@ public partial class CalvaBexSuit : Window, INotifyPropertyChanged
             }
             string bit = ini.Read("Is64Bit", "General Settings");
             // Is64Bit is "1" or "0". Any other value, including a missing key, adds the OS name
-            // with no bitness and no OS name at all.
+            // with no bitness.
             if (bit == "1")
             {
                 body.Append(os + "(64 bit)");
@@ -68,6 +68,10 @@ public partial class CalvaBexSuit : Window, INotifyPropertyChanged
             else if (bit == "0")
             {
                 body.Append(os + "(32 bit)");
+            }
+            else
+            {
+                body.Append(os);
             }
             body.Append("\n");
             string macID = ini.Read("ID", "General Settings").Trim();

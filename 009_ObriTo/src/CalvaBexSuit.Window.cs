@@ -278,8 +278,8 @@ namespace ObriTo
         }
 
         /// <summary>
-        /// Takes the tray icon down and ends the process: the pipe and tray threads block in
-        /// native waits and would keep it alive.
+        /// Takes the tray icon down and ends the process: the threads that wait on named events
+        /// (host messages, uninstall) would keep it alive.
         /// </summary>
         private void MainScreen_Closed(object sender, EventArgs e)
         {

@@ -440,9 +440,9 @@ namespace ObriTo
                    (System.Windows.Forms.MethodInvoker)(() =>
                    {
                        // Status 1019 shows the closed notice, then a 7-second timer handles the
-                       // close. Each call adds another Tick handler to the same timer, so the
-                       // handler can run more than once. The viewer whiteboard toolbar for this
-                       // host is closed and removed from the dictionary.
+                       // close. The timer keeps one Tick handler however often 1019 comes. The
+                       // viewer whiteboard toolbar for this host is closed and removed from the
+                       // dictionary.
                        ViewerUnableToConnect.Text = "Partner has closed the Session";
                        ViewerUnableToConnect.Visibility = Visibility.Visible;
                        // The timer is created once and reused across calls.
@@ -451,6 +451,7 @@ namespace ObriTo
 
                        timerHostClose.Interval = TimeSpan.FromMilliseconds(7000);
                        timerHostClose.IsEnabled = true;
+                       timerHostClose.Tick -= Timer_TickViewerClose;
                        timerHostClose.Tick += Timer_TickViewerClose;
                        WhiteBoardToolbar wr1;
                        if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out wr1) && wr1 != null)
@@ -532,6 +533,7 @@ namespace ObriTo
 
                     ScreenshotNCloseTimer.Interval = TimeSpan.FromMilliseconds(7000);
                     ScreenshotNCloseTimer.IsEnabled = true;
+                    ScreenshotNCloseTimer.Tick -= ScreenshotNotificationClose;
                     ScreenshotNCloseTimer.Tick += ScreenshotNotificationClose; ;
                 }));
             }

@@ -171,6 +171,8 @@ namespace ObriTo
 
                 ///Start ProxySettings Close thread
                 CloseProxyClass = new System.Threading.Thread(WaitForProxyEvent);
+                // It waits for good, so it must not keep the process alive.
+                CloseProxyClass.IsBackground = true;
                 CloseProxyClass.Start();
 
                 CloseMenuItem = new ToolStripMenuItem();
@@ -417,6 +419,7 @@ namespace ObriTo
             openEvent(sender, e);
             OpenMenuItem.Visible = false;
             RPCSuiteLog.WriteLogFile("From OnMouseDoubleClick---------");
+            OnRaiseEvent(MouseDoubleClickEvent, new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, ToMouseButton(e.Button)));
         }
         public void OpenMenuItem_Click(System.Object sender, System.EventArgs e)
         {
@@ -554,7 +557,8 @@ namespace ObriTo
 
         public void UpdateNotifyIcon(int nState)
         {
-            
+            // Each state sets a new icon below; the one it replaces is freed at the end.
+            System.Drawing.Icon previousIcon = notifyIcon.Icon;
             // Each time the state changes, the enable/disable item's visibility is re-evaluated
             // with the same login and role rule used when the menu is built.
             if (ini.Read("Login", "DesktopIconClick") == "true")
@@ -612,6 +616,8 @@ namespace ObriTo
                 notifyIcon.Icon = FromImageSource("/Resources/OFFLINE.ico");
                 notifyIcon.Text = "Remote Access Disabled";
             }
+            if (previousIcon != null)
+                previousIcon.Dispose();
         }
         private void EnableDisable_Click(System.Object sender, System.EventArgs e)
         {
@@ -812,7 +818,9 @@ namespace ObriTo
         {
             // The path is a relative pack URI to an application resource. GetResourceStream fails
             // if no such resource exists.
-            return new System.Drawing.Icon(System.Windows.Application.GetResourceStream(new Uri(imageSource, UriKind.Relative)).Stream);
+            // The icon reads the whole stream when it is made, so the stream is closed here.
+            using (Stream stream = System.Windows.Application.GetResourceStream(new Uri(imageSource, UriKind.Relative)).Stream)
+                return new System.Drawing.Icon(stream);
         }
         private static System.Drawing.Bitmap FromImageSourceToBitmap(string imageSource)
         {

@@ -156,7 +156,7 @@ namespace ObriTo
         {
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System", RegistryKeyPermissionCheck.ReadWriteSubTree);
                 if (key != null)
                 {
                     key.CreateSubKey("SoftwareSASGeneration", RegistryKeyPermissionCheck.ReadWriteSubTree);

@@ -17,6 +17,8 @@ namespace ObriTo
 
         public const UInt32 DUPLEX = 0x00000003;
         public const uint FILE_FLAG_OVERLAPPED = 0x40000000;
+        public const int ERROR_PIPE_CONNECTED = 535;
+        public const int ERROR_IO_PENDING = 997;
         public const UInt32 GENERIC_WRITE = 0x40000000;
 
 
@@ -61,6 +63,9 @@ namespace ObriTo
             // File stream to communicate with Client
             public FileStream stream;
 
+            // Thread reading from the Client
+            public Thread thread;
+
         } // End of class: Client
 
 
@@ -101,13 +106,17 @@ namespace ObriTo
         }
         public void Stop()
         {
-            if (readThread != null)
-            {
-                readThread.Abort();
-            }
             if (listenThread != null)
             {
                 listenThread.Abort();
+            }
+            lock (clients)
+            {
+                foreach (Client c in clients)
+                {
+                    c.thread.Abort();
+                    c.handle.Close();
+                }
             }
             Thread.Sleep(1000);
             running = false;
@@ -132,18 +141,35 @@ namespace ObriTo
                 if (clientHandle.IsInvalid)
                     return;
 
-                int success = ConnectNamedPipe(clientHandle, System.IntPtr.Zero);
+                // The pipe is overlapped: the connect completes when the event is set. A client
+                // that connected before the call is reported as ERROR_PIPE_CONNECTED.
+                ManualResetEvent connected = new ManualResetEvent(false);
+                NativeOverlapped overlapped = new NativeOverlapped();
+                overlapped.EventHandle = connected.SafeWaitHandle.DangerousGetHandle();
+                IntPtr lpOverlapped = Marshal.AllocHGlobal(Marshal.SizeOf(overlapped));
+                Marshal.StructureToPtr(overlapped, lpOverlapped, false);
+                int success = ConnectNamedPipe(clientHandle, lpOverlapped);
+                int error = Marshal.GetLastWin32Error();
+                if (success == 0 && error == ERROR_IO_PENDING)
+                    success = connected.WaitOne() ? 1 : 0;
+                Marshal.FreeHGlobal(lpOverlapped);
+                connected.Close();
 
-                if (success == 0)
+                if (success == 0 && error != ERROR_PIPE_CONNECTED)
+                {
+                    clientHandle.Close();
                     return;
+                }
 
                 Client c = new Client();
                 c.handle = clientHandle;
+                c.stream = new FileStream(clientHandle, FileAccess.ReadWrite, BUFFER_SIZE, true);
+                readThread = new Thread(new ParameterizedThreadStart(Read));
+                c.thread = readThread;
                 lock (clients)
                 {
                     clients.Add(c);
                 }
-                readThread = new Thread(new ParameterizedThreadStart(Read));
                 readThread.SetApartmentState(System.Threading.ApartmentState.STA);
                 readThread.Start(c);
             }
@@ -152,7 +178,6 @@ namespace ObriTo
         private void Read(object clientObj)
         {
             Client client = (Client)clientObj;
-            client.stream = new FileStream(client.handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
 
             byte[] readBuffer = new byte[BUFFER_SIZE];
             ASCIIEncoding encoder = new ASCIIEncoding();
@@ -226,8 +251,15 @@ namespace ObriTo
 
                 foreach (Client c in clients)
                 {
-                    c.stream.Write(bsMessage, 0, bsMessage.Length);
-                    c.stream.Flush();
+                    // A client that has gone away must not keep the message from the others.
+                    try
+                    {
+                        c.stream.Write(bsMessage, 0, bsMessage.Length);
+                        c.stream.Flush();
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }

@@ -106,9 +106,8 @@ namespace ObriTo
                     RPCSuiteLog.WriteLogFile("Exception loading old WOL details " + exp.ToString());
                     WOLCombo.SelectedIndex = 0;
                 }
-                // The old "WOL" key is removed once read, so this migration branch runs at most
-                // once per user until a new "WOLMID" is written on OK.
-                ini.DeleteKey("WOL", ini.Read("Username", "DesktopIconClick"));
+                // The old "WOL" key stays: ShowWakeOnLan reads it again once the online list is
+                // loaded, and removes it there.
             }
             else
             {
@@ -245,7 +244,8 @@ namespace ObriTo
                     RPCSuiteLog.WriteLogFile("Exception loading old WOL details " + exp.ToString());
                     WOLCombo.SelectedIndex = 0;
                 }
-                // Same one-time removal of the old key as in the constructor.
+                // The old "WOL" key is removed once read, so this migration branch runs at most
+                // once per user until a new "WOLMID" is written on OK.
                 ini.DeleteKey("WOL", ini.Read("Username", "DesktopIconClick"));
             }
             else

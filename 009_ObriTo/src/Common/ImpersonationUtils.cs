@@ -121,6 +121,9 @@ namespace ObriTo.Common
         [DllImport("Wtsapi32.dll")]
         public static extern bool WTSQuerySessionInformationW(IntPtr hServer, int SessionId, int WTSInfoClass, out IntPtr ppBuffer, out IntPtr pBytesReturned);
 
+        [DllImport("Wtsapi32.dll")]
+        private static extern void WTSFreeMemory(IntPtr pMemory);
+
         #endregion
 
         private static int LaunchProcessAsUser(string cmdLine, IntPtr token, IntPtr envBlock, int sessionId, string Exename)
@@ -157,6 +160,8 @@ namespace ObriTo.Common
             else
             {
                 retValue = pi.dwProcessId;
+                CloseHandle(pi.hThread);
+                CloseHandle(pi.hProcess);
             }
             return retValue;
         }
@@ -276,6 +281,7 @@ namespace ObriTo.Common
                                                                    WTS_UserName, out buffer, out bytes))
                                 {
                                     string b = Marshal.PtrToStringUni(buffer);
+                                    WTSFreeMemory(buffer);
                                     RPCSuiteLog.WriteLogFile("[" + process.Id + "] [Username -" + b + "]");
                                     if (b == "Administrator")
                                     {

@@ -282,6 +282,7 @@ namespace ObriTo.RPC_Components
 
                         //get server response
                         string answer = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+                        webResponse.Close();
                         string ViewerATKey = string.Empty;
                         // Expected reply: "Success: <token> ... : <key>". The token is the 255
                         // characters starting two past the first colon, which skips the colon and
@@ -888,7 +889,7 @@ namespace ObriTo.RPC_Components
                     }
                     catch (Exception ex)
                     {
-                        
+                        RPCSuiteLog.WriteLogFile("Host entry skipped: " + ex.Message);
                     }
                 }
 
@@ -1378,7 +1379,7 @@ namespace ObriTo.RPC_Components
                                 }
                                 catch (Exception ex)
                                 {
-                                    
+                                    RPCSuiteLog.WriteLogFile("Host entry skipped: " + ex.Message);
                                 }
                             }
                         }
@@ -1856,7 +1857,7 @@ namespace ObriTo.RPC_Components
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    RPCSuiteLog.WriteLogFile("Host entry skipped: " + ex.Message);
                                 }
                             }
                         }
@@ -2666,7 +2667,7 @@ namespace ObriTo.RPC_Components
                                 }
                                 catch (Exception ex)
                                 {
-                                    
+                                    RPCSuiteLog.WriteLogFile("Host entry skipped: " + ex.Message);
                                 }
                             }
 
@@ -3297,7 +3298,7 @@ namespace ObriTo.RPC_Components
                             }
                             catch (Exception ex)
                             {
-
+                                RPCSuiteLog.WriteLogFile("Host entry skipped: " + ex.Message);
                             }
                         }
 
