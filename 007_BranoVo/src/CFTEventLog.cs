@@ -35,8 +35,11 @@ class CFTEventLog
     //*******************************************/
     public void Add(string strItem)
     {
-        m_strList.Add(strItem);
-        m_bevent_flag = true;
+        lock (this)
+        {
+            m_strList.Add(strItem);
+            m_bevent_flag = true;
+        }
     }
 
     public bool Wait_for_event()
@@ -61,29 +64,32 @@ class CFTEventLog
         int nResult = (1);
         evtOutLst.Clear();
 
-        if (m_strList != null)
+        lock (this)
         {
-            if (m_strList.Count() > 0)
+            if (m_strList != null)
             {
-                foreach (var item in m_strList)
+                if (m_strList.Count() > 0)
                 {
-                    evtOutLst.Add(item);
-                }
+                    foreach (var item in m_strList)
+                    {
+                        evtOutLst.Add(item);
+                    }
 
-                m_strList.Clear();
+                    m_strList.Clear();
+                }
+                else
+                {
+                    nResult = (-1);
+                }
             }
             else
             {
                 nResult = (-1);
             }
-        }
-        else
-        {
-            nResult = (-1);
-        }
 
-        // The flag is reset even when the result is -1, so the next wait blocks until a new Add.
-        m_bevent_flag = false;
+            // The flag is reset even when the result is -1, so the next wait blocks until a new Add.
+            m_bevent_flag = false;
+        }
 
         return nResult;
     }

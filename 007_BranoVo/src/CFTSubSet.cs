@@ -77,72 +77,73 @@ class CFTSubSet : CFTBase
         byte[] seekLenghtArray = new byte[8];
         SocketCommunication.GetInstance.Receive(ref seekLenghtArray, 8, 0);
         long seekLenght = BitConverter.ToInt64(seekLenghtArray, 0);
-        FileStream SourceStream = System.IO.File.OpenRead(filePath);
-        SourceStream.Seek(seekLenght, System.IO.SeekOrigin.Begin);
-        long tempBufferSize = System.Math.Min(_bufferSize, SourceStream.Length);
-        byte[] buffer = new byte[tempBufferSize];
-        int Bytesread = 0;
+        using (FileStream SourceStream = System.IO.File.OpenRead(filePath))
+        {
+            SourceStream.Seek(seekLenght, System.IO.SeekOrigin.Begin);
+            long tempBufferSize = System.Math.Min(_bufferSize, SourceStream.Length);
+            byte[] buffer = new byte[tempBufferSize];
+            int Bytesread = 0;
 
-        try
-        {
-            Bytesread = SourceStream.Read(buffer, 0, Convert.ToInt32(tempBufferSize));
-        }
-        catch (Exception e1)
-        {
-            Bytesread = 0;
-        }
-        if (Bytesread > 0 && Bytesread < buffer.Length)
-        {
-            Array.Resize(ref buffer, Bytesread);
-        }
-        if (Bytesread == 0)
-        {
-            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), FileBrowser.cs.RPCConstants.INT_FIELD_SIZE);
-            SourceStream.Dispose();
-            return;
-        }
-        else
-        {
-            while (Bytesread > 0)
+            try
             {
-                if (!excludeLocalFile)
+                Bytesread = SourceStream.Read(buffer, 0, Convert.ToInt32(tempBufferSize));
+            }
+            catch (Exception e1)
+            {
+                // A read error is no end of file: the transfer fails and the file stays pending.
+                throw;
+            }
+            if (Bytesread > 0 && Bytesread < buffer.Length)
+            {
+                Array.Resize(ref buffer, Bytesread);
+            }
+            if (Bytesread == 0)
+            {
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), FileBrowser.cs.RPCConstants.INT_FIELD_SIZE);
+                return;
+            }
+            else
+            {
+                while (Bytesread > 0)
                 {
-                    SendChunkForProcessing(buffer, buffer.Length);
-
-                }
-                else
-                {
-                    SendChunkForProcessingWithoutCompression(buffer, buffer.Length);
-                }
-                try
-                {
-                    Bytesread = SourceStream.Read(buffer, 0, _bufferSize);
-                }
-                catch (Exception e1)
-                {
-                    Bytesread = 0;
-                }
-                if (Bytesread < (_bufferSize) && Bytesread > 0)
-                {
-                    byte[] TempArray = new byte[Bytesread];
-                    for (int i = 0; i < Bytesread; i++)
-                    {
-                        TempArray[i] = buffer[i];
-                    }
                     if (!excludeLocalFile)
                     {
-                        SendChunkForProcessing(TempArray, TempArray.Length);
+                        SendChunkForProcessing(buffer, buffer.Length);
+
                     }
                     else
                     {
-                        SendChunkForProcessingWithoutCompression(TempArray, TempArray.Length);
+                        SendChunkForProcessingWithoutCompression(buffer, buffer.Length);
                     }
+                    try
+                    {
+                        Bytesread = SourceStream.Read(buffer, 0, buffer.Length);
+                    }
+                    catch (Exception e1)
+                    {
+                        throw;
+                    }
+                    if (Bytesread < (_bufferSize) && Bytesread > 0)
+                    {
+                        byte[] TempArray = new byte[Bytesread];
+                        for (int i = 0; i < Bytesread; i++)
+                        {
+                            TempArray[i] = buffer[i];
+                        }
+                        if (!excludeLocalFile)
+                        {
+                            SendChunkForProcessing(TempArray, TempArray.Length);
+                        }
+                        else
+                        {
+                            SendChunkForProcessingWithoutCompression(TempArray, TempArray.Length);
+                        }
 
-                    break;
+                        break;
+                    }
                 }
             }
         }
-        SourceStream.Dispose();
         if (m_ftList.Contains(filePath))
         {
             m_ftList.Remove(filePath);
@@ -374,79 +375,79 @@ class CFTSubSet : CFTBase
         byte[] arrLenghtTime = BitConverter.GetBytes(nByteCountTime);
 
         //Open File
-        FileStream SourceStream = System.IO.File.OpenRead(strSourceFilePath);
-
-        long tempBufferSize = System.Math.Min(_bufferSize, SourceStream.Length);
-        byte[] buffer = new byte[tempBufferSize];
-        int Bytesread = 0;
-
-        try
+        using (FileStream SourceStream = System.IO.File.OpenRead(strSourceFilePath))
         {
-            Bytesread = SourceStream.Read(buffer, 0, Convert.ToInt32(tempBufferSize));
-        }
-        catch (Exception e1)
-        {
-            Bytesread = 0;
-        }
-        if (Bytesread == 0)
-        {
-            byte[] nEndFile = BitConverter.GetBytes(0);
-            SocketCommunication.GetInstance.Send(nEndFile, RPCConstants.INT_FIELD_SIZE);
-            SourceStream.Dispose();
-            return;
-        }
-        else
-        {
-            SocketCommunication.GetInstance.Send(arrBytesCnt, RPCConstants.INT_FIELD_SIZE);
-            SocketCommunication.GetInstance.Send(arrByte, nByteCount);
+            long tempBufferSize = System.Math.Min(_bufferSize, SourceStream.Length);
+            byte[] buffer = new byte[tempBufferSize];
+            int Bytesread = 0;
 
-            SocketCommunication.GetInstance.Send(arrLenght, RPCConstants.LONG_FIELD_SIZE);
-            SocketCommunication.GetInstance.Send(arrLenghtTime, RPCConstants.INT_FIELD_SIZE);
-            SocketCommunication.GetInstance.Send(arrTime, nByteCountTime);
-
-            while (Bytesread > 0)
+            try
             {
-                if (!excludeLocalFile)
-                {
-                    SendChunkForProcessing(buffer, buffer.Length);
-                }
-                else
-                {
-                    SendChunkForProcessingWithoutCompression(buffer, buffer.Length);
+                Bytesread = SourceStream.Read(buffer, 0, Convert.ToInt32(tempBufferSize));
+            }
+            catch (Exception e1)
+            {
+                // A read error is no end of file: the transfer fails and the file stays pending.
+                throw;
+            }
+            if (Bytesread == 0)
+            {
+                byte[] nEndFile = BitConverter.GetBytes(0);
+                SocketCommunication.GetInstance.Send(nEndFile, RPCConstants.INT_FIELD_SIZE);
+                return;
+            }
+            else
+            {
+                SocketCommunication.GetInstance.Send(arrBytesCnt, RPCConstants.INT_FIELD_SIZE);
+                SocketCommunication.GetInstance.Send(arrByte, nByteCount);
 
-                }
+                SocketCommunication.GetInstance.Send(arrLenght, RPCConstants.LONG_FIELD_SIZE);
+                SocketCommunication.GetInstance.Send(arrLenghtTime, RPCConstants.INT_FIELD_SIZE);
+                SocketCommunication.GetInstance.Send(arrTime, nByteCountTime);
 
-                try
+                while (Bytesread > 0)
                 {
-                    Bytesread = SourceStream.Read(buffer, 0, _bufferSize);
-                }
-
-                catch (Exception e1)
-                {
-                    Bytesread = 0;
-                }
-                if (Bytesread < (_bufferSize) && Bytesread > 0)
-                {
-                    byte[] TempArray = new byte[Bytesread];
-                    for (int i = 0; i < Bytesread; i++)
-                    {
-                        TempArray[i] = buffer[i];
-                    }
-
                     if (!excludeLocalFile)
                     {
-                        SendChunkForProcessing(TempArray, TempArray.Length);
+                        SendChunkForProcessing(buffer, buffer.Length);
                     }
                     else
                     {
-                        SendChunkForProcessingWithoutCompression(TempArray, TempArray.Length);
+                        SendChunkForProcessingWithoutCompression(buffer, buffer.Length);
+
                     }
 
-                    break;
+                    try
+                    {
+                        Bytesread = SourceStream.Read(buffer, 0, buffer.Length);
+                    }
+
+                    catch (Exception e1)
+                    {
+                        throw;
+                    }
+                    if (Bytesread < (_bufferSize) && Bytesread > 0)
+                    {
+                        byte[] TempArray = new byte[Bytesread];
+                        for (int i = 0; i < Bytesread; i++)
+                        {
+                            TempArray[i] = buffer[i];
+                        }
+
+                        if (!excludeLocalFile)
+                        {
+                            SendChunkForProcessing(TempArray, TempArray.Length);
+                        }
+                        else
+                        {
+                            SendChunkForProcessingWithoutCompression(TempArray, TempArray.Length);
+                        }
+
+                        break;
+                    }
                 }
             }
         }
-        SourceStream.Dispose();
         if (m_ftList.Contains(strSourceFilePath))
         {
             m_ftList.Remove(strSourceFilePath);

@@ -195,11 +195,12 @@ class CFileListEnumerator
             if (m_hFindFile != new IntPtr(-1))
             {
                 bool bFile = false;
+                bool bFirstRecord = true;
 
-                // The record from FindFirstFile is replaced by FindNextFile before it is read, so
-                // the first entry returned is the second one listed.
-                while ((false == bFile) && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                // The record from FindFirstFile is read first; FindNextFile fetches the ones after it.
+                while ((false == bFile) && (bFirstRecord || Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
                 {
+                    bFirstRecord = false;
                     if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
                         strFirstIem = (m_strParentPath + m_lpFindFileData.cFileName);
@@ -269,16 +270,17 @@ class CFileListEnumerator
             {
                 bool bFile = false;
 
-                // Unlike GetFirstItem, nothing is filtered here, so a "." or ".." record reached
-                // at this point is returned as an item.
                 while ((false == bFile) && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData))
                 {
-                    strNextItem = (m_strParentPath + m_lpFindFileData.cFileName);
-                    bFile = true;
-
-                    if (Directory.Exists(strNextItem))
+                    if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
-                        m_folder_queue.add(strNextItem);
+                        strNextItem = (m_strParentPath + m_lpFindFileData.cFileName);
+                        bFile = true;
+
+                        if (Directory.Exists(strNextItem))
+                        {
+                            m_folder_queue.add(strNextItem);
+                        }
                     }
                 }//we got one item 
 
@@ -469,9 +471,11 @@ class CFileListEnumerator
             if (m_hFindFile != new IntPtr(-1))
             {
                 bool bFile = false;
+                bool bFirstRecord = true;
 
-                while ((false == bFile) && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                while ((false == bFile) && (bFirstRecord || Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
                 {
+                    bFirstRecord = false;
                     if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
                         strFirstIem = (m_strParentPath + m_lpFindFileData.cFileName);
@@ -540,13 +544,16 @@ class CFileListEnumerator
 
                 while ((false == bFile) && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData))
                 {
-                    strNextItem = (m_strParentPath + m_lpFindFileData.cFileName);
-                    lFileSize = Calculate_FileSize(ref m_lpFindFileData);
-                    bFile = true;
-
-                    if (Directory.Exists(strNextItem))
+                    if (!BasicFilter(m_lpFindFileData.cFileName))
                     {
-                        m_folder_queue.add(strNextItem);
+                        strNextItem = (m_strParentPath + m_lpFindFileData.cFileName);
+                        lFileSize = Calculate_FileSize(ref m_lpFindFileData);
+                        bFile = true;
+
+                        if (Directory.Exists(strNextItem))
+                        {
+                            m_folder_queue.add(strNextItem);
+                        }
                     }
                 }//we got one item 
 

@@ -85,12 +85,18 @@ class CFileTransfer : CFTBase
                 {
                     if (Directory.Exists(strItem) == false)
                     {//file
+                        // The size is read before the path is sent; a file gone since the listing is
+                        // left out, so no record is sent half.
+                        FileInfo fl = new FileInfo(strItem);
+                        if (!fl.Exists)
+                        {
+                            continue;
+                        }
+                        long lFileSize = fl.Length;
                         byte[] bPath = Encoding.UTF8.GetBytes(strItem);
                         nSizeItemPath = bPath.Length;
                         BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nSizeItemPath), 4);
                         BranoVo.SocketCommunication.GetInstance.Send(bPath, nSizeItemPath);
-                        FileInfo fl = new FileInfo(strItem);
-                        long lFileSize = fl.Length;
                         // The time is formatted with the invariant culture, so the text is the
                         // same on every host locale.
                         string strWriteTime = fl.LastWriteTimeUtc.ToString("MM/dd/yyy HH:mm:ss", CultureInfo.InvariantCulture);//2/11/2020

@@ -123,6 +123,7 @@ public class NamedPipeServer
                         FileBrowser.cs.RPCFTLog.WriteLogFile("bResult: " + bResult + " cbBytesRead: " + cbBytesRead + " Pipe broken: " + NamedPipeServerNative.GetLastError());
                     }
 
+                    ClosePipe();
                     System.Threading.Thread ServerThread = new System.Threading.Thread(m_FTHost.StartServerPipe);
                     ServerThread.Start();
                     break;
@@ -201,6 +202,7 @@ public class NamedPipeServer
             {
                 FileBrowser.cs.RPCFTLog.WriteLogFile("Exception Pipe broken: " + NamedPipeServerNative.GetLastError());
             }
+            ClosePipe();
             System.Threading.Thread ServerThread = new System.Threading.Thread(m_FTHost.StartServerPipe);
             ServerThread.Start();
         }

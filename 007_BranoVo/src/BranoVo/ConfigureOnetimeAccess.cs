@@ -136,6 +136,12 @@ namespace BranoVo
                 {
                     String ErrorMsg = "Unable to Configure OneTimeAccess : Failed : MACID empty";
                     RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " " + ErrorMsg);
+                    EventWaitHandle eventRPCOTAFailure = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCOTAFailure");
+                    eventRPCOTAFailure.Set();
+                    if (App.NoOfArguements == 2)
+                    {
+                        Environment.Exit(0);
+                    }
                     return;
                 }
                 string strID = szMACID;
@@ -175,6 +181,7 @@ namespace BranoVo
 
                         var post = HttpUtility.UrlEncode("client_id") + "=" + HttpUtility.UrlEncode(szClientID) + "&" + HttpUtility.UrlEncode("client_signature") + "=" + HttpUtility.UrlEncode(szClientSig);
                         string reg_post = CreateJALVERAAcc_post;
+                        szRet = "";
                         ExecuteURL(reg_post, ref szRet, post);
 
 

@@ -85,6 +85,12 @@ namespace BranoVo
                   
 
                     totRecLen = m_lanSock.Receive(ArrToSend, actRecvLen, RecdTempLen, SocketFlags.None);
+                    if (totRecLen == 0)
+                    {
+                        RPCFTLog.WriteLogFile("LAN: connection closed");
+                        ArrToSend = null;
+                        return;
+                    }
 
 
 

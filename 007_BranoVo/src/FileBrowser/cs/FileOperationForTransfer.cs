@@ -27,7 +27,9 @@ namespace FileBrowser.cs
                 {
                     while (bytesRead > 0)
                     {
-                        SendChunkForProcessing(fileContents);
+                        byte[] chunk = new byte[bytesRead];
+                        Array.Copy(fileContents, chunk, bytesRead);
+                        SendChunkForProcessing(chunk);
                         bytesRead = stream.Read(fileContents, 0, _bufferSize); 
                     }
                 }
