@@ -176,10 +176,10 @@ namespace ObriTo
         {
             if (InputValidationOTPText())
             {
-                // The request runs synchronously on the UI thread. The wait cursor is set only
-                // after the call has returned.
-                HttpWebResponseHandler(VERIFY, Convert.ToString(otp2fav.Password));
+                // The request runs synchronously on the UI thread, under the wait cursor.
                 Mouse.OverrideCursor = Cursors.Wait;
+                HttpWebResponseHandler(VERIFY, Convert.ToString(otp2fav.Password));
+                Mouse.OverrideCursor = null;
             }
         }
 

@@ -33,9 +33,10 @@ namespace ObriTo
             this.m_nMonitorNo = NoMonitor;
             this.MultiplMonWindowName.Content = HostD;
             // The watcher thread is not a background thread and its loop only leaves on
-            // ThreadAbortException or five failed attempts, so it can outlive this window.
+            // ThreadAbortException or five failed attempts, so closing this window aborts it.
             Thread MultipleMonitorMsgThread = new Thread(this.WaitForCloseEvent);
             MultipleMonitorMsgThread.Start();
+            Closed += delegate { MultipleMonitorMsgThread.Abort(); };
             this.MoniterMsg.Text = "The remote computer has "+NoMonitor+" monitors. To access one or multiple screens, choose the required option from 'View' menu on the application bar.\nAlternately, click 'Switch Monitor' on the application bar.";
         }
 
@@ -59,8 +60,8 @@ namespace ObriTo
 
         private void MulMonMsg_MouseEnter(object sender, MouseEventArgs e)
         {
-            // Leaves a wait cursor in place; otherwise the override is swapped between hand and
-            // arrow on enter and leave.
+            // Leaves a wait cursor in place; otherwise the override is set to hand on enter and
+            // cleared on leave.
             if (Cursor != Cursors.Wait)
                 Mouse.OverrideCursor = Cursors.Hand;
         }
@@ -68,7 +69,7 @@ namespace ObriTo
         private void MulMonMsg_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Cursor != Cursors.Wait)
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         private void CloseIcon_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -85,7 +86,7 @@ namespace ObriTo
         private void Image_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Cursor != Cursors.Wait)
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -113,7 +114,7 @@ namespace ObriTo
         private void rpcMsgOk_MouseLeave(object sender, MouseEventArgs e)
         {
             if (Cursor != Cursors.Wait)
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         private void xToolStripMenuItem_MouseEnter(object sender, MouseEventArgs e)

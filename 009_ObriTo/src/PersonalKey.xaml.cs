@@ -288,6 +288,7 @@ namespace ObriTo
                 }
                 catch (Exception)
                 {
+                    return;
                 }
                 try
                 {
@@ -308,6 +309,11 @@ namespace ObriTo
             string uname = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(username));
             // below replace added to remove = symbol in base64 string.
             uname = XmlConvert.EncodeName(uname);
+            // Keep the other users' nodes; a file that can't be read is left as it is.
+            XmlDocument oldDoc = new XmlDocument();
+            oldDoc.XmlResolver = null;
+            if (File.Exists(FileName))
+                oldDoc.Load(FileName);
             try
             {
                 if (File.Exists(FileName))
@@ -323,6 +329,11 @@ namespace ObriTo
                 writer.Formatting = Formatting.Indented;
                 writer.WriteStartDocument();
                 writer.WriteStartElement("CalvaBex");
+                foreach (XmlNode otherUser in oldDoc.SelectNodes("/CalvaBex/*"))
+                {
+                    if (otherUser.Name != uname)
+                        otherUser.WriteTo(writer);
+                }
                 writer.WriteStartElement(uname);
                 foreach (string item in hDList)
                 {
@@ -519,6 +530,7 @@ namespace ObriTo
         /// <param name="e"></param>
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
+            App._result = false;
             HidePersonalKey();
         }
 

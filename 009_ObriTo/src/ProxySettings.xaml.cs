@@ -81,14 +81,14 @@ namespace ObriTo
 
             if(proxyIPAdress!="" && noProxyradio.IsChecked==true)
             { proxySettingLoading = true; proxyServertxt.Text = ""; }
-            else
+            else if (autoDetectradio.IsChecked != true)
             { proxySettingLoading = true; proxyServertxt.Text = proxyIPAdress; }
 
             string proxyPort = ini.Read("proxyport", "Proxy Settings");
 
             if(proxyPort!="" && noProxyradio.IsChecked==true)
             { proxySettingLoading = true; proxyPorttxt.Text = ""; }
-            else
+            else if (autoDetectradio.IsChecked != true)
             { proxySettingLoading = true; proxyPorttxt.Text = proxyPort; }
             
 
@@ -359,7 +359,6 @@ namespace ObriTo
         {
             if (manualradio.IsChecked == true)
             {
-                ProxySettings_ServerPortLoaded(null, null);
                 proxyServer.Foreground = new SolidColorBrush(Colors.Black);
                 proxyServertxt.IsEnabled = true;
                 proxyServertxt.Background = Brushes.White;
@@ -373,6 +372,7 @@ namespace ObriTo
                 passwordRequiredchk.Foreground = new SolidColorBrush(Colors.Black);
 
                 userPassrequired_Unchecked(null, null);
+                ProxySettings_ServerPortLoaded(null, null);
             }
         }
 

@@ -74,6 +74,7 @@ namespace ObriTo
         {
             // The constructor overloads set up the same layout as the show methods.
             RPCMessageBox rpcMsgBox = new RPCMessageBox(displayString, displayType, header);
+            m_nDisplayType = displayType;
 
             bool rpcFlag = false;
             // Messages of 70 characters or fewer are centred. Longer text stays left-aligned so
@@ -169,6 +170,7 @@ namespace ObriTo
         public bool ShowHandlerDialogWithNote(Window parent, string displayString, string note,  int displayType = 1, string header = "")
         {
             RPCMessageBox rpcMsgBox = new RPCMessageBox(displayString, note, displayType, header);
+            m_nDisplayType = displayType;
             bool rpcFlag = false;
             if (displayString.Length <= 70)
             {
@@ -263,6 +265,7 @@ namespace ObriTo
         {
             // Type 1 selects the upgrade prompt layout.
             RPCMessageBox rpcMsgBox = new RPCMessageBox(1);
+            m_nDisplayType = 1;
             this.Visibility = System.Windows.Visibility.Visible;
             MessageGrid.Visibility = System.Windows.Visibility.Collapsed;
             About.Visibility = System.Windows.Visibility.Collapsed;
@@ -294,6 +297,7 @@ namespace ObriTo
         {
             // Type 2 selects the About layout.
             RPCMessageBox rpcMsgBox = new RPCMessageBox(2);
+            m_nDisplayType = 1;
             this.Visibility = System.Windows.Visibility.Visible;
             MessageGrid.Visibility = System.Windows.Visibility.Collapsed;
             UpgradeGrid.Visibility = System.Windows.Visibility.Collapsed;
@@ -500,7 +504,7 @@ namespace ObriTo
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            // m_nDisplayType is set only by the constructors. The show methods never change it.
+            // m_nDisplayType is set by the constructors and by each show method.
             if (m_nDisplayType == 1)
             {
                 App._result = true;

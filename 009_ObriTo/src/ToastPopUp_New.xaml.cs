@@ -328,7 +328,7 @@ namespace ObriTo
             this.InitializeComponent();
             ListPopulater();
             // SystemEvents is static, so this subscription keeps a reference to the window for as
-            // long as it stays attached.
+            // long as it stays attached; Closed detaches it.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             GreatetThanSymbol.Visibility = Visibility.Visible;
             LessThanSymbol.Visibility = Visibility.Hidden;
@@ -838,8 +838,7 @@ namespace ObriTo
         /// <summary>
         /// Captures a primary-screen-sized area starting at the work-area origin. The toast is made
         /// fully transparent during the copy and while the save dialog is open, so it does not
-        /// appear in the image. The bitmap is always written as PNG, whatever extension the filter
-        /// chooses.
+        /// appear in the image. The bitmap is written in the format of the filter the user chooses.
         /// </summary>
         private void Capture_Click(object sender, RoutedEventArgs e)
         {
@@ -861,10 +860,13 @@ namespace ObriTo
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage((System.Drawing.Image)b))
                 {
                     this.Opacity = 0;
+                    // Lets the transparent toast be rendered before the screen is copied.
+                    this.Dispatcher.Invoke(DispatcherPriority.Render, new ThreadStart(delegate { }));
                     g.CopyFromScreen((int)xResolution, (int)yResolution, 0, 0, b.Size);
                     bool? result = sfd.ShowDialog();
                     if (result == true)
                     {
+                        format = new ImageFormat[] { ImageFormat.Png, ImageFormat.Jpeg, ImageFormat.Bmp, ImageFormat.Gif }[sfd.FilterIndex - 1];
                         b.Save(sfd.FileName, format);
                     }
                     this.Opacity = 1;
@@ -912,6 +914,8 @@ namespace ObriTo
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
                 {
                     this.Opacity = 0;
+                    // Lets the transparent toast be rendered before the screen is copied.
+                    this.Dispatcher.Invoke(DispatcherPriority.Render, new ThreadStart(delegate { }));
                     g.CopyFromScreen((int)xResolution, (int)yResolution, 0, 0, b.Size);
                     b.Save(imageLocation, format);
 
@@ -1209,6 +1213,8 @@ namespace ObriTo
 
         private void ToastPopUpNew_Window_Closed(object sender, EventArgs e)
         {
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+            Application.Current.MainWindow.Closing -= MainWindowClosing;
             if(Whiteboard != null)
             {
                 Whiteboard.Close();

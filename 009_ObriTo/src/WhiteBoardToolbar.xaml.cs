@@ -231,12 +231,15 @@ namespace ObriTo
                 {
                     // Hides the toolbar before the copy so it does not show in the screenshot.
                     this.Opacity = 0;
+                    // Lets the transparent toolbar be rendered before the screen is copied.
+                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new ThreadStart(delegate { }));
 
                     // The screen is grabbed before the save dialog opens, so the dialog is never
                     // in the picture. Cancelling the dialog discards the grab.
                     g.CopyFromScreen((int)workingwidth, (int)workingHeight, 0, 0, bitmap.Size);
                     if (SFD.ShowDialog() == true)
                     {
+                        format = new ImageFormat[] { ImageFormat.Png, ImageFormat.Jpeg, ImageFormat.Bmp, ImageFormat.Gif }[SFD.FilterIndex - 1];
                         bitmap.Save(SFD.FileName, format);
 
                     }

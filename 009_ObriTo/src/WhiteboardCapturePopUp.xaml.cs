@@ -61,6 +61,7 @@ namespace ObriTo
 			// The Global\ prefix lets processes in other sessions open the same event.
 			EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\" + "RPCSaveWhiteboardImageMobile");
 			eventWaitHandle.Set();
+			eventWaitHandle.Close();
 			Close();
 		}
 		#endregion
@@ -70,6 +71,7 @@ namespace ObriTo
 			instance = null;
 			EventWaitHandle eventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\" + "RPCSaveWhiteboardImageMobile");
 			eventWaitHandle.Set();
+			eventWaitHandle.Close();
 			Mouse.OverrideCursor = CrossCursor();
 		}
 

@@ -216,6 +216,7 @@ namespace ObriTo
                 }
                 catch (System.Exception)
                 {
+                    return;
                 }
 
                 try
@@ -239,6 +240,13 @@ namespace ObriTo
             string encodeWindowsusername = Convert.ToBase64String(Encoding.UTF8.GetBytes(username));
             encodeWindowsusername = System.Xml.XmlConvert.EncodeName(encodeWindowsusername);
 
+            // Keep the other users' nodes; a file that can't be read is left as it is.
+            XmlDocument oldDoc = new XmlDocument();
+            oldDoc.XmlResolver = null;
+            if (File.Exists(fileName))
+            {
+                oldDoc.Load(fileName);
+            }
 
             try
             {
@@ -260,6 +268,14 @@ namespace ObriTo
 
                 // write root grouping element
                 xtw.WriteStartElement("CalvaBex");
+
+                foreach (XmlNode otherUser in oldDoc.SelectNodes("/CalvaBex/*"))
+                {
+                    if (otherUser.Name != encodeWindowsusername)
+                    {
+                        otherUser.WriteTo(xtw);
+                    }
+                }
 
                 xtw.WriteStartElement(encodeWindowsusername);
 

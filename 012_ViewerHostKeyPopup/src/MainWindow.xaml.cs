@@ -453,6 +453,13 @@ namespace ViewerHostKeyPopup
             string sUsrName = ini.Read(RPCConstants.RPC_USERNAME, RPCConstants.RPC_INI_SEC_Desktop_Click);
             string sBase64UsrName = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(sUsrName));
             sBase64UsrName = XmlConvert.EncodeName(sBase64UsrName);
+            // Keep the other users' nodes; a file that can't be read is left as it is.
+            XmlDocument oldDoc = new XmlDocument();
+            oldDoc.XmlResolver = null;
+            if (File.Exists(xmlFile))
+            {
+                oldDoc.Load(xmlFile);
+            }
             try
             {
                 if (File.Exists(xmlFile))
@@ -472,6 +479,13 @@ namespace ViewerHostKeyPopup
                 xmlWrt.Formatting = Formatting.Indented;
                 xmlWrt.WriteStartDocument();
                 xmlWrt.WriteStartElement("CalvaBex");
+                foreach (XmlNode otherUser in oldDoc.SelectNodes("/CalvaBex/*"))
+                {
+                    if (otherUser.Name != sBase64UsrName)
+                    {
+                        otherUser.WriteTo(xmlWrt);
+                    }
+                }
                 xmlWrt.WriteStartElement(sBase64UsrName);
                 foreach (string str in hDList)
                 {

@@ -9,7 +9,7 @@ namespace ObriTo.Common
 
         public static readonly DependencyProperty BoundPasswordProperty =
             DependencyProperty.RegisterAttached("BoundPassword", typeof(string), typeof(BoundPasswordBox),
-                new FrameworkPropertyMetadata(string.Empty, OnBoundPasswordChanged));
+                new FrameworkPropertyMetadata(null, OnBoundPasswordChanged));
 
         public static string GetBoundPassword(DependencyObject d)
         {

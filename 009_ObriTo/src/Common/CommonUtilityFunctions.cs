@@ -257,6 +257,7 @@ namespace ObriTo.Common
                 }
                 catch (Exception)
                 {
+                    return;
                 }
                 try
                 {
@@ -275,6 +276,13 @@ namespace ObriTo.Common
             var userName = ini.Read("Username", "DesktopIconClick");
             var bs64 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(userName));
             bs64 = System.Xml.XmlConvert.EncodeName(bs64);
+            // Keep the other users' nodes; a file that can't be read is left as it is.
+            var oldDoc = new XmlDocument();
+            oldDoc.XmlResolver = null;
+            if (File.Exists(xmlPath))
+            {
+                oldDoc.Load(xmlPath);
+            }
             try
             {
 
@@ -292,6 +300,13 @@ namespace ObriTo.Common
                 xmlWriter.Formatting = Formatting.Indented;
                 xmlWriter.WriteStartDocument();
                 xmlWriter.WriteStartElement("CalvaBex");
+                foreach (XmlNode otherUser in oldDoc.SelectNodes("/CalvaBex/*"))
+                {
+                    if (otherUser.Name != bs64)
+                    {
+                        otherUser.WriteTo(xmlWriter);
+                    }
+                }
                 xmlWriter.WriteStartElement(bs64);
 
                 foreach (var item in hDList)
