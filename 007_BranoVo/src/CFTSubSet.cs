@@ -100,6 +100,8 @@ class CFTSubSet : CFTBase
             if (Bytesread == 0)
             {
                 SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), FileBrowser.cs.RPCConstants.INT_FIELD_SIZE);
+                m_ftList.Remove(filePath);
+                excludedFileList.Remove(filePath);
                 return;
             }
             else
@@ -152,6 +154,8 @@ class CFTSubSet : CFTBase
         {
             excludedFileList.Remove(filePath);
         }
+        // The resumed file ends with the same 0 length as a full one.
+        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), FileBrowser.cs.RPCConstants.INT_FIELD_SIZE);
         MInstance.UpdateUI("File transfer successfully completed");
     }
 
@@ -390,21 +394,24 @@ class CFTSubSet : CFTBase
                 // A read error is no end of file: the transfer fails and the file stays pending.
                 throw;
             }
+            SocketCommunication.GetInstance.Send(arrBytesCnt, RPCConstants.INT_FIELD_SIZE);
+            SocketCommunication.GetInstance.Send(arrByte, nByteCount);
+
+            SocketCommunication.GetInstance.Send(arrLenght, RPCConstants.LONG_FIELD_SIZE);
+            SocketCommunication.GetInstance.Send(arrLenghtTime, RPCConstants.INT_FIELD_SIZE);
+            SocketCommunication.GetInstance.Send(arrTime, nByteCountTime);
+
             if (Bytesread == 0)
             {
+                // An empty file goes out as its record and the end-of-file 0, like any other.
                 byte[] nEndFile = BitConverter.GetBytes(0);
                 SocketCommunication.GetInstance.Send(nEndFile, RPCConstants.INT_FIELD_SIZE);
+                m_ftList.Remove(strSourceFilePath);
+                excludedFileList.Remove(strSourceFilePath);
                 return;
             }
             else
             {
-                SocketCommunication.GetInstance.Send(arrBytesCnt, RPCConstants.INT_FIELD_SIZE);
-                SocketCommunication.GetInstance.Send(arrByte, nByteCount);
-
-                SocketCommunication.GetInstance.Send(arrLenght, RPCConstants.LONG_FIELD_SIZE);
-                SocketCommunication.GetInstance.Send(arrLenghtTime, RPCConstants.INT_FIELD_SIZE);
-                SocketCommunication.GetInstance.Send(arrTime, nByteCountTime);
-
                 while (Bytesread > 0)
                 {
                     if (!excludeLocalFile)

@@ -108,7 +108,9 @@ namespace RPCHostDnDUtility.CommonClasses
             }
             catch (Exception ex)
             {
-                bytesRead = 0;
+                // A read error is no end of file: the transfer fails and the file stays pending.
+                stream.Dispose();
+                throw;
             }
 
             if (bytesRead == 0)
@@ -129,11 +131,12 @@ namespace RPCHostDnDUtility.CommonClasses
 
                 try
                 {
-                    bytesRead = stream.Read(fileContents, 0, _bufferSize);
+                    bytesRead = stream.Read(fileContents, 0, fileContents.Length);
                 }
                 catch (Exception ex)
                 {
-                    bytesRead = 0;
+                    stream.Dispose();
+                    throw;
                 }
 
                 if (bytesRead < _bufferSize && bytesRead > 0)
@@ -306,7 +309,9 @@ namespace RPCHostDnDUtility.CommonClasses
             }
             catch (Exception ex)
             {
-                bytesRead = 0;
+                // A read error is no end of file: the transfer fails and the file stays pending.
+                stream.Dispose();
+                throw;
             }
 
             SocketCommunication.GetInstance.Send(lenBufSrc, 4);
@@ -336,11 +341,12 @@ namespace RPCHostDnDUtility.CommonClasses
 
                 try
                 {
-                    bytesRead = stream.Read(fileContents, 0, _bufferSize);
+                    bytesRead = stream.Read(fileContents, 0, fileContents.Length);
                 }
                 catch (Exception ex)
                 {
-                    bytesRead = 0;
+                    stream.Dispose();
+                    throw;
                 }
 
                 if (bytesRead < _bufferSize && bytesRead > 0)
