@@ -18,7 +18,7 @@ namespace FileBrowser.cs
         {
             try
             {
-                Stream stream = File.OpenRead(modifiedSource);
+                using Stream stream = File.OpenRead(modifiedSource);
                 byte[] fileContents = new byte[_bufferSize];
 
                 long bytesPerChunk = Math.Min(_bufferSize, stream.Length);
