@@ -42,10 +42,8 @@ namespace BitmapWriter
             // Prepare the filename and path for the documents being created
             filePath = Path.Combine(DocumentFolder, jobID.ToString());
 
-            string directory = filePath;
-
-            if (!Directory.Exists(directory))
-                Directory.CreateDirectory(directory);
+            if (!Directory.Exists(filePath))
+                Directory.CreateDirectory(filePath);
 
             return true;
         }
