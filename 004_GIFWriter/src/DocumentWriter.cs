@@ -75,12 +75,6 @@ namespace GIFWriter
 
                 ImageCodecInfo codecInfo = GetEncoderInfo("image/gif");
 
-                // Create an Encoder object based on the GUID
-
-                // for the Compression parameter category.
-
-                System.Drawing.Imaging.Encoder myEncoder = Encoder.Compression;
-
                 // Create an EncoderParameters object.
 
                 // An EncoderParameters object has an array of EncoderParameter
@@ -89,7 +83,7 @@ namespace GIFWriter
 
                 // EncoderParameter objects in the array.
 
-                EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, 2L);
+                EncoderParameter myEncoderParameter = new EncoderParameter(Encoder.Compression, 2L);
                 EncoderParameter myEncoderParameter1 = new EncoderParameter(Encoder.Quality, 0L);
                 using EncoderParameters myEncoderParameters = new EncoderParameters(2);
                 myEncoderParameters.Param[0] = myEncoderParameter;
