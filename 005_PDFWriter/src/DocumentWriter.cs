@@ -22,7 +22,7 @@ namespace PDFWriter
         private uint jobID;
         private string filePath = "";
         private PdfDocument PDFDocument;
-        Socket m_loclahostSock;
+        Socket m_localhostSock;
         #endregion
 
         public void Initialize(IHost host)
@@ -109,37 +109,37 @@ namespace PDFWriter
 
         public void SendPDFFileInformationToService(string PDFfilePath)
         {
-            IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse("127.0.0.1"), Convert.ToInt32(25099));
-            Socket m_loclahostSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
-            m_loclahostSock.Connect(remoteEP);
+            IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse("127.0.0.1"), 25099);
+            Socket m_localhostSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+            m_localhostSock.Connect(remoteEP);
             // Send only writes through this field, so it must be set before the two sends below;
             // until then Send does nothing.
-            this.m_loclahostSock = m_loclahostSock;
+            this.m_localhostSock = m_localhostSock;
 
             // The length prefix counts UTF-8 bytes, not characters, so a non-ASCII path gives a
             // larger number than PDFfilePath.Length.
-            byte[] pfilePath = Encoding.UTF8.GetBytes(PDFfilePath);
-            int lFilePath = pfilePath.Length;
+            byte[] filePathBytes = Encoding.UTF8.GetBytes(PDFfilePath);
+            int filePathLength = filePathBytes.Length;
 
             // BitConverter uses machine byte order, so on x86 the 4-byte length prefix goes out
             // little-endian; the receiver must read it the same way.
-            byte[] lfilepath = BitConverter.GetBytes(lFilePath);
+            byte[] filePathLengthBytes = BitConverter.GetBytes(filePathLength);
 
             // send file path length
-            Send(lfilepath, 4);
+            Send(filePathLengthBytes, 4);
 
             // send file path
-            Send(pfilePath, lFilePath);
-            m_loclahostSock.Shutdown(SocketShutdown.Both);
-            m_loclahostSock.Close();
+            Send(filePathBytes, filePathLength);
+            m_localhostSock.Shutdown(SocketShutdown.Both);
+            m_localhostSock.Close();
         }
 
         public void Send(byte[] ArrToSend, int SizeToSend)
         {
             // A zero-length path sends no bytes after its length prefix.
-            if (SizeToSend > 0 && this.m_loclahostSock != null)
+            if (SizeToSend > 0 && this.m_localhostSock != null)
             {
-                this.m_loclahostSock.Send(ArrToSend, (int)SizeToSend, SocketFlags.None);
+                this.m_localhostSock.Send(ArrToSend, SizeToSend, SocketFlags.None);
             }
         }
     }
