@@ -75,7 +75,7 @@ namespace PNGWriter
             // Opens page 1 by a fixed name, so this assumes page numbering starts at 1 and that
             // page was written; the ShellExecute result is not checked and true is always
             // returned.
-            IntPtr shExec = ShellExecute(IntPtr.Zero, "open", filePath + @"\1.png", "", "", 1);
+            ShellExecute(IntPtr.Zero, "open", filePath + @"\1.png", "", "", 1);
             return true;
         }
     }
