@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
@@ -53,14 +52,14 @@ namespace TIFFWriter
         {
             try
             {
-                using Bitmap page1 = new Bitmap(data);
+                using Bitmap pageBitmap = new Bitmap(data);
 
                 MemoryStream dataMemoryStream = new MemoryStream();
                 EncoderParameters encoderParameters;
 
                 // Re-encoding to TIFF in memory gives a TIFF-backed Image whatever format the
                 // incoming page data had.
-                page1.Save(dataMemoryStream, ImageFormat.Tiff);
+                pageBitmap.Save(dataMemoryStream, ImageFormat.Tiff);
                 if (PageNumber == 1)
                 {
                     tiff = Image.FromStream(dataMemoryStream);
@@ -68,7 +67,7 @@ namespace TIFFWriter
                     EncoderParameter param1;
                     // Only 1-bit indexed pages can use CCITT Group 4; the encoder accepts that
                     // compression only for bilevel images, so every other format gets LZW.
-                    if (page1.PixelFormat == PixelFormat.Format1bppIndexed)
+                    if (pageBitmap.PixelFormat == PixelFormat.Format1bppIndexed)
                     {
                         param1 = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                     }
@@ -128,9 +127,9 @@ namespace TIFFWriter
                 // Flush closes the multi-frame file; the image is then released, so the next job
                 // starts from its own page 1.
                 EncoderParameter param = new EncoderParameter(System.Drawing.Imaging.Encoder.SaveFlag, (long)EncoderValue.Flush);
-                using EncoderParameters EncoderParameters = new EncoderParameters(1);
-                EncoderParameters.Param[0] = param;
-                tiff.SaveAdd(EncoderParameters);
+                using EncoderParameters encoderParameters = new EncoderParameters(1);
+                encoderParameters.Param[0] = param;
+                tiff.SaveAdd(encoderParameters);
                 tiff.Dispose();
                 tiff = null;
             }
