@@ -18,7 +18,7 @@ using System.Security.Principal;
 namespace ViewerHostKeyPopup
 {
     /// <summary>
-    /// Interaction logic for BlankHostScreenPopUp.xaml
+    /// Interaction logic for BlankHostScreenPopUpDialog.xaml
     /// </summary>
     public partial class BlankHostScreenPopUpDialog : Window
     {
