@@ -36,7 +36,7 @@ namespace ViewerHostKeyPopup
         public MainWindow vhkp;
         public BlankHostScreenPopUpDialog ObjBhsDialog;
         public HelpDeskAuthenticatePopUp hdap;
-        private bool flag = false;
+        private bool showHelpDeskPrompt = false;
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
@@ -48,8 +48,8 @@ namespace ViewerHostKeyPopup
 
             NoOfArguements = e.Args.Length;
             dataPath = ini.Read("path", "Path");
-            string productName = Process.GetCurrentProcess().MainModule.FileName;
-            string AppName = productName.Substring(productName.LastIndexOf('\\') + 1);
+            string exePath = Process.GetCurrentProcess().MainModule.FileName;
+            string AppName = exePath.Substring(exePath.LastIndexOf('\\') + 1);
             
 
             // Only this name is compared case-insensitively. The second name must match in lower
@@ -108,7 +108,7 @@ namespace ViewerHostKeyPopup
             // StartProcess.
             if (cmdvalue == "11")
             {
-                flag = true;
+                showHelpDeskPrompt = true;
             }            
             bool createdNew;
             // One instance per host description. A second launch with the same HostDesc exits at
@@ -175,7 +175,7 @@ namespace ViewerHostKeyPopup
                 ObjBhsDialog.Closed += (sender2, args) => mutex.Close();
                 ObjBhsDialog.Close();
             }
-            else if (flag)
+            else if (showHelpDeskPrompt)
             {
                 hdap = new HelpDeskAuthenticatePopUp();
                 hdap.Show();

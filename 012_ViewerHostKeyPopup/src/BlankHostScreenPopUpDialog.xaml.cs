@@ -95,15 +95,15 @@ namespace ViewerHostKeyPopup
             if (path != null)
             {
                 string currentDir = Directory.GetCurrentDirectory();
-                string applicationfolder = string.Empty;
-                applicationfolder = "install CalvaBexUDEHost.inf USB\\VID_1209&PID_0887";
+                string devconArguments = string.Empty;
+                devconArguments = "install CalvaBexUDEHost.inf USB\\VID_1209&PID_0887";
                 //Uses devcon tool to install driver which used to converte extended to primary
                 Process proc = new Process();
                 System.Diagnostics.ProcessStartInfo pinfo = new System.Diagnostics.ProcessStartInfo();
 
                 pinfo.WindowStyle = ProcessWindowStyle.Hidden;
                 pinfo.FileName = App.InstallPath + "\\Devcon.exe";
-                pinfo.Arguments = applicationfolder;
+                pinfo.Arguments = devconArguments;
                 // Inf file names in the arguments are relative, so the working directory must be
                 // the BhostDriver folder.
                 pinfo.WorkingDirectory = App.InstallPath + "\\BhostDriver";
@@ -123,15 +123,15 @@ namespace ViewerHostKeyPopup
                 }
                 Log.WriteLogFile("CalvaBexUDEHost installation done");
 
-                applicationfolder = string.Empty;
-                applicationfolder = "install CalvaBexUDE.inf Root\\CalvaBex\\UDE";
+                devconArguments = string.Empty;
+                devconArguments = "install CalvaBexUDE.inf Root\\CalvaBex\\UDE";
                 //Uses devcon tool to install  driver which used to converte extended to primary
                 Process proc1 = new Process();
                 System.Diagnostics.ProcessStartInfo pinfo1 = new System.Diagnostics.ProcessStartInfo();
 
                 pinfo1.WindowStyle = ProcessWindowStyle.Hidden;
                 pinfo1.FileName = App.InstallPath + "\\Devcon.exe";
-                pinfo1.Arguments = applicationfolder;
+                pinfo1.Arguments = devconArguments;
                 pinfo1.WorkingDirectory = App.InstallPath + "\\BhostDriver";
                 proc1.StartInfo = pinfo1;
                 proc1.StartInfo.RedirectStandardOutput = true;
@@ -146,17 +146,17 @@ namespace ViewerHostKeyPopup
                 }
                 Log.WriteLogFile("CalvaBexUDE installation done");
 
-                applicationfolder = string.Empty;
+                devconArguments = string.Empty;
                 // This installs a second inf against the same USB hardware ID used by the first
                 // step.
-                applicationfolder = "install calvabexddriver.inf USB\\VID_1209&PID_0887";
+                devconArguments = "install calvabexddriver.inf USB\\VID_1209&PID_0887";
                 //Uses devcon tool to install driver which used to converte extended to primary
                 Process proc2 = new Process();
                 System.Diagnostics.ProcessStartInfo pinfo2 = new System.Diagnostics.ProcessStartInfo();
 
                 pinfo2.WindowStyle = ProcessWindowStyle.Hidden;
                 pinfo2.FileName = App.InstallPath + "\\Devcon.exe";
-                pinfo2.Arguments = applicationfolder;
+                pinfo2.Arguments = devconArguments;
                 pinfo2.WorkingDirectory = App.InstallPath + "\\BhostDriver";
                 proc2.StartInfo = pinfo2;
                 proc2.StartInfo.RedirectStandardOutput = true;
@@ -172,16 +172,16 @@ namespace ViewerHostKeyPopup
                 Log.WriteLogFile("calvabexddriverprocess installation done");
 
                 //Remove extra allocated drivers
-                applicationfolder = string.Empty;
+                devconArguments = string.Empty;
                 // The "@" prefix makes Devcon match a device instance ID rather than a hardware
                 // ID, so only instance 0000 is removed.
-                applicationfolder = "remove @ROOT\\DISPLAY\\0000";
+                devconArguments = "remove @ROOT\\DISPLAY\\0000";
                 Process proc3 = new Process();
                 System.Diagnostics.ProcessStartInfo pinfo3 = new System.Diagnostics.ProcessStartInfo();
 
                 pinfo3.WindowStyle = ProcessWindowStyle.Hidden;
                 pinfo3.FileName = App.InstallPath + "\\Devcon.exe";
-                pinfo3.Arguments = applicationfolder;
+                pinfo3.Arguments = devconArguments;
                 pinfo3.WorkingDirectory = App.InstallPath + "\\BhostDriver";
                 proc3.StartInfo = pinfo3;
                 proc3.StartInfo.RedirectStandardOutput = true;
@@ -197,14 +197,14 @@ namespace ViewerHostKeyPopup
                 Log.WriteLogFile("ROOTprocess installation done");
 
                 //Remove extra allocated drivers
-                applicationfolder = string.Empty;
-                applicationfolder = "remove @ROOT\\SAMPLE\\0000";
+                devconArguments = string.Empty;
+                devconArguments = "remove @ROOT\\SAMPLE\\0000";
                 Process proc4 = new Process();
                 System.Diagnostics.ProcessStartInfo pinfo4 = new System.Diagnostics.ProcessStartInfo();
 
                 pinfo4.WindowStyle = ProcessWindowStyle.Hidden;
                 pinfo4.FileName = App.InstallPath + "\\Devcon.exe";
-                pinfo4.Arguments = applicationfolder;
+                pinfo4.Arguments = devconArguments;
                 pinfo4.WorkingDirectory = App.InstallPath + "\\BhostDriver";
                 proc4.StartInfo = pinfo4;
                 proc4.StartInfo.RedirectStandardOutput = true;
@@ -263,7 +263,7 @@ namespace ViewerHostKeyPopup
         public int ExecuteBlankHostScreenDriverUnInstall(string a_DriverPath)
         {
             string InstallPath = "";
-            string DriverCommand = App.InstallPath + @"\";
+            string DevconFolder = App.InstallPath + @"\";
             try
             {
                 bool isWOW6432 = false;
@@ -284,12 +284,12 @@ namespace ViewerHostKeyPopup
                         if (key != null)
                         {
                             // A missing value throws here and the empty catch swallows it.
-                            // DriverCommand then stays this program's folder, where install
+                            // DevconFolder then stays this program's folder, where install
                             // runs Devcon.exe from.
                             InstallPath = key.GetValue("InstallPath").ToString();
                             if (InstallPath != null)
                             {
-                                DriverCommand = InstallPath.ToString() + @"\";
+                                DevconFolder = InstallPath.ToString() + @"\";
                             }
                         }
                     }
@@ -304,7 +304,7 @@ namespace ViewerHostKeyPopup
                             InstallPath = key.GetValue("InstallPath").ToString();
                             if (InstallPath != null)
                             {
-                                DriverCommand = InstallPath.ToString() + @"\";
+                                DevconFolder = InstallPath.ToString() + @"\";
                             }
                         }
                     }
@@ -314,15 +314,15 @@ namespace ViewerHostKeyPopup
             {
             }
 
-            if (DriverCommand != null)
+            if (DevconFolder != null)
             {
-                ProcessStartInfo pinfo = new ProcessStartInfo(DriverCommand + @"Devcon.exe", "remove USB\\VID_1209&PID_0887"){ UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true};
+                ProcessStartInfo pinfo = new ProcessStartInfo(DevconFolder + @"Devcon.exe", "remove USB\\VID_1209&PID_0887"){ UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true};
                 Process uninstallProc = new Process() { StartInfo = pinfo};
                 uninstallProc.Start();
                 StreamReader reader = uninstallProc.StandardOutput;
                 uninstallProc.WaitForExit();
 
-                pinfo = new ProcessStartInfo(DriverCommand + @"Devcon.exe", "remove  Root\\CalvaBex\\UDE") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
+                pinfo = new ProcessStartInfo(DevconFolder + @"Devcon.exe", "remove  Root\\CalvaBex\\UDE") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
                 Process uninstallProc1 = new Process() { StartInfo = pinfo };
                 uninstallProc1.Start();
                 uninstallProc1.WaitForExit();

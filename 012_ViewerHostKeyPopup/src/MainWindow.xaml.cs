@@ -74,15 +74,15 @@ namespace ViewerHostKeyPopup
                 }
                 else if (App.cmdvalue == "7")
                 {
-                    WindowStyle("Sign Out", "The user profile on the remote computer\nwill get logged off.\n\nDo you want to proceed?", "Sign Out(30)");
+                    ShowPowerOptionPrompt("Sign Out", "The user profile on the remote computer\nwill get logged off.\n\nDo you want to proceed?", "Sign Out(30)");
                 }
                 else if (App.cmdvalue == "8")
                 {
-                    WindowStyle("Restart", "The ongoing session will end and the\nremote computer will restart.\n\nDo you want to proceed?", "Restart(30)");
+                    ShowPowerOptionPrompt("Restart", "The ongoing session will end and the\nremote computer will restart.\n\nDo you want to proceed?", "Restart(30)");
                 }
                 else if (App.cmdvalue == "9")
                 {
-                    WindowStyle("Safe Mode", "The ongoing session will end and the\nremote computer will restart in safe mode.\n\nDo you want to proceed?", "Safe Mode(30)");
+                    ShowPowerOptionPrompt("Safe Mode", "The ongoing session will end and the\nremote computer will restart in safe mode.\n\nDo you want to proceed?", "Safe Mode(30)");
                 }
 
                 if (App.cmdvalue == "7" || App.cmdvalue == "8" || App.cmdvalue == "9")
@@ -134,7 +134,7 @@ namespace ViewerHostKeyPopup
             this.ApplicationCloseTimer.Stop();
             this.Close();
         }
-        private void WindowStyle(string MessageName, string DisplayMessage, string Content)
+        private void ShowPowerOptionPrompt(string MessageName, string DisplayMessage, string Content)
         {
             HostkeyGrid.Visibility = Visibility.Hidden;
             ProgressGrid.Visibility = Visibility.Collapsed;
@@ -212,7 +212,7 @@ namespace ViewerHostKeyPopup
             }
         }
 
-        int ExecuteBcdEdit(string arguments)
+        int RunCmd(string arguments)
         {
             ProcessStartInfo startInfo = new ProcessStartInfo(
                                             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows),
@@ -256,7 +256,7 @@ namespace ViewerHostKeyPopup
             }
             else if (App.cmdvalue == "8")
             {
-                int returnVal = ExecuteBcdEdit(@"/c shutdown -r -f -t 0");
+                int returnVal = RunCmd(@"/c shutdown -r -f -t 0");
                 if (returnVal == 1)
                 {
                     File.AppendAllText(LogPath, Environment.NewLine + DateTime.Now + ": Restart status : Failed");
@@ -278,7 +278,7 @@ namespace ViewerHostKeyPopup
                             Registry.LocalMachine.CreateSubKey(keyPath);
                         }
                     }
-                    int returnVal = ExecuteBcdEdit(@"/c bcdedit /set safeboot network & shutdown -r -f -t 0");
+                    int returnVal = RunCmd(@"/c bcdedit /set safeboot network & shutdown -r -f -t 0");
                     if (returnVal == 1)
                     {
                         File.AppendAllText(LogPath, Environment.NewLine + DateTime.Now + ": Reboot in safe mode status : Failed");
