@@ -41,7 +41,7 @@ namespace ViewerHostKeyPopup
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             //Get actual install path.
-            var appPath = System.Reflection.Assembly.GetExecutingAssembly().Location.ToString().TrimEnd('\\');            
+            var appPath = System.Reflection.Assembly.GetExecutingAssembly().Location.TrimEnd('\\');            
             // Strips the file name and trailing backslash from the assembly location, e.g.
             // "C:\A\B\x.exe" gives "C:\A\B". Driver tools are later resolved under this folder.
             InstallPath = appPath.Substring(0, appPath.LastIndexOf('\\') + 1).TrimEnd('\\');

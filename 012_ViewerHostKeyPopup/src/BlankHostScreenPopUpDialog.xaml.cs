@@ -94,7 +94,6 @@ namespace ViewerHostKeyPopup
 
             if (path != null)
             {
-                string currentDir = Directory.GetCurrentDirectory();
                 string devconArguments = string.Empty;
                 devconArguments = "install CalvaBexUDEHost.inf USB\\VID_1209&PID_0887";
                 //Uses devcon tool to install driver which used to converte extended to primary
@@ -289,7 +288,7 @@ namespace ViewerHostKeyPopup
                             InstallPath = key.GetValue("InstallPath").ToString();
                             if (InstallPath != null)
                             {
-                                DevconFolder = InstallPath.ToString() + @"\";
+                                DevconFolder = InstallPath + @"\";
                             }
                         }
                     }
@@ -304,7 +303,7 @@ namespace ViewerHostKeyPopup
                             InstallPath = key.GetValue("InstallPath").ToString();
                             if (InstallPath != null)
                             {
-                                DevconFolder = InstallPath.ToString() + @"\";
+                                DevconFolder = InstallPath + @"\";
                             }
                         }
                     }
@@ -319,7 +318,6 @@ namespace ViewerHostKeyPopup
                 ProcessStartInfo pinfo = new ProcessStartInfo(DevconFolder + @"Devcon.exe", "remove USB\\VID_1209&PID_0887"){ UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true};
                 Process uninstallProc = new Process() { StartInfo = pinfo};
                 uninstallProc.Start();
-                StreamReader reader = uninstallProc.StandardOutput;
                 uninstallProc.WaitForExit();
 
                 pinfo = new ProcessStartInfo(DevconFolder + @"Devcon.exe", "remove  Root\\CalvaBex\\UDE") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };

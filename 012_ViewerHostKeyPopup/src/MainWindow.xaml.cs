@@ -58,11 +58,10 @@ namespace ViewerHostKeyPopup
 
                     if (App.HostDesc.Length > 30)
                     {
-                        string hdesc = App.HostDesc.Substring(0, 25) + "...";
-                        this.HostName.Text = hdesc;
+                        this.HostName.Text = App.HostDesc.Substring(0, 25) + "...";
                     }
                     else
-                        this.HostName.Text = App.HostDesc.ToString();
+                        this.HostName.Text = App.HostDesc;
                 }
 
                 this.Error.Text = "";
@@ -223,7 +222,6 @@ namespace ViewerHostKeyPopup
             { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true };
             Process process = new Process { StartInfo = startInfo };
             process.Start();
-            var output = process.StandardOutput;
             process.WaitForExit();
             return process.ExitCode;
         }
@@ -322,7 +320,7 @@ namespace ViewerHostKeyPopup
             ini.Write("ViewerHostKey", this.NewHostKey, "General Settings");
             if (ini.Read(RPCConstants.RPC_INI_SET_RK, RPCConstants.RPC_INI_SEC_ADV) == "1")
             {
-                AddToHostDescriptionXML(App.HostDesc.ToString(), this.NewHostKey);
+                AddToHostDescriptionXML(App.HostDesc, this.NewHostKey);
             }
             this.Close();
         }
@@ -431,7 +429,7 @@ namespace ViewerHostKeyPopup
                 }
                 catch (Exception exe)
                 {
-                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at AddToHostDescriptionXML 1:  " + exe.Message.ToString() + " ]");
+                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at AddToHostDescriptionXML 1:  " + exe.Message + " ]");
                     return;
                 }
 
@@ -441,7 +439,7 @@ namespace ViewerHostKeyPopup
                 }
                 catch (Exception exe)
                 {
-                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at AddToHostDescriptionXML 2:  " + exe.Message.ToString() + " ]");
+                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at AddToHostDescriptionXML 2:  " + exe.Message + " ]");
                 }
             }
         }
@@ -508,7 +506,7 @@ namespace ViewerHostKeyPopup
             }
             catch (Exception exe)
             {
-                System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at WriteHostDescriptionsXML:  " + exe.Message.ToString() + " ]");
+                System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at WriteHostDescriptionsXML:  " + exe.Message + " ]");
             }
         }
 
@@ -562,7 +560,7 @@ namespace ViewerHostKeyPopup
                 }
                 catch (Exception exe)
                 {
-                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at ReadHostDescriptionsXML:  " + exe.Message.ToString() + " ]");
+                    System.Diagnostics.Trace.TraceInformation("[ Exception ] [ " + DateTime.Now.ToString() + " ] [ exception at ReadHostDescriptionsXML:  " + exe.Message + " ]");
                 }
             }
         }
