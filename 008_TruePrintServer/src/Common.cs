@@ -69,7 +69,7 @@ namespace TruePrintServer
                 docName += Convert.ToChar(nextChar).ToString();
                 nextChar = reader.ReadByte();
             }
-            byte[] remainingBytes = reader.ReadBytes(255 - docName.Length); // If the string was shorter than 255, read the remaining bytes so that we are positioned for the next block
+            reader.ReadBytes(255 - docName.Length); // If the string was shorter than 255, read the remaining bytes so that we are positioned for the next block
             return true;
         }
 
@@ -142,7 +142,7 @@ namespace TruePrintServer
                     BinaryReader reader = new BinaryReader(pipeServer);
                     if (h.readHeader(reader))
                     {
-                        if (h.blockType == (byte)BLOCK_STARTDOC)
+                        if (h.blockType == BLOCK_STARTDOC)
                         {
                             LogWriter.MakeLogEntry("PipeThread - StartDoc");
                             makeDocument(reader);
@@ -190,16 +190,16 @@ namespace TruePrintServer
 
             pipemessageheader h = new pipemessageheader();
             h.blockType = BLOCK_STARTPAGE;
-            while ((h.blockType != (byte)BLOCK_ENDDOC) && (ret == 0))
+            while ((h.blockType != BLOCK_ENDDOC) && (ret == 0))
             {
 
                 if (h.readHeader(reader))
                 {
-                    if (h.blockType == (byte)BLOCK_STARTPAGE)
+                    if (h.blockType == BLOCK_STARTPAGE)
                     {
                         ret = makePage(reader, pageNumber++);
                     }
-                    else if (h.blockType == (byte)BLOCK_ENDDOC)
+                    else if (h.blockType == BLOCK_ENDDOC)
                     {
                         try
                         {
@@ -208,9 +208,7 @@ namespace TruePrintServer
                             pp = null;
                             GC.Collect(3);
                             GC.SuppressFinalize(pluginType);
-                            string jobId = d.jobID.ToString();
-                            string documentName = d.docName.ToString();
-                            SendMessageTORPCService(jobId, documentName);
+                            SendMessageTORPCService(d.jobID.ToString(), d.docName);
                             System.Windows.Application.Current.Dispatcher.Invoke(delegate
                             {
                                 System.Windows.Forms.Application.Restart();
@@ -248,7 +246,7 @@ namespace TruePrintServer
             if (DocumentName.IndexOfAny(Path.GetInvalidFileNameChars()) != -1)
             {
                 documentPath = filepath + @"\" + JobId + @"\" + "Document.pdf";
-                LogWriter.MakeLogEntry("SendMessageTORPCService - Document name " + documentPath.ToString());
+                LogWriter.MakeLogEntry("SendMessageTORPCService - Document name " + documentPath);
             }
             else
             {
@@ -262,10 +260,9 @@ namespace TruePrintServer
                 catch (Exception e)
                 {
                     documentPath = filepath + @"\" + JobId + @"\" + "Document.pdf";
-                    LogWriter.MakeLogEntry("Exception in SendMessageTORPCService - Document name [" + e.ToString() + "]" + documentPath.ToString());
+                    LogWriter.MakeLogEntry("Exception in SendMessageTORPCService - Document name [" + e.ToString() + "]" + documentPath);
                 }
             }
-            System.Net.Sockets.TcpClient m_Client = new System.Net.Sockets.TcpClient();
             System.Net.IPEndPoint remoteEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.1"), 25099);
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 
@@ -277,7 +274,6 @@ namespace TruePrintServer
                 byte[] bToSend = System.Text.Encoding.UTF8.GetBytes(documentPath);
                 //Send Length first
                 int iBytesToSend = bToSend.Length;
-                byte[] arrLen = new byte[documentPath.Length];
                 byte[] arr = BitConverter.GetBytes(iBytesToSend);
                 SocketCommunication.GetInstance.Send(arr, 4);
                 SocketCommunication.GetInstance.Send(bToSend, iBytesToSend);
