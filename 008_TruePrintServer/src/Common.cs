@@ -111,7 +111,7 @@ namespace TruePrintServer
         private static Type pluginType = null;
         public static bool IsPluginLoaded = false;
 
-        RPCPrintServer.PrintProgress pp;
+        RPCPrintServer.PrintProgress printProgress;
 
         public void PipeThread(object frm)
         {
@@ -178,8 +178,8 @@ namespace TruePrintServer
             }
             try
             {
-                pp = new RPCPrintServer.PrintProgress();
-                pp.Show();
+                printProgress = new RPCPrintServer.PrintProgress();
+                printProgress.Show();
                 pluginType.InvokeMember("startDocument", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, plugin, new object[] { d.docName, d.jobID });
             }
             catch (Exception e)
@@ -204,8 +204,8 @@ namespace TruePrintServer
                         try
                         {
                             pluginType.InvokeMember("endDocument", BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance, null, plugin, null);
-                            pp.Close();
-                            pp = null;
+                            printProgress.Close();
+                            printProgress = null;
                             GC.Collect(3);
                             GC.SuppressFinalize(pluginType);
                             SendMessageTORPCService(d.jobID.ToString(), d.docName);

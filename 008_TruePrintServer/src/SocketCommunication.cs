@@ -46,13 +46,13 @@ namespace TruePrintServer
         /// </summary>
         public bool CheckIfConnected()
         {
-            bool iSent = false;
+            bool isConnected = false;
             if (m_lanSock != null)
             {
                 if (m_lanSock.Connected)
-                    iSent = true;                
+                    isConnected = true;                
             }
-            return iSent;
+            return isConnected;
         }
 
         /// <summary>
