@@ -44,7 +44,7 @@ class CFTSubSet : CFTBase
     }
     private void InitiateResumeBackupH2V()
     {
-        byte[] fileLengthArray = new byte[4];
+        byte[] fileLengthArray = new byte[FileBrowser.cs.RPCConstants.INT_FIELD_SIZE];
         SocketCommunication.GetInstance.Receive(ref fileLengthArray, FileBrowser.cs.RPCConstants.INT_FIELD_SIZE, 0);
         int strSizeFile = BitConverter.ToInt32(fileLengthArray, 0);
         if (strSizeFile < 1)
@@ -74,8 +74,8 @@ class CFTSubSet : CFTBase
         SocketCommunication.GetInstance.Send(arrLenghtTime, FileBrowser.cs.RPCConstants.INT_FIELD_SIZE);
         SocketCommunication.GetInstance.Send(arrTime, nByteCountTime);
 
-        byte[] seekLenghtArray = new byte[8];
-        SocketCommunication.GetInstance.Receive(ref seekLenghtArray, 8, 0);
+        byte[] seekLenghtArray = new byte[FileBrowser.cs.RPCConstants.LONG_FIELD_SIZE];
+        SocketCommunication.GetInstance.Receive(ref seekLenghtArray, FileBrowser.cs.RPCConstants.LONG_FIELD_SIZE, 0);
         long seekLenght = BitConverter.ToInt64(seekLenghtArray, 0);
         using (FileStream SourceStream = System.IO.File.OpenRead(filePath))
         {
@@ -234,16 +234,16 @@ class CFTSubSet : CFTBase
         {
             nCurrState = -1;
 
-            byte[] buff_int_4 = new byte[4];
+            byte[] buff_int_4 = new byte[RPCConstants.INT_FIELD_SIZE];
             SocketCommunication.GetInstance.Receive(ref buff_int_4, RPCConstants.INT_FIELD_SIZE, 0);
             nCurrState = BitConverter.ToInt32(buff_int_4, 0);
             switch (nCurrState)
             {
-                case 23:
+                case RPCConstants.RPC_HFT_CMD_UPLOAD_ACK_ALREADY_EXISTS:
                     {
                         int nStrSize = 0;
 
-                        byte[] buff_nameCnt = new byte[4];
+                        byte[] buff_nameCnt = new byte[RPCConstants.INT_FIELD_SIZE];
 
                         do
                         {
@@ -266,15 +266,15 @@ class CFTSubSet : CFTBase
                         while (nStrSize > 0);
                         break;
                     }
-                case 39:
+                case RPCConstants.RPC_HFT_CMD_STOPTRANSFER:
                     App.stopFT = true;
-                    nCurrState = 24;
+                    nCurrState = RPCConstants.RPC_HFT_CMD_UPLOAD_ACK_END;
                     break;
-                case 24:
+                case RPCConstants.RPC_HFT_CMD_UPLOAD_ACK_END:
                     break;
             }
         }
-        while (nCurrState != 24);
+        while (nCurrState != RPCConstants.RPC_HFT_CMD_UPLOAD_ACK_END);
         return nRet;
 
     }
@@ -328,7 +328,7 @@ class CFTSubSet : CFTBase
         // Begin receiving data. 
         SocketCommunication.GetInstance.Receive(ref buff_ret, RPCConstants.INT_FIELD_SIZE, 0);
 
-        if ((int)BitConverter.ToInt32(buff_ret, 0) == 27)
+        if (BitConverter.ToInt32(buff_ret, 0) == 27)
             return true;
         else
             RPCFTLog.WriteLogFile("Folder creation failed for ...." + folderName);

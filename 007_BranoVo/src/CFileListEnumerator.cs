@@ -384,8 +384,8 @@ class CFileListEnumerator
     //*******************************************/
     public int GetNextSetInfo(ref long lFileCount, ref long lSetSize, int nSetMaxSize = 1000)
     {
-        lFileCount = ((int)(0));
-        lSetSize = ((int)(0));
+        lFileCount = 0;
+        lSetSize = 0;
 
         int nFileCount = (0);
         string strpath = string.Empty;
@@ -455,7 +455,7 @@ class CFileListEnumerator
     {
         int nResult = (1);
         string strFirstIem = string.Empty;//6.2.1.1
-        lFileSize = ((int)(0));
+        lFileSize = 0;
 
         if ('\\' != strParentPath.Last())
         {
@@ -534,7 +534,7 @@ class CFileListEnumerator
     {
         int nResult = (1);
         string strNextItem = string.Empty;//6.2.1.1
-        lFileSize = ((int)(0));
+        lFileSize = 0;
 
         if (m_bNextItem == true)
         {

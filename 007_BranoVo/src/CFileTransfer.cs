@@ -95,7 +95,7 @@ class CFileTransfer : CFTBase
                         long lFileSize = fl.Length;
                         byte[] bPath = Encoding.UTF8.GetBytes(strItem);
                         nSizeItemPath = bPath.Length;
-                        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nSizeItemPath), 4);
+                        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nSizeItemPath), RPCConstants.INT_FIELD_SIZE);
                         BranoVo.SocketCommunication.GetInstance.Send(bPath, nSizeItemPath);
                         // The time is formatted with the invariant culture, so the text is the
                         // same on every host locale.
@@ -104,8 +104,8 @@ class CFileTransfer : CFTBase
                         byte[] bModTime = Encoding.UTF8.GetBytes(strWriteTime);//Added 2/11/2020
                         int modtimelen = bModTime.Length;//Added 2/11/2020
                         byte[] bModTimeLen = BitConverter.GetBytes(modtimelen);//Added 2/11/2020
-                        BranoVo.SocketCommunication.GetInstance.Send(bFileSize, 8);
-                        BranoVo.SocketCommunication.GetInstance.Send(bModTimeLen, 4);//Added 2/11/2020
+                        BranoVo.SocketCommunication.GetInstance.Send(bFileSize, RPCConstants.LONG_FIELD_SIZE);
+                        BranoVo.SocketCommunication.GetInstance.Send(bModTimeLen, RPCConstants.INT_FIELD_SIZE);//Added 2/11/2020
                         BranoVo.SocketCommunication.GetInstance.Send(bModTime, modtimelen);//Added 2/11/2020
                     }
                     else
@@ -119,10 +119,10 @@ class CFileTransfer : CFTBase
                             strPtah += "\\";
                         }
 
-                        byte[] pcsl = Encoding.UTF8.GetBytes(strPtah);
-                        nSizeItemPath = pcsl.Length;
-                        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nSizeItemPath), 4);
-                        BranoVo.SocketCommunication.GetInstance.Send(pcsl, nSizeItemPath);
+                        byte[] bPath = Encoding.UTF8.GetBytes(strPtah);
+                        nSizeItemPath = bPath.Length;
+                        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nSizeItemPath), RPCConstants.INT_FIELD_SIZE);
+                        BranoVo.SocketCommunication.GetInstance.Send(bPath, nSizeItemPath);
 
                         // Folders send size 0 and the time text "0", so the record keeps the same
                         // layout as a file.
@@ -132,8 +132,8 @@ class CFileTransfer : CFTBase
                         byte[] bModTime = Encoding.UTF8.GetBytes(strWriteTime);
                         int modtimelen = bModTime.Length;
                         byte[] bModTimeLen = BitConverter.GetBytes(modtimelen);
-                        BranoVo.SocketCommunication.GetInstance.Send(bFileSize, 8);
-                        BranoVo.SocketCommunication.GetInstance.Send(bModTimeLen, 4);
+                        BranoVo.SocketCommunication.GetInstance.Send(bFileSize, RPCConstants.LONG_FIELD_SIZE);
+                        BranoVo.SocketCommunication.GetInstance.Send(bModTimeLen, RPCConstants.INT_FIELD_SIZE);
                         BranoVo.SocketCommunication.GetInstance.Send(bModTime, modtimelen);
                     }
 
@@ -184,18 +184,18 @@ class CFileTransfer : CFTBase
             nResult = m_file_lst_enum.GetNextSet(ref sList, 1000);
         }
 
-        int tmp = 0;
+        int nEndOfList = 0;
         if (BranoVo.App.stopFT == true)
         {
-            tmp = -5;//1/3/2020
+            nEndOfList = -5;//1/3/2020
         }
         // The 4-byte value 0 ends the list; -5 tells the viewer the transfer was stopped.
-        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(tmp), 4);
+        BranoVo.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nEndOfList), RPCConstants.INT_FIELD_SIZE);
         if (BranoVo.App.stopFT != true)
         {
             // The total size is sent only when the transfer was not stopped.
             byte[] bSize = BitConverter.GetBytes(TotalSize);
-            BranoVo.SocketCommunication.GetInstance.Send(bSize, 8);
+            BranoVo.SocketCommunication.GetInstance.Send(bSize, RPCConstants.LONG_FIELD_SIZE);
         }
         FileBrowser.cs.RPCFTLog.WriteLogFile("Total files to Transfer : [" + nItemCout + "]");
         if (BranoVo.App.stopFT != true)

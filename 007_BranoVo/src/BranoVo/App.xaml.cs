@@ -447,11 +447,11 @@ namespace BranoVo
                 DecryptPasswords(e.Args[1].ToString(), ref _port);
                 port = Int32.Parse(_port);
                 string _isServer = string.Empty;
-                string _connMsgTimer = string.Empty;
+                string _connTypeArg = string.Empty;
                 DecryptPasswords(e.Args[2].ToString(), ref _isServer);
-                DecryptPasswords(e.Args[3].ToString(), ref _connMsgTimer);
+                DecryptPasswords(e.Args[3].ToString(), ref _connTypeArg);
                 // The third argument does more than set IsServer. 1 makes this the server. 2
-                // combined with a connMsgTimer of 1 or 2 turns off the free-space check. 3 and 4
+                // combined with a connType of 1 or 2 turns off the free-space check. 3 and 4
                 // set drag-and-drop mode, and 5 to 8 set copy-paste mode. Every value except 1
                 // leaves IsServer false.
                 if (Int32.Parse(_isServer) == 1)
@@ -460,7 +460,7 @@ namespace BranoVo
                 }
                 else
                 {
-                    if ((Int32.Parse(_isServer) == 2) && (Int32.Parse(_connMsgTimer) == 1 || Int32.Parse(_connMsgTimer) == 2))
+                    if ((Int32.Parse(_isServer) == 2) && (Int32.Parse(_connTypeArg) == 1 || Int32.Parse(_connTypeArg) == 2))
                     {
                         CheckForInsufficientSpace = false;
                     }
@@ -506,7 +506,7 @@ namespace BranoVo
 
                 }
                 string _connType = string.Empty;
-                // connType is decoded from the same argument as _connMsgTimer above. On this path
+                // connType is decoded from the same argument as _connTypeArg above. On this path
                 // 0 maps to 4, and any unlisted value maps to 0.
                 DecryptPasswords(e.Args[3].ToString(), ref _connType);
                 if (Int32.Parse(_connType) == 1)

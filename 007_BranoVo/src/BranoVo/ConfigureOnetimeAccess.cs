@@ -155,10 +155,8 @@ namespace BranoVo
 
                 Postdata = HttpUtility.UrlEncode("id") + "=" + HttpUtility.UrlEncode(strTmpID);
 
-                string postID = RegisterHost_post;
-
                 string szRet = "";
-                bool bRet = ExecuteURL(postID, ref szRet, Postdata);
+                bool bRet = ExecuteURL(RegisterHost_post, ref szRet, Postdata);
 
                 if (szRet.Length > 0)
                 {
@@ -180,9 +178,8 @@ namespace BranoVo
                         szClientSig = CreateToken(tmpSig);
 
                         var post = HttpUtility.UrlEncode("client_id") + "=" + HttpUtility.UrlEncode(szClientID) + "&" + HttpUtility.UrlEncode("client_signature") + "=" + HttpUtility.UrlEncode(szClientSig);
-                        string reg_post = CreateJALVERAAcc_post;
                         szRet = "";
-                        ExecuteURL(reg_post, ref szRet, post);
+                        ExecuteURL(CreateJALVERAAcc_post, ref szRet, post);
 
 
                         if (szRet.Contains("Success"))
@@ -203,7 +200,7 @@ namespace BranoVo
 
                             DecryptPasswords(ini.Read("Access Password", strHostIniSect), ref hostKey);
 
-                            if (hostKey.ToString().Trim() == String.Empty)
+                            if (hostKey.Trim() == String.Empty)
                             {
                                 m_randomGenerator = new Random();
                                 GetRandForHostKey(ref hostKey);
@@ -240,10 +237,10 @@ namespace BranoVo
                             ini.Write("ServiceStarted", "1", strHostIniSect);
 
                             EventWaitHandle 
-                            set_OTA_Security = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCOTASuccess");
-                            set_OTA_Security.Set();
-                            EventWaitHandle eventTesting = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\JALVERASuite");
-                            eventTesting.Set();
+                            eventRPCOTASuccess = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCOTASuccess");
+                            eventRPCOTASuccess.Set();
+                            EventWaitHandle eventJALVERASuite = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\JALVERASuite");
+                            eventJALVERASuite.Set();
 
 
                         }
@@ -347,9 +344,9 @@ namespace BranoVo
             encPwd = System.Convert.ToBase64String(plainTextBytes, Base64FormattingOptions.None);
         }
 
-        public bool SetupInstantAccess1()
+        public bool SetupInstantAccess()
         {
-            RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : SetupInstantAccess1 : Enter");
+            RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : SetupInstantAccess : Enter");
 
             bool bRetVal = true;
             
@@ -366,7 +363,7 @@ namespace BranoVo
             }
             Thread.Sleep(100);
 
-            RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : SetupInstantAccess1 : End");
+            RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : SetupInstantAccess : End");
 
             return bRetVal;
         }
@@ -397,7 +394,7 @@ namespace BranoVo
 
                 DecryptPasswords(ini.Read("Access Password", IniSection), ref strHostKey);
 
-                if (strHostKey.ToString().Trim() == String.Empty)
+                if (strHostKey.Trim() == String.Empty)
                 {
                     m_randomGenerator = new Random();
                     GetRandForHostKey(ref strHostKey);
@@ -437,10 +434,10 @@ namespace BranoVo
                 ini.Write("ServiceStarted", "1", "General Settings");
                 ini.Write("HostPT", strTmpID, IniSection);
 
-                EventWaitHandle set_OTA_Security = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCOTASuccess");
-                set_OTA_Security.Set();
-                EventWaitHandle eventTesting = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\JALVERASuite");
-                eventTesting.Set();
+                EventWaitHandle eventRPCOTASuccess = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\RPCOTASuccess");
+                eventRPCOTASuccess.Set();
+                EventWaitHandle eventJALVERASuite = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\JALVERASuite");
+                eventJALVERASuite.Set();
                 if (App.NoOfArguements == 2)
                 {
                     RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : EnableInstantAccess : Closing application");
@@ -450,7 +447,7 @@ namespace BranoVo
                 RPCFTLog.WriteLogFile(DateTime.Now.ToString() + " OneTimeAccess : EnableInstantAccess : End");
                 return;
             }
-            SetupInstantAccess1();
+            SetupInstantAccess();
         }
     }
     

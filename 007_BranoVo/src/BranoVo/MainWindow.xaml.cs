@@ -210,7 +210,7 @@ namespace BranoVo
                     RPCFTLog.WriteLogFile("msg: " + command[0]);
                     switch (command[0])
                     {
-                        case 21:
+                        case RPCConstants.RPC_HFT_CMD_BACKUP:
                             {
                                 CArchiveList archiveList = new CArchiveList();
                                 string path;
@@ -228,7 +228,7 @@ namespace BranoVo
                                 }
                                 break;
                             }
-                        case 22:
+                        case RPCConstants.RPC_HFT_CMD_FULL_BACKUP:
                         case 43:
                             if (HostFT == null)
                             {
