@@ -192,7 +192,7 @@ namespace RPCViewerDnDUtility
                     byte[] data = new byte[read];
                     Buffer.BlockCopy(buffer, 0, data, 0, read);
                     if (!exclude)
-                        data = main.compressTool.compressFileAndWriteToFile(data);
+                        data = main.compressTool.compressData(data);
                     SocketCommunication.GetInstance.Send(BitConverter.GetBytes(read), sizeof(Int32));
                     SocketCommunication.GetInstance.Send(BitConverter.GetBytes(exclude ? 0 : data.Length), sizeof(Int32));
                     if (App.connType != 2 && App.connType != 4)

@@ -1546,7 +1546,7 @@ namespace RPCViewerDnDUtility
                             byte[] cBytes = new byte[compressedLen];
                             SocketCommunication.GetInstance.Receive(ref cBytes, compressedLen, 0);
                             //Decompress data
-                            byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(cBytes);
+                            byte[] uncompressedBytes = compressTool.uncompressData(cBytes);
                             if (uncompressedBytes == null)
                             {
                                 RPCViewerDnDLog.WriteLogFile("uncompressedBytes is null");
@@ -1604,7 +1604,7 @@ namespace RPCViewerDnDUtility
                             //Decrypt data
                             byte[] decryptedData = encryptTool.DecryptData(encryptedBuff);
                             //Decompress data
-                            byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(decryptedData);
+                            byte[] uncompressedBytes = compressTool.uncompressData(decryptedData);
 
                             //Write to file
                             if (uncompressedBytes.Length > 0)

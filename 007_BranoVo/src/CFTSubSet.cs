@@ -474,7 +474,7 @@ class CFTSubSet : CFTBase
         byte[] lengthResult = BitConverter.GetBytes(fileContents.Length);
         SocketCommunication.GetInstance.Send(lengthResult, RPCConstants.INT_FIELD_SIZE);
 
-        byte[] compressedDataArray = compressTool.compressFileAndWriteToFile(fileContents);
+        byte[] compressedDataArray = compressTool.compressData(fileContents);
 
         byte[] compressedLengthResult = BitConverter.GetBytes(compressedDataArray.Length);
         SocketCommunication.GetInstance.Send(compressedLengthResult, RPCConstants.INT_FIELD_SIZE);
@@ -505,6 +505,6 @@ class CFTSubSet : CFTBase
     public void SendChunkForReverseProcessing(byte[] finalSourceData, long dataLength)
     {
         byte[] decryptedFinalData = encryptTool.DecryptData(finalSourceData);
-        compressTool.uncompressFileAndWriteToFile(decryptedFinalData);
+        compressTool.uncompressData(decryptedFinalData);
     }
 }

@@ -718,7 +718,7 @@ namespace RPCHostDnDUtility
             lenBackupSetChunk = BitConverter.GetBytes(fileContents.Length);
             SocketCommunication.GetInstance.Send(lenBackupSetChunk, 4);
 
-            byte[] compressedContents = compressTool.compressFileAndWriteToFile(fileContents);
+            byte[] compressedContents = compressTool.compressData(fileContents);
             int compressedContentsLength = compressedContents.Length;
             byte[] lenCompressedContents = BitConverter.GetBytes(compressedContentsLength);
             SocketCommunication.GetInstance.Send(lenCompressedContents, 4);
@@ -1355,7 +1355,7 @@ namespace RPCHostDnDUtility
                         {
                             byte[] compressedContents = new byte[fileLength];
                             CommonClasses.SocketCommunication.GetInstance.Receive(ref compressedContents, fileLength);
-                            byte[] uncompressedContents = compressTool.uncompressFileAndWriteToFile(compressedContents);
+                            byte[] uncompressedContents = compressTool.uncompressData(compressedContents);
                             if (uncompressedContents.Length != 0)
                             {
                                 try
@@ -1395,7 +1395,7 @@ namespace RPCHostDnDUtility
                             byte[] encryptedContents = new byte[len2];
                             CommonClasses.SocketCommunication.GetInstance.Receive(ref encryptedContents, len2);
                             byte[] decryptedContents = encryptTool.DecryptData(encryptedContents);
-                            byte[] uncompressedContents = compressTool.uncompressFileAndWriteToFile(decryptedContents);
+                            byte[] uncompressedContents = compressTool.uncompressData(decryptedContents);
                             if (uncompressedContents.Length != 0)
                             {
                                 try

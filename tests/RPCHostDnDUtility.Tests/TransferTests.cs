@@ -14,9 +14,9 @@ public class TransferTests
     public void CompressionHelper_RoundTrips()
     {
         CompressionHelper helper = new CompressionHelper();
-        byte[] packed = helper.compressFileAndWriteToFile(Sample);
+        byte[] packed = helper.compressData(Sample);
         Assert.True(packed.Length < Sample.Length);
-        Assert.Equal(Sample, helper.uncompressFileAndWriteToFile(packed));
+        Assert.Equal(Sample, helper.uncompressData(packed));
 
         // zlib format: a deflate header, then the Adler-32 of the data, big-endian.
         Assert.Equal(0x78, packed[0]);

@@ -16,7 +16,7 @@ namespace RPCViewerDnDUtility.CommonClasses
             output.Flush();
         }
 
-        public byte[] compressFileAndWriteToFile(byte[] inData)
+        public byte[] compressData(byte[] inData)
         {
 
             using (MemoryStream outMemoryStream = new MemoryStream())
@@ -29,11 +29,11 @@ namespace RPCViewerDnDUtility.CommonClasses
             }
         }
 
-        public byte[] uncompressFileAndWriteToFile(byte[] inData)
+        public byte[] uncompressData(byte[] inData)
         {
             if (inData == null)
             {
-                RPCViewerDnDLog.WriteLogFile("uncompressFileAndWriteToFile: inData is null");
+                RPCViewerDnDLog.WriteLogFile("uncompressData: inData is null");
                 return null;
             }
             using (MemoryStream outMemoryStream = new MemoryStream())

@@ -40,12 +40,12 @@ namespace RPCViewerDnDUtility.CommonClasses
         }
 
         /// <summary>
-        /// Replaces ArrToSend with the next whole queued websocket frame, whatever its length;
-        /// SizeToSend only has to be positive. A size of zero or less receives nothing.
+        /// Replaces ArrToReceive with the next whole queued websocket frame, whatever its length;
+        /// SizeToReceive only has to be positive. A size of zero or less receives nothing.
         /// </summary>
-        public void Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0)
+        public void Receive(ref byte[] ArrToReceive, int SizeToReceive, int timeOut = 0)
         {
-            if (SizeToSend > 0)
+            if (SizeToReceive > 0)
             {
                 if (App.connType == 2 || App.connType == 4 || App.connType == 5)
                 {
@@ -56,8 +56,8 @@ namespace RPCViewerDnDUtility.CommonClasses
                             // -1 makes RecieveDataAsBinary wait without limit; the other branch
                             // uses its 400-tick default of about 20 s, after which the process is
                             // killed.
-                            ArrToSend = m_WebSock.RecieveDataAsBinary(-1);
-                            if (ArrToSend == null)
+                            ArrToReceive = m_WebSock.RecieveDataAsBinary(-1);
+                            if (ArrToReceive == null)
                             {
                                 RPCViewerDnDLog.WriteLogFile("ArrToReceive is null");
                                 return;
@@ -65,8 +65,8 @@ namespace RPCViewerDnDUtility.CommonClasses
                         }
                         else
                         {
-                            ArrToSend = m_WebSock.RecieveDataAsBinary();
-                            if (ArrToSend == null)
+                            ArrToReceive = m_WebSock.RecieveDataAsBinary();
+                            if (ArrToReceive == null)
                             {
                                 RPCViewerDnDLog.WriteLogFile("ArrToReceive is null");
                                 return;

@@ -48,14 +48,14 @@ namespace BranoVo
             }
             return (isLANConnected || isWebsockConnected);
         }
-        public void Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0)
+        public void Receive(ref byte[] ArrToReceive, int SizeToReceive, int timeOut = 0)
         {
 
-            if (SizeToSend < 0)
+            if (SizeToReceive < 0)
             {
                 return;
             }
-            int RecdTempLen = SizeToSend;
+            int RecdTempLen = SizeToReceive;
             while (RecdTempLen > 0)
             {
                 int actRecvLen, totRecLen;
@@ -74,7 +74,7 @@ namespace BranoVo
                     {
                         m_lanSock.ReceiveTimeout = 20 * 1000;
                     }
-                    actRecvLen = SizeToSend - RecdTempLen;
+                    actRecvLen = SizeToReceive - RecdTempLen;
 
                     if (actRecvLen < 0)
                     {
@@ -84,11 +84,11 @@ namespace BranoVo
                     }
                   
 
-                    totRecLen = m_lanSock.Receive(ArrToSend, actRecvLen, RecdTempLen, SocketFlags.None);
+                    totRecLen = m_lanSock.Receive(ArrToReceive, actRecvLen, RecdTempLen, SocketFlags.None);
                     if (totRecLen == 0)
                     {
                         RPCFTLog.WriteLogFile("LAN: connection closed");
-                        ArrToSend = null;
+                        ArrToReceive = null;
                         return;
                     }
 
@@ -109,8 +109,8 @@ namespace BranoVo
                     {
                        
 
-                        ArrToSend = m_WebSock.RecieveDataAsBinary(-1);
-                        if (ArrToSend == null)
+                        ArrToReceive = m_WebSock.RecieveDataAsBinary(-1);
+                        if (ArrToReceive == null)
                         {
                             RPCFTLog.WriteLogFile("ArrToReceive is null");
                             return;
@@ -121,8 +121,8 @@ namespace BranoVo
                     {
                         
 
-                        ArrToSend = m_WebSock.RecieveDataAsBinary(0);
-                        if (ArrToSend == null)
+                        ArrToReceive = m_WebSock.RecieveDataAsBinary(0);
+                        if (ArrToReceive == null)
                         {
                             RPCFTLog.WriteLogFile("ArrToReceive is null");
                             return;

@@ -380,7 +380,7 @@ namespace RPCHostDnDUtility.CommonClasses
             byte[] lenBuf = BitConverter.GetBytes(fileContents.Length);
             SocketCommunication.GetInstance.Send(lenBuf, 4);
 
-            byte[] outDat = compressTool.compressFileAndWriteToFile(fileContents);
+            byte[] outDat = compressTool.compressData(fileContents);
 
             byte[] compressedLengthBuffer = BitConverter.GetBytes(outDat.Length);
             SocketCommunication.GetInstance.Send(compressedLengthBuffer, 4);

@@ -18,7 +18,7 @@ namespace RPCHostDnDUtility.CommonClasses
             output.Flush();
         }
 
-        public byte[] compressFileAndWriteToFile(byte[] inData)
+        public byte[] compressData(byte[] inData)
         {
 
             using (MemoryStream outMemoryStream = new MemoryStream())
@@ -38,11 +38,11 @@ namespace RPCHostDnDUtility.CommonClasses
             return bytes;
         }
 
-        public byte[] uncompressFileAndWriteToFile(byte[] inData)
+        public byte[] uncompressData(byte[] inData)
         {
             if (inData == null)
             {
-                RPCHostDnDLog.WriteLogFile("uncompressFileAndWriteToFile: inData is null");
+                RPCHostDnDLog.WriteLogFile("uncompressData: inData is null");
                 return null;
             }
             using (MemoryStream outMemoryStream = new MemoryStream())

@@ -54,34 +54,34 @@ namespace RPCHostDnDUtility.CommonClasses
         /// </summary>
         public bool CheckIfConnected()
         {
-            bool IsConnected1 = false;
-            bool IsConnected2 = false;
+            bool isLANConnected = false;
+            bool isWebsockConnected = false;
 
             if(m_lanSock != null)
             {
                 if(m_lanSock.Connected)
-                    IsConnected1 = true;
+                    isLANConnected = true;
             }
 
             if(m_WebSock != null)
             {
                 if (m_WebSock.isConnected)
-                    IsConnected2 = true;
+                    isWebsockConnected = true;
             }
 
-            return IsConnected1 | IsConnected2;
+            return isLANConnected | isWebsockConnected;
         }
 
         /// <summary>
-        /// On the raw socket this fills ArrToSend up to SizeToSend bytes, looping because Receive
-        /// may return fewer. On the websocket it replaces ArrToSend with the next whole queued
-        /// frame, whatever its length; SizeToSend only has to be positive there. A size of zero or
+        /// On the raw socket this fills ArrToReceive up to SizeToReceive bytes, looping because Receive
+        /// may return fewer. On the websocket it replaces ArrToReceive with the next whole queued
+        /// frame, whatever its length; SizeToReceive only has to be positive there. A size of zero or
         /// less receives nothing.
         /// </summary>
-        public void Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0)
+        public void Receive(ref byte[] ArrToReceive, int SizeToReceive, int timeOut = 0)
         {
-            int tempSize = SizeToSend;
-            if (SizeToSend > 0)
+            int tempSize = SizeToReceive;
+            if (SizeToReceive > 0)
             {
                 if (App.connType == 1 || App.connType == 3)
                 {
@@ -95,8 +95,8 @@ namespace RPCHostDnDUtility.CommonClasses
                             int rec;
                             while (tempSize > 0)
                             {
-                                int indexToSend = SizeToSend - tempSize;
-                                if (indexToSend < 0)
+                                int indexToReceive = SizeToReceive - tempSize;
+                                if (indexToReceive < 0)
                                 {
                                     RPCHostDnDLog.WriteLogFile("Error: Data Received More than Required");
                                     return;
@@ -104,7 +104,7 @@ namespace RPCHostDnDUtility.CommonClasses
 
                                 // If the peer closes, Receive returns 0; that ends the wait with
                                 // SocketException.
-                                rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
+                                rec = m_lanSock.Receive(ArrToReceive, indexToReceive, tempSize, SocketFlags.None);
                                 if (rec == 0)
                                 {
                                     throw new SocketException((int)SocketError.ConnectionReset);
@@ -120,8 +120,8 @@ namespace RPCHostDnDUtility.CommonClasses
                             int rec;
                             while (tempSize > 0)
                             {
-                                int indexToSend = SizeToSend - tempSize;
-                                if (indexToSend < 0)
+                                int indexToReceive = SizeToReceive - tempSize;
+                                if (indexToReceive < 0)
                                 {
                                     RPCHostDnDLog.WriteLogFile("Error: Data Received More than Required");
                                     return;
@@ -129,7 +129,7 @@ namespace RPCHostDnDUtility.CommonClasses
 
                                 // After 20 s without data, or when the peer closes (Receive
                                 // returns 0), SocketException propagates to the caller.
-                                rec = m_lanSock.Receive(ArrToSend, indexToSend, tempSize, SocketFlags.None);
+                                rec = m_lanSock.Receive(ArrToReceive, indexToReceive, tempSize, SocketFlags.None);
                                 if (rec == 0)
                                 {
                                     throw new SocketException((int)SocketError.ConnectionReset);
@@ -153,8 +153,8 @@ namespace RPCHostDnDUtility.CommonClasses
                             // -1 makes RecieveDataAsBinary wait without limit; the other branch
                             // uses its 400-tick default of about 20 s, after which the process is
                             // killed.
-                            ArrToSend = m_WebSock.RecieveDataAsBinary(-1);
-                            if (ArrToSend == null)
+                            ArrToReceive = m_WebSock.RecieveDataAsBinary(-1);
+                            if (ArrToReceive == null)
                             {
                                 RPCHostDnDLog.WriteLogFile("ArrToReceive is null");
                                 return;
@@ -162,8 +162,8 @@ namespace RPCHostDnDUtility.CommonClasses
                         }
                         else
                         {
-                            ArrToSend = m_WebSock.RecieveDataAsBinary();
-                            if (ArrToSend == null)
+                            ArrToReceive = m_WebSock.RecieveDataAsBinary();
+                            if (ArrToReceive == null)
                             {
                                 RPCHostDnDLog.WriteLogFile("ArrToReceive is null");
                                 return;

@@ -19,7 +19,7 @@ namespace FileBrowser.cs
             output.Flush();
         }
 
-        public byte[] compressFileAndWriteToFile(byte[] inData)
+        public byte[] compressData(byte[] inData)
         {
             using (MemoryStream outMemoryStream = new MemoryStream())
             using (ZOutputStream outZStream = new ZOutputStream(outMemoryStream, -1))//zlibConst.Z_DEFAULT_COMPRESSION
@@ -31,11 +31,11 @@ namespace FileBrowser.cs
             }
         }
 
-        public byte[] uncompressFileAndWriteToFile(byte[] inData)
+        public byte[] uncompressData(byte[] inData)
         {
             if (inData == null)
             {
-                RPCFTLog.WriteLogFile("uncompressFileAndWriteToFile: inData is null");
+                RPCFTLog.WriteLogFile("uncompressData: inData is null");
                 return null;
             }
             using (MemoryStream outMemoryStream = new MemoryStream())

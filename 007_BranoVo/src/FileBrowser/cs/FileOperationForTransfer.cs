@@ -42,7 +42,7 @@ namespace FileBrowser.cs
 
         public void SendChunkForProcessing(byte[] fileContents)
         {
-            byte[] compressedData = compressTool.compressFileAndWriteToFile(fileContents);
+            byte[] compressedData = compressTool.compressData(fileContents);
             byte[] finalSourceData = encryptTool.EncryptData(compressedData);
 
            using (FileStream fs = new FileStream(finalSource, FileMode.Append, FileAccess.Write))
@@ -59,7 +59,7 @@ namespace FileBrowser.cs
         public void SendChunkForReverseProcessing(byte[] finalSourceData)
         {
             byte[] decryptedData = encryptTool.DecryptData(finalSourceData);
-            byte[] uncompressedData = compressTool.uncompressFileAndWriteToFile(decryptedData);
+            byte[] uncompressedData = compressTool.uncompressData(decryptedData);
 
             using (FileStream fs = new FileStream(finalDestination, FileMode.Append, FileAccess.Write))
             {
