@@ -70,54 +70,54 @@ namespace RPCHostDnDUtility
                     //Decrypt0 Encrypted IP
                     DecryptAttribute(e.Args[0].ToString(),ref IP);
                     //Decrypt Encrypted Port
-                    string DecryptedParam = string.Empty;
-                    DecryptAttribute(e.Args[1].ToString(),ref DecryptedParam);
-                    port = int.Parse(DecryptedParam);
+                    string portParam = string.Empty;
+                    DecryptAttribute(e.Args[1].ToString(),ref portParam);
+                    port = int.Parse(portParam);
                     //Decrypt Encrypted isserver
-                    string param2 = string.Empty;
-                    DecryptAttribute(e.Args[2].ToString(),ref param2);
+                    string transferMode = string.Empty;
+                    DecryptAttribute(e.Args[2].ToString(),ref transferMode);
 
-                    string param4 = string.Empty;
-                    DecryptAttribute(e.Args[3].ToString(),ref param4);
+                    string connTypeParam = string.Empty;
+                    DecryptAttribute(e.Args[3].ToString(),ref connTypeParam);
 
                     // The transfer mode and the connection type are parsed from separate
                     // arguments; a non-numeric value in either throws before username and the
                     // later fields are decoded. Mode 2 only turns off the free-space check when
                     // the connection type is 1 or 2.
-                    if (int.Parse(param2) == 1)
+                    if (int.Parse(transferMode) == 1)
                     {
                         IsServer = true;
                     }
-                    else if (int.Parse(param2)==2 && (int.Parse(param4) == 1 || int.Parse(param4)==2))
+                    else if (int.Parse(transferMode)==2 && (int.Parse(connTypeParam) == 1 || int.Parse(connTypeParam)==2))
                     {
                         CheckForInsufficientSpace = false;
                     }
-                    else if (int.Parse(param2) == 3)
+                    else if (int.Parse(transferMode) == 3)
                     {
                         isDragAndDrop = true;
                         RPCHostDnDLog.WriteLogFile("Drag and drop windows");
                     }
-                    else if (int.Parse(param2) == 4)
+                    else if (int.Parse(transferMode) == 4)
                     {
                         isDragAndDrop = true;
                         RPCHostDnDLog.WriteLogFile("Drag and drop mac");
                     }
-                    else if (int.Parse(param2) == 5)
+                    else if (int.Parse(transferMode) == 5)
                     {
                         bCopyPaste = true;
                         RPCHostDnDLog.WriteLogFile("Copy and Paste Mac");
                     }
-                    else if (int.Parse(param2) == 6)
+                    else if (int.Parse(transferMode) == 6)
                     {
                         bCopyPaste = true;
                         RPCHostDnDLog.WriteLogFile("Copy and Paste Windows");
                     }
-                    else if (int.Parse(param2) == 7)
+                    else if (int.Parse(transferMode) == 7)
                     {
                         bCopyPaste = true;
                         RPCHostDnDLog.WriteLogFile("Copy and Paste Mac");
                     }
-                    else if (int.Parse(param2) == 8)
+                    else if (int.Parse(transferMode) == 8)
                     {
                         bCopyPaste = true;
                         RPCHostDnDLog.WriteLogFile("Copy and Paste Windows");
@@ -127,27 +127,27 @@ namespace RPCHostDnDUtility
                         IsServer = false;
                     }
                     //ConnType
-                    if (int.Parse(param4) == 1)
+                    if (int.Parse(connTypeParam) == 1)
                     {
                         connType = 1;
                     }
-                    else if (int.Parse(param4) == 2)
+                    else if (int.Parse(connTypeParam) == 2)
                     {
                         connType = 2;
                     }
-                    else if (int.Parse(param4) == 3)
+                    else if (int.Parse(connTypeParam) == 3)
                     {
                         connType = 3;
                     }
-                    else if (int.Parse(param4) == 4)
+                    else if (int.Parse(connTypeParam) == 4)
                     {
                         connType = 4;
                     }
-                    else if (int.Parse(param4) == 0)
+                    else if (int.Parse(connTypeParam) == 0)
                     {
                         connType = 4;
                     }
-                    else if (int.Parse(param4) == 5)
+                    else if (int.Parse(connTypeParam) == 5)
                     {
                         connType = 5;
                     }

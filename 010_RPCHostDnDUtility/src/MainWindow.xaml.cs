@@ -357,10 +357,10 @@ namespace RPCHostDnDUtility
                         byte[] backuprequestbyte = new byte[1];
                         CommonClasses.SocketCommunication.GetInstance.Receive(ref backuprequestbyte, 1, -1);
                         RPCHostDnDLog.WriteLogFile("msg: " + backuprequestbyte[0].ToString());
-                        int backuprequestype = (int)backuprequestbyte[0];
+                        int backuprequestype = backuprequestbyte[0];
                         switch (backuprequestype)
                         {
-                            case 60:
+                            case RPCConstants.RPC_DD_CMD_DROP:
                                 ReceiveFilePathFromViewerForDragAndDrop();
 
                                 byte[] totalFilesLen = new byte[8];
@@ -379,7 +379,7 @@ namespace RPCHostDnDUtility
                                 }
                                 RPCHostDnDLog.WriteLogFile("Total size recieved from Viewer: " + TotalBackupSetSize);
                                 continue;
-                            case 17:
+                            case RPCConstants.RPC_FT_CMD_FULL_BACKUP:
                                 {
                                     Stopwatch sw = new Stopwatch();
                                     sw.Start();
@@ -387,11 +387,11 @@ namespace RPCHostDnDUtility
                                     sw.Stop();
                                     continue;
                                 }
-                            case 21:
+                            case RPCConstants.RPC_HFT_CMD_BACKUP:
                                 V2HResumePath = string.Empty;
                                 InitiateBackupFromHost();
                                 continue;
-                            case 41:
+                            case RPCConstants.RPC_FT_CMD_FULL_BACKUP_COMPLETE:
                                 {
                                     int FTSuccessful = 0;
                                     if (App.V2HPartialTransferFailure)
@@ -411,11 +411,11 @@ namespace RPCHostDnDUtility
                                     Process.GetCurrentProcess().Kill();
                                     continue;
                                 }
-                            case 42:
+                            case RPCConstants.RPC_HFT_CMD_H2VBACKUP:
                                 StartH2VBackup();
                                 continue;                                
 
-                            case 52:
+                            case RPCConstants.RPC_HFT_CMD_FT_END:
                                 {
                                     int FTSuccessfulNew = 0;
                                     if (App.H2VPartialTransferFailure)
@@ -445,21 +445,21 @@ namespace RPCHostDnDUtility
                                     }));
                                     continue;
                                 }
-                            case 223:
+                            case RPCConstants.RPC_FT_CMD_PROTOCOL:
                                 ProtocolCheck();
                                 continue;
-                            case 224:
+                            case RPCConstants.RPC_FT_CMD_OSTYPE:
                                 ReadAndSendOSType();
                                 continue;
-                            case 62:
+                            case RPCConstants.RPC_DD_CMD_DROP_FOLDER:
                                 CreateNewRemoteFolderForDragAndDrop();
                                 continue;                           
 
-                            case 53:
+                            case RPCConstants.RPC_FT_CMD_LOOP_COMPLETE:
                                 RPCHostDnDLog.WriteLogFile("end of a loop - added for cross platform");
                                 continue;
                             default:
-                                RPCHostDnDLog.WriteLogFile("Unknown message type " + (int)backuprequestbyte[0]);
+                                RPCHostDnDLog.WriteLogFile("Unknown message type " + backuprequestbyte[0]);
                                 continue;
                         }
                     }
@@ -542,7 +542,7 @@ namespace RPCHostDnDUtility
 
             if (Directory.Exists(path))
             {
-                CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(46), 4);
+                CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPCConstants.RPC_HFT_CMD_H2VSKIP_DELETED), 4);
             }
             else
             {
@@ -566,7 +566,7 @@ namespace RPCHostDnDUtility
                 }
                 else
                 {
-                    CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(46), 4);
+                    CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPCConstants.RPC_HFT_CMD_H2VSKIP_DELETED), 4);
                     RPCHostDnDLog.WriteLogFile("FilePath " + strPath + " doesn't exist anymore.");
                 }
             }
@@ -923,7 +923,7 @@ namespace RPCHostDnDUtility
         {
             byte[] type = new byte[1];
             CommonClasses.SocketCommunication.GetInstance.Receive(ref type, 1);
-            RPC_FT_V_OSTYPE = (int)type[0];
+            RPC_FT_V_OSTYPE = type[0];
 
             CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPC_FT_H_OSTYPE), 1);
 
@@ -1102,7 +1102,7 @@ namespace RPCHostDnDUtility
             }
             if (ItemExistsValidation())
             {
-                CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(19), 4);
+                CommonClasses.SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPCConstants.RPC_FT_CMD_UPLOAD_ACK_END), 4);
                 string drive = string.Empty;
                 try
                 {
@@ -1139,7 +1139,7 @@ namespace RPCHostDnDUtility
         private bool ItemExistsValidation()
         {
             bool status = true; int j = 0;
-            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(18), 4);
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(RPCConstants.RPC_FT_CMD_UPLOAD_ACK_ALREADY_EXISTS), 4);
             foreach (string oPath in ExistingItemList)
             {
                 if (j >= 100)
@@ -2091,12 +2091,12 @@ namespace RPCHostDnDUtility
             }
             sPath = WindowsPath(sPath);
             RPCHostDnDLog.WriteLogFile("new folder name received: " + sPath);
-            bool thr = false;
+            bool createFailed = false;
             try
             {
                 if (!IsUnderHostDestination(sPath))
                 {
-                    thr = true;
+                    createFailed = true;
                 }
                 else if (!Directory.Exists(sPath))
                 {
@@ -2105,19 +2105,19 @@ namespace RPCHostDnDUtility
             }
             catch (Exception)
             {
-                thr = true;
+                createFailed = true;
             }
 
             byte[] signal;
-            if (thr)
+            if (createFailed)
             {
-                signal = BitConverter.GetBytes(12);
+                signal = BitConverter.GetBytes(RPCConstants.RPC_FT_CMD_CREATE_NEW_FOLDER_FAILED);
                 SocketCommunication.GetInstance.Send(signal, 4);
             }
             else
             {
-                byte[] errorSignal = BitConverter.GetBytes(11);
-                SocketCommunication.GetInstance.Send(errorSignal, 4);
+                byte[] successSignal = BitConverter.GetBytes(RPCConstants.RPC_FT_CMD_CREATE_NEW_FOLDER_SUCCESS);
+                SocketCommunication.GetInstance.Send(successSignal, 4);
             }
         }
 

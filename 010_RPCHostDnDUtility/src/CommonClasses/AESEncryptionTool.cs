@@ -17,9 +17,7 @@ namespace RPCHostDnDUtility.CommonClasses
             CryptLib _crypt = new CryptLib();
             string IV = "<IV_PLACEHOLDER>";
             string key = CryptLib.getHashSha256("<SECRET_KEY>", 32);//32 bytes = 256 bits
-            byte[] cipher = _crypt.encrypt(plainBytes, key, IV);
-
-            return cipher;
+            return _crypt.encrypt(plainBytes, key, IV);
         }
 
         public byte[] DecryptData(byte[] encryptedData)
@@ -27,9 +25,7 @@ namespace RPCHostDnDUtility.CommonClasses
             string IV = "<IV_PLACEHOLDER>";
             string key = CryptLib.getHashSha256("<SECRET_KEY>", 32);//32 bytes = 256 bits
             CryptLib _crypt = new CryptLib();
-            byte[] decrypt = _crypt.decrypt(encryptedData, key, IV);
-
-            return decrypt;
+            return _crypt.decrypt(encryptedData, key, IV);
         }
     }
 }

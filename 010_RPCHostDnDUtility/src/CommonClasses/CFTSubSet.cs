@@ -58,10 +58,10 @@ namespace RPCHostDnDUtility.CommonClasses
 
             if (iRecLen < 1)
                 return;
-            byte[] RecBufSize = new byte[iRecLen];
-            SocketCommunication.GetInstance.Receive(ref RecBufSize, iRecLen, 0);
+            byte[] recPathBuf = new byte[iRecLen];
+            SocketCommunication.GetInstance.Receive(ref recPathBuf, iRecLen, 0);
 
-            string filePath = Encoding.UTF8.GetString(RecBufSize, 0, iRecLen);
+            string filePath = Encoding.UTF8.GetString(recPathBuf, 0, iRecLen);
             filePath = MInstance.WindowsPath(filePath);
 
             if (!m_ftList.Contains(filePath) && !excludedFileList.Contains(filePath))
@@ -207,10 +207,10 @@ namespace RPCHostDnDUtility.CommonClasses
                                 iRecLen = BitConverter.ToInt32(recLen, 0);
                                 if (iRecLen != 0)
                                 {
-                                    byte[] RecBufSize = new byte[iRecLen];
-                                    SocketCommunication.GetInstance.Receive(ref RecBufSize, iRecLen, 0);
+                                    byte[] recPathBuf = new byte[iRecLen];
+                                    SocketCommunication.GetInstance.Receive(ref recPathBuf, iRecLen, 0);
 
-                                    string filePath = Encoding.UTF8.GetString(RecBufSize, 0, iRecLen);
+                                    string filePath = Encoding.UTF8.GetString(recPathBuf, 0, iRecLen);
                                     filePath = MInstance.WindowsPath(filePath);
                                     excludedFileList.Add(filePath);
                                     m_ftList.Remove(filePath);
