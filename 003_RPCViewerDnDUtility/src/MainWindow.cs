@@ -389,7 +389,7 @@ namespace RPCViewerDnDUtility
         public void UserCloseForDragAndDrop()
         {
             byte[] msg = new byte[1];
-            msg[0] = 41;
+            msg[0] = RPCConstants.RPC_FT_CMD_FULL_BACKUP_COMPLETE;
 
             try
             {
@@ -809,7 +809,7 @@ namespace RPCViewerDnDUtility
                 ExistingItemList.Clear();
 
                 byte[] byteBuffer = new byte[1];
-                byteBuffer[0] = 21;
+                byteBuffer[0] = RPCConstants.RPC_HFT_CMD_BACKUP;
 
                 SocketCommunication.GetInstance.Send(byteBuffer, sizeof(byte));
 
@@ -913,7 +913,7 @@ namespace RPCViewerDnDUtility
             }
             Stopwatch stopwatch = new Stopwatch();
 
-            bool bNotValidDevice = false;
+            bool bEnoughDriveSpace = false;
             string szDirveOrigin = string.Empty ;
             try
             {
@@ -924,7 +924,7 @@ namespace RPCViewerDnDUtility
 
                     if (verifyDrive.AvailableFreeSpace > TotalBackupSetSize)
                     {
-                        bNotValidDevice = true;
+                        bEnoughDriveSpace = true;
                     }
                 }
                 else if (this.H2VBackupList.Count == 0)
@@ -992,19 +992,19 @@ namespace RPCViewerDnDUtility
 
                                 if (bRetry)
                                 {
-                                    if (!bNotValidDevice)
+                                    if (!bEnoughDriveSpace)
                                     {
 
                                         RPCViewerDnDLog.WriteLogFile("DRIVE " + szDirveOrigin);
 
                                         try
                                         {
-                                            long llAvailableDriveSpace = 0;
+                                            long llFileSize = 0;
 
                                             //Get file size
-                                            bool bContainsFlag = FileSizeArray.TryGetValue(this.H2VBackupList[item], out llAvailableDriveSpace);
+                                            bool bContainsFlag = FileSizeArray.TryGetValue(this.H2VBackupList[item], out llFileSize);
 
-                                            if (bContainsFlag && new DriveInfo(szDirveOrigin).AvailableFreeSpace < llAvailableDriveSpace)
+                                            if (bContainsFlag && new DriveInfo(szDirveOrigin).AvailableFreeSpace < llFileSize)
                                             {
                                                 try
                                                 {
@@ -1054,7 +1054,7 @@ namespace RPCViewerDnDUtility
                                         byte[] byteBuffer = new byte[1];
 
                                         //Start Restore
-                                        byteBuffer[0] = 42;
+                                        byteBuffer[0] = RPCConstants.RPC_HFT_CMD_H2VBACKUP;
                                         SocketCommunication.GetInstance.Send(byteBuffer, sizeof(byte));
 
                                         byte[] preCount = Encoding.UTF8.GetBytes(this.H2VBackupList[item]);
@@ -1181,7 +1181,7 @@ namespace RPCViewerDnDUtility
             if (!App.stopFT && !App.abortFT && !App.H2VStop)
             {
                 byte[] msg = new byte[1];
-                msg[0] = 52;
+                msg[0] = RPCConstants.RPC_HFT_CMD_FT_END;
                 SocketCommunication.GetInstance.Send(msg, sizeof(Byte));
 
                 if(Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731)
@@ -1248,7 +1248,7 @@ namespace RPCViewerDnDUtility
         public void CloseCopyAndPaste()
         {
             byte[] msg = new byte[1];
-            msg[0] = 52;
+            msg[0] = RPCConstants.RPC_HFT_CMD_FT_END;
             try
             {
                 SocketCommunication.GetInstance.Send(msg, sizeof(Byte));
@@ -1354,7 +1354,7 @@ namespace RPCViewerDnDUtility
                         }
                     } while (bRetry1);
                     break;
-                case 46://File skipped by the host.
+                case RPCConstants.RPC_HFT_CMD_H2VSKIP_DELETED://File skipped by the host.
                     if (cfilename != string.Empty)
                     {
                         RPCViewerDnDLog.WriteLogFile(cfilename + " skipped.");
@@ -1832,10 +1832,10 @@ namespace RPCViewerDnDUtility
             }
         }
 
-        private void RestoreFromHost(ref Stopwatch stopwatch, string tempFilePath)
+        private void RestoreFromHost(ref Stopwatch stopwatch, string hostFilePath)
         {
-            RPCViewerDnDLog.WriteLogFile("H2V: Source filepath: " + tempFilePath);
-            string sItem = tempFilePath;
+            RPCViewerDnDLog.WriteLogFile("H2V: Source filepath: " + hostFilePath);
+            string sItem = hostFilePath;
             string myPath1 = string.Empty;
 
             RPCViewerDnDLog.WriteLogFile("H2V: RestoreFromHost : Source len: " + RPCViewerDnDUtility.CommonClasses.RPCConstants.RightSourcePath.Length);
@@ -1848,9 +1848,9 @@ namespace RPCViewerDnDUtility
                     foreach (string remoteItem in RemoteItemsParentPathList)
                     {
                         //check for remoteitempath in item path 
-                        if (tempFilePath.Contains(remoteItem))
+                        if (hostFilePath.Contains(remoteItem))
                         {
-                            sItem1 = tempFilePath.Substring(remoteItem.Length);
+                            sItem1 = hostFilePath.Substring(remoteItem.Length);
                             RPCViewerDnDLog.WriteLogFile("H2V: RestoreFromHost : Item Parent Path  " + remoteItem.ToString());
                             break;
                         }
@@ -1858,12 +1858,12 @@ namespace RPCViewerDnDUtility
                 }
                 else
                 {
-                    sItem1 = tempFilePath.Substring(RPCViewerDnDUtility.CommonClasses.RPCConstants.RightSourcePath.Length);
+                    sItem1 = hostFilePath.Substring(RPCViewerDnDUtility.CommonClasses.RPCConstants.RightSourcePath.Length);
                 }
             }
             else
             {
-                sItem1 = tempFilePath.Substring(RPCViewerDnDUtility.CommonClasses.RPCConstants.RightSourcePath.Length);
+                sItem1 = hostFilePath.Substring(RPCViewerDnDUtility.CommonClasses.RPCConstants.RightSourcePath.Length);
             }
             sItem1 = sItem1.TrimStart(':');
             if (sItem1.StartsWith("\\"))
@@ -1989,9 +1989,7 @@ namespace RPCViewerDnDUtility
 
                 string lmdFile = string.Empty;
                 m_strLMD = string.Empty;
-                string lmdFile1;
-                H2VFileLMDArray.TryGetValue(sItem, out lmdFile1);
-                    lmdFile = lmdFile1;
+                H2VFileLMDArray.TryGetValue(sItem, out lmdFile);
 
                 m_strLMD = lmdFile;
                 RPCViewerDnDLog.WriteLogFile("RFH Starting Download for lmdFile" + lmdFile);
@@ -2067,7 +2065,7 @@ namespace RPCViewerDnDUtility
             bool bSuccess = true;
 
             byte[] msg = new byte[1];
-            msg[0] = 223;
+            msg[0] = RPCConstants.RPC_FT_CMD_PROTOCOL;
             SocketCommunication.GetInstance.Send(msg, sizeof(byte));
             Int32 i = 1;
 
@@ -2115,7 +2113,7 @@ namespace RPCViewerDnDUtility
             bool bSuccess = true;
 
             byte[] msg = new byte[1];
-            msg[0] = 224;
+            msg[0] = RPCConstants.RPC_FT_CMD_OSTYPE;
             SocketCommunication.GetInstance.Send(msg, sizeof(byte));
             msg[0] = 1;
             SocketCommunication.GetInstance.Send(msg, sizeof(byte));
@@ -2415,7 +2413,7 @@ namespace RPCViewerDnDUtility
             if (!bH2VClose)
             {
                 byte[] msg = new byte[1];
-                msg[0] = 37;
+                msg[0] = RPCConstants.RPC_FT_CMD_CLOSE;
 
                 try
                 {
@@ -2680,7 +2678,7 @@ namespace RPCViewerDnDUtility
                             if (pastTime > 0)
                             {
                                 percentage = 100;
-                                string strTimeLeft = ConvertTime((long)pastTime);
+                                string strTimeLeft = ConvertTime(pastTime);
                                 string strSizeToShow = ConvertSize(TotalBackupSetSize, TotalBackupSetSize);
                                 string strCurFile = string.Empty;
                                 if (path.Length > 50)
@@ -2792,8 +2790,8 @@ namespace RPCViewerDnDUtility
 
                     if (bProgressDailog == false && App.dragAndDrop == false && App.CopyAndPaste == false)
                     {                       
-                        Thread thrSecConnTh = new Thread(() => ShowFileCopyRate(path.ToString()));
-                        thrSecConnTh.Start();
+                        Thread copyRate = new Thread(() => ShowFileCopyRate(path.ToString()));
+                        copyRate.Start();
                         bProgressDailog = true;
                     }
 
