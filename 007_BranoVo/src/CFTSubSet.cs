@@ -208,8 +208,8 @@ class CFTSubSet : CFTBase
         {
             byte[] arrFile = Encoding.UTF8.GetBytes(filepath);
             nByteCount = arrFile.Length;
-            byte[] nItemCount = BitConverter.GetBytes(nByteCount);
-            SocketCommunication.GetInstance.Send(nItemCount, RPCConstants.INT_FIELD_SIZE);
+            byte[] arrBytesCnt = BitConverter.GetBytes(nByteCount);
+            SocketCommunication.GetInstance.Send(arrBytesCnt, RPCConstants.INT_FIELD_SIZE);
 
             SocketCommunication.GetInstance.Send(arrFile, nByteCount);
         }

@@ -731,12 +731,12 @@ namespace RPCHostDnDUtility
         /// <param name="dataLength"></param>
         public void SendChunkForProcessingWithoutCompression(byte[] fileContents, long dataLength)
         {
-            int compressedContentsLength = fileContents.Length;
-            byte[] lenCompressedContents = BitConverter.GetBytes(compressedContentsLength);
+            int contentsLength = fileContents.Length;
+            byte[] lenContents = BitConverter.GetBytes(contentsLength);
+            SocketCommunication.GetInstance.Send(lenContents, 4);
+            byte[] lenCompressedContents = BitConverter.GetBytes(0);
             SocketCommunication.GetInstance.Send(lenCompressedContents, 4);
-            byte[] lenCompressedContents2 = BitConverter.GetBytes(0);
-            SocketCommunication.GetInstance.Send(lenCompressedContents2, 4);
-            SocketCommunication.GetInstance.Send(fileContents, compressedContentsLength);
+            SocketCommunication.GetInstance.Send(fileContents, contentsLength);
         }
 
         /// <summary>
