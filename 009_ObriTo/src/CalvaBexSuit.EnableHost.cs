@@ -94,7 +94,7 @@ namespace ObriTo
                     return;
                 }
                 JavaScriptSerializer JSSerializer = new JavaScriptSerializer() { MaxJsonLength = int.MaxValue };
-                System.Collections.ICollection secondArray = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
+                System.Collections.ICollection reply = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
                 string message = string.Empty;
                 object value = new object();
 
@@ -107,7 +107,7 @@ namespace ObriTo
                     // The cast assumes the reply parsed to a JSON object. An array or other type
                     // throws InvalidCastException here, outside any local try, and that reaches
                     // EnableRemoteAccess's catch.
-                    if (((Dictionary<string, object>)(object)secondArray).TryGetValue("access_token", out value))
+                    if (((Dictionary<string, object>)reply).TryGetValue("access_token", out value))
                     {
                         accessToken = value.ToString();
                     }
@@ -346,7 +346,7 @@ namespace ObriTo
 
                 if (notifyIcon != null)
                 {
-                    notifyIcon.UpdateNotifyIcon(1);
+                    notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.LOGGED_IN);
                 }
                 // The credential and uninstall monitors are replaced: any live one is aborted
                 // before a new STA thread is started.
@@ -483,29 +483,29 @@ namespace ObriTo
                 System.IO.StreamReader sr = new System.IO.StreamReader(HttpWResp.GetResponseStream());
                 sHttpWebSuccessResponse = sr.ReadToEnd();
 
-                System.Collections.ICollection secondArray = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
+                System.Collections.ICollection reply = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
                 object value = new object();
                 string status = string.Empty;
 
 
                 // A reply without "status", or with a status other than "OK", leaves the raw body
                 // in the success output and no error code.
-                if (((Dictionary<string, object>)(object)secondArray).TryGetValue("status", out value))
+                if (((Dictionary<string, object>)reply).TryGetValue("status", out value))
                 {
                     status = value.ToString();
                 }
 
                 if (status == "OK")
                 {
-                    if (((Dictionary<string, object>)(object)secondArray).TryGetValue("message", out value))
+                    if (((Dictionary<string, object>)reply).TryGetValue("message", out value))
                     {
                         sHttpWebSuccessResponse = value.ToString();
                     }
 
                     if (!string.IsNullOrEmpty(sHttpWebSuccessResponse))
                     {
-                        secondArray = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
-                        if (((Dictionary<string, object>)(object)secondArray).TryGetValue("error", out value))
+                        reply = JSSerializer.DeserializeObject(sHttpWebSuccessResponse) as System.Collections.ICollection;
+                        if (((Dictionary<string, object>)reply).TryGetValue("error", out value))
                         {
                             sHttpWebErrorResponse = value.ToString();
                         }
@@ -527,9 +527,9 @@ namespace ObriTo
                         try
                         {
                             string text = reader.ReadToEnd();
-                            System.Collections.ICollection secondArray1 = JSSerializer.DeserializeObject(text) as System.Collections.ICollection;
+                            System.Collections.ICollection errorReply = JSSerializer.DeserializeObject(text) as System.Collections.ICollection;
                             object value1 = new object();
-                            if (((Dictionary<string, object>)(object)secondArray1).TryGetValue("status", out value1))
+                            if (((Dictionary<string, object>)errorReply).TryGetValue("status", out value1))
                             {
                                 status = value1.ToString();
                                 // The body is parsed a second time as RootObject to get the first
@@ -705,18 +705,16 @@ namespace ObriTo
 
             if (RenameComputer == null)
             {
-                string currcomputer = oldName;
                 string error = string.Empty;
-                string sRenameRPCSuiteResult = string.Empty;
                 System.Windows.Window parent = null;
 
                 try
                 {
-                    result = ChangeComputerName(parent, currcomputer, string.Empty, ref error);
+                    result = ChangeComputerName(parent, oldName, string.Empty, ref error);
                 }
                 catch (Exception)
                 {
-                    result = ChangeComputerName(null, currcomputer, string.Empty, ref error);
+                    result = ChangeComputerName(null, oldName, string.Empty, ref error);
                 }
 
                 message = error;
@@ -891,9 +889,7 @@ namespace ObriTo
 
         private void UpdateWallpaperRemoval()
         {
-            bool? IsChecked = removeWPCheck.IsChecked;
-            bool flag = true;
-            if (IsChecked.GetValueOrDefault() == flag && IsChecked.HasValue)
+            if (removeWPCheck.IsChecked == true)
             {
                 ini.Write("RemoveWallpaper", "1", "General Settings");
             }
@@ -905,9 +901,7 @@ namespace ObriTo
 
         private void UpdateDisableAero()
         {
-            bool? IsChecked = aeroCheck.IsChecked;
-            bool flag = true;
-            if (IsChecked.GetValueOrDefault() == flag && IsChecked.HasValue)
+            if (aeroCheck.IsChecked == true)
             {
                 ini.Write("DisableAero", "1", "General Settings");
             }
@@ -919,9 +913,7 @@ namespace ObriTo
 
         private void UpdateFontSmoothing()
         {
-            bool? IsChecked = checkBoxFont.IsChecked;
-            bool flag = true;
-            if (IsChecked.GetValueOrDefault() == flag && IsChecked.HasValue)
+            if (checkBoxFont.IsChecked == true)
             {
                 ini.Write("FontSmothing", "1", "General Settings");
             }
@@ -933,17 +925,15 @@ namespace ObriTo
 
         private void UpdateLANEnable()
         {
-            var IsChecked = enableLanCombo.IsChecked;
             // A null (indeterminate) check state writes nothing and keeps the stored value. The
             // methods that use the same check below follow this rule.
-            if ((System.Nullable<bool>)IsChecked == true)
+            if (enableLanCombo.IsChecked == true)
             {
                 ini.Write("EnableLan", "1", "Network Settings");
             }
             else
             {
-                IsChecked = enableLanCombo.IsChecked;
-                if ((System.Nullable<bool>)IsChecked == false)
+                if (enableLanCombo.IsChecked == false)
                 {
                     ini.Write("EnableLan", "0", "Network Settings");
                 }
@@ -952,15 +942,13 @@ namespace ObriTo
 
         private void UpdateRememberKey()
         {
-            var IsChecked = RemberHostKey.IsChecked;
-            if ((System.Nullable<bool>)IsChecked == true)
+            if (RemberHostKey.IsChecked == true)
             {
                 ini.Write("RememberKey", "1", "Advanced Settings");
             }
             else
             {
-                IsChecked = RemberHostKey.IsChecked;
-                if ((System.Nullable<bool>)IsChecked == false)
+                if (RemberHostKey.IsChecked == false)
                 {
                     ini.Write("RememberKey", "0", "Advanced Settings");
                 }
@@ -969,15 +957,13 @@ namespace ObriTo
 
         private void UpdateSetCursor()
         {
-            var IsChecked = SetCursor.IsChecked;
-            if ((System.Nullable<bool>)IsChecked == true)
+            if (SetCursor.IsChecked == true)
             {
                 ini.Write("CursorIcon", "1", "Advanced Settings");
             }
             else
             {
-                IsChecked = SetCursor.IsChecked;
-                if ((System.Nullable<bool>)IsChecked == false)
+                if (SetCursor.IsChecked == false)
                 {
                     ini.Write("CursorIcon", "0", "Advanced Settings");
                 }
@@ -991,9 +977,7 @@ namespace ObriTo
             // viewer and host flags to the same value.
             if (App.IsWindows7orAbove)
             {
-                Nullable<bool> IsChecked1 = HWAcclr.IsChecked;
-                bool flag;
-                if ((IsChecked1.GetValueOrDefault() == true) && IsChecked1.HasValue)
+                if (HWAcclr.IsChecked == true)
                 {
                     ini.Write("ViewerHW", "1", "Advanced Settings");
                     ini.Write("HostHW", "1", "Advanced Settings");
@@ -1013,9 +997,7 @@ namespace ObriTo
 
         private void UpdateRDPFlag()
         {
-            Nullable<bool> IsChecked1 = ConnectViaRDP.IsChecked;
-            bool flag;
-            if ((IsChecked1.GetValueOrDefault() == true) && IsChecked1.HasValue)
+            if (ConnectViaRDP.IsChecked == true)
             {
                 ini.Write("ConnectViaRDP", "1", "General Settings");
             }
@@ -1026,9 +1008,7 @@ namespace ObriTo
         }
         private void UpdateAutoUpdate()
         {
-            Nullable<bool> IsChecked1 = enableAutoUpdate.IsChecked;
-            bool flag;
-            if ((IsChecked1.GetValueOrDefault() == true) && IsChecked1.HasValue)
+            if (enableAutoUpdate.IsChecked == true)
             {
                 ini.Write("AutoUpdate", "1", "Advanced Settings");
             }
@@ -1039,9 +1019,7 @@ namespace ObriTo
         }
         private void UpdateLockOnSessionEnd()
         {
-            Nullable<bool> IsChecked1 = LockOnSessionEnd.IsChecked;
-            bool flag;
-            if ((IsChecked1.GetValueOrDefault() == true) && IsChecked1.HasValue)
+            if (LockOnSessionEnd.IsChecked == true)
             {
                 ini.Write("OnCloseLock", "1", "Advanced Settings");
             }

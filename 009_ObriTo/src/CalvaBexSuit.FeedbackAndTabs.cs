@@ -557,10 +557,10 @@ public partial class CalvaBexSuit : Window, INotifyPropertyChanged
                     // seekPoint at 0 and gives an empty string.
                     if (fileLen - readLenInKB * 1024 > 0)
                     {
-                        seekPoint = (int)(fileLen - readLenInKB * 1024);
+                        seekPoint = fileLen - readLenInKB * 1024;
                         // The scan that follows stops on a '\n' or '\r', so the text that is read
                         // starts at a line break rather than in the middle of a line.
-                        fs.Seek(-readLenInKB * (VER_SUITE_BLADE), SeekOrigin.End);
+                        fs.Seek(-readLenInKB * 1024, SeekOrigin.End);
                         char ch = Convert.ToChar(fs.ReadByte());
                         while (ch != '\n' && ch != '\r')
                         {
@@ -609,10 +609,10 @@ public partial class CalvaBexSuit : Window, INotifyPropertyChanged
                     long seekPoint = 0;
                     if (fileLen - readLenInKB * 1024 > 0)
                     {
-                        seekPoint = (int)(fileLen - readLenInKB * 1024);
+                        seekPoint = fileLen - readLenInKB * 1024;
                         // The scan that follows stops on a line break, so the returned text starts
                         // on a whole line.
-                        fs.Seek(-readLenInKB * (VER_SUITE_BLADE), SeekOrigin.End);
+                        fs.Seek(-readLenInKB * 1024, SeekOrigin.End);
                         char ch = Convert.ToChar(fs.ReadByte());
                         while (ch != '\n' && ch != '\r')
                         {

@@ -227,7 +227,7 @@ namespace ObriTo
                 LogoutMenu.Visibility = Visibility.Collapsed;
                 UsernameForDisplayLabel.Text = "";
                 if (notifyIcon != null && ini.Read("ServiceStarted", "General Settings").Trim() != "1")
-                    notifyIcon.UpdateNotifyIcon(0);
+                    notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.ERROR);
                 GeneralRefreshForXaml();
                 RPCSuiteLog.WriteLogFile("RPCSuite : Logout");
             }));

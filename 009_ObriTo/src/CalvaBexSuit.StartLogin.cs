@@ -203,9 +203,9 @@ namespace ObriTo
                                 {
                                     if (ini.Read("ServiceStarted", "General Settings").Trim() == "1" && ini.Read("PlanType", "General Settings") == "Free User" && App.LAccountType() == "1")
                                     {
-                                            Thread TwoFAThread = new Thread(AutoLoginEnableAuthentication);
-                                            TwoFAThread.SetApartmentState(ApartmentState.STA);
-                                            TwoFAThread.Start();
+                                            Thread autoEnableThread = new Thread(AutoLoginEnableAuthentication);
+                                            autoEnableThread.SetApartmentState(ApartmentState.STA);
+                                            autoEnableThread.Start();
                                     }
                                 }
                             }
@@ -359,44 +359,44 @@ namespace ObriTo
                                         this.HostListView.Margin = new Thickness(0, 0, 0, 0);
                                         if (ini.Read("InSession", "General Settings") == "1")
                                         {
-                                            notifyIcon.UpdateNotifyIcon(2);
+                                            notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.IN_SESSION);
                                         }
                                         else
                                         {
-                                            notifyIcon.UpdateNotifyIcon(1);
+                                            notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.LOGGED_IN);
                                         }
 
                                     }
                                     else
                                     {
-                                        notifyIcon.UpdateNotifyIcon(0);
+                                        notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.ERROR);
                                     }
                                 }
                                 else
                                 {
-                                    notifyIcon.UpdateNotifyIcon(0);
+                                    notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.ERROR);
                                 }
                             }
 
                             if (nameAndStatusChangeListDict.Count > 0 && ini.Read("Notify", "General Settings") == "1")
                             {
                                 ChangeListQueue.Clear();
-                                int i1 = 0;
+                                int count = 0;
                                 foreach (KeyValuePair<string, string> item in nameAndStatusChangeListDict)
                                 {
-                                    i1++;
-                                    if (i1 > 2)
+                                    count++;
+                                    if (count > 2)
                                         break;
-                                    string ca = string.Empty;
+                                    string shortName = string.Empty;
                                     if (item.Key.Length > 10)
                                     {
-                                        ca = item.Key.Substring(0, 9) + "...";
+                                        shortName = item.Key.Substring(0, 9) + "...";
                                     }
                                     else
                                     {
-                                        ca = item.Key;
+                                        shortName = item.Key;
                                     }
-                                    string message = ca + " is " + item.Value;
+                                    string message = shortName + " is " + item.Value;
                                     ChangeListQueue.Enqueue(message);
                                 }
 
@@ -438,11 +438,11 @@ namespace ObriTo
                                     string dataPath = App.dataPath;
                                     XElement xml = new XElement("Data",
                                             new XElement("SessionIDs",
-                                            from emp in StoredSessionIDCompleteList
-                                            select new XElement("sessionID", emp)),
+                                            from sessionID in StoredSessionIDCompleteList
+                                            select new XElement("sessionID", sessionID)),
                                             new XElement("Usernames",
-                                            from emp in StoredUsernameCompleteList
-                                            select new XElement("Username", emp)));
+                                            from name in StoredUsernameCompleteList
+                                            select new XElement("Username", name)));
 
                                     xml.Save(dataPath + @"StoredValues.xml");
                                 }
@@ -564,9 +564,9 @@ namespace ObriTo
                 {
                     if (ini.Read("ServiceStarted", "General Settings").Trim() == "1" && ini.Read("PlanType", "General Settings") == "Free User" && App.LAccountType() == "1")
                     {
-                        Thread TwoFAThread = new Thread(AutoLoginEnableAuthentication);
-                        TwoFAThread.SetApartmentState(ApartmentState.STA);
-                        TwoFAThread.Start();
+                        Thread autoEnableThread = new Thread(AutoLoginEnableAuthentication);
+                        autoEnableThread.SetApartmentState(ApartmentState.STA);
+                        autoEnableThread.Start();
                     }
                 }
             }
@@ -749,21 +749,21 @@ namespace ObriTo
                         this.HostListView.Margin = new Thickness(0, 0, 0, 0);
                         if (ini.Read("InSession", "General Settings") == "1")
                         {
-                            notifyIcon.UpdateNotifyIcon(2);
+                            notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.IN_SESSION);
                         }
                         else
                         {
-                            notifyIcon.UpdateNotifyIcon(1);
+                            notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.LOGGED_IN);
                         }
                     }
                     else
                     {
-                        notifyIcon.UpdateNotifyIcon(0);
+                        notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.ERROR);
                     }
                 }
                 else
                 {
-                    notifyIcon.UpdateNotifyIcon(0);
+                    notifyIcon.UpdateNotifyIcon((int)CalvaBex_Suite.RPC_STATE.ERROR);
                 }
             }
 
@@ -835,9 +835,7 @@ namespace ObriTo
                 if (m_rpcViewer != null)
                 {
                     RPCSuiteLog.WriteLogFile("selectedItem.HostIPAddress " + selectedItem.HostIPAddress);
-                    string version1 = String.Empty;
-                    version1 = selectedItem.HostOSDetail;
-                    HostOSVer = version1.Split('.')[0];
+                    HostOSVer = selectedItem.HostOSDetail.Split('.')[0];
                     WinOrMac = selectedItem.MachineOS;
                     return ConnectToHost(selectedItem.MachineName, selectedItem.HostKey, selectedItem.HostIPAddress, false,
                         selectedItem.SupportsIntegratedSound, selectedItem.HostVersion, selectedItem.MachineID, selectedItem.UserTopic,

@@ -24,8 +24,6 @@ namespace ObriTo
         internal const string PIPE_NAME = @"\\.\pipe\CALVABEXSUIT";
         private const string HELP_URL = "https://www.remote-desk.example/help/windows/default.htm";
         private const string Blue = "#145f8e";
-        /// <summary>1024: the log readers seek back this many bytes per kilobyte.</summary>
-        private const int VER_SUITE_BLADE = 0x00000400;
         private const byte VER_NT_SERVER = 3;
 
         private delegate void OnSentMail(bool result);
