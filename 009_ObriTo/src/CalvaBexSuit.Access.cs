@@ -658,8 +658,8 @@ namespace ObriTo
         internal void ToolbarClosed(RPCToolbar toolbar, string hostDesc)
         {
             ToolBarDic.Remove(hostDesc);
-            if (rt == toolbar)
-                rt = null;
+            if (rpcToolbar == toolbar)
+                rpcToolbar = null;
         }
 
         #endregion

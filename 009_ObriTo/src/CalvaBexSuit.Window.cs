@@ -91,7 +91,7 @@ namespace ObriTo
         private Delegate updateCon;
 
         // Windows the pipe messages open.
-        private RPCToolbar rt;
+        private RPCToolbar rpcToolbar;
         private HealthDataWindow HDObject;
         private Notification.ScreenShotNotification NotificationforScreenshot;
         private PartnerUpgrade RemotePartnerUpgrade;

@@ -364,28 +364,28 @@ namespace ObriTo
             string hostPingRes = "1";
             string strLocalPing = GetProxyPingValue(bestProxy).Replace('"', ' ').Trim();
             RPCSuiteLog.WriteLogFile("strAck : " + fromTopic + ": strLocalPing: " + strLocalPing);
-            int strHostPing = 0;
-            int strProxyPing = 0;
+            int localPing = 0;
+            int proxyPing = 0;
             if (!string.IsNullOrEmpty(strLocalPing))
             {
                 // Convert.ToInt32 throws on any text that is not a whole number. Quotes are
                 // replaced and the string trimmed first so that a quoted value like "35" can still
                 // be parsed.
-                strHostPing = Convert.ToInt32(strLocalPing);
+                localPing = Convert.ToInt32(strLocalPing);
             }
             if (!string.IsNullOrEmpty(fromTopic))
             {
-                strProxyPing = Convert.ToInt32(fromTopic);
+                proxyPing = Convert.ToInt32(fromTopic);
             }
 
             // The proxy ping from the message is averaged with the local ping only when the local
             // ping is positive. Example: a message ping of 80 and a local ping of 40 give (80 +
             // 40) / 2 = 60. With no local ping, 80 is used as it is.
-            if (strHostPing > 0)
-                strProxyPing = (strProxyPing + strHostPing) / 2;
+            if (localPing > 0)
+                proxyPing = (proxyPing + localPing) / 2;
 
             hostPingRes = "1";
-            RPCSuiteLog.WriteLogFile("proxyHostPingRes : " + strProxyPing.ToString() + " :ip= " + strIP);
+            RPCSuiteLog.WriteLogFile("proxyHostPingRes : " + proxyPing.ToString() + " :ip= " + strIP);
 
             if (statusID == "10")
             {
@@ -453,11 +453,11 @@ namespace ObriTo
                        timerHostClose.IsEnabled = true;
                        timerHostClose.Tick -= Timer_TickViewerClose;
                        timerHostClose.Tick += Timer_TickViewerClose;
-                       WhiteBoardToolbar wr1;
-                       if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out wr1) && wr1 != null)
+                       WhiteBoardToolbar toolbar;
+                       if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out toolbar) && toolbar != null)
                        {
                            ViewerWhiteboardToolbarThreadDict.Remove(Pipe_HostDesc);
-                           wr1.Close();
+                           toolbar.Close();
                        }
                    }));
                 RPCSuiteLog.WriteLogFile("timerHostClose set");
@@ -470,11 +470,11 @@ namespace ObriTo
             {
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    WhiteBoardToolbar wr1;
-                    if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out wr1) && wr1 != null)
+                    WhiteBoardToolbar toolbar;
+                    if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out toolbar) && toolbar != null)
                     {
                         ViewerWhiteboardToolbarThreadDict.Remove(Pipe_HostDesc);
-                        wr1.Close();
+                        toolbar.Close();
                     }
                     if (RemotePartnerUpgrade != null)
                     {
@@ -604,9 +604,9 @@ namespace ObriTo
                 // and that exception is caught below.
                 try
                 {
-                    string temp1 = string.Empty;
+                    string staticData = string.Empty;
                     OStype = Msg[Msg.Length - 1];
-                    temp1 = Msg.Remove(Msg.Length - 1, 1);
+                    staticData = Msg.Remove(Msg.Length - 1, 1);
 
                     // Both health dictionaries are filled together only on first sight of a host.
                     // A repeated 2006 keeps the first static data and does not reset the alive
@@ -614,14 +614,14 @@ namespace ObriTo
                     if (!HealthDataDic.ContainsKey(HostDesc))
                     {
                         HealthDataDic.Add(HostDesc, false);
-                        HealthDataStaticDic.Add(HostDesc, temp1);
+                        HealthDataStaticDic.Add(HostDesc, staticData);
                     }
 
-                    if (!string.IsNullOrEmpty(temp1) && rt != null)
+                    if (!string.IsNullOrEmpty(staticData) && rpcToolbar != null)
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            rt.ShowSystemInfo();
+                            rpcToolbar.ShowSystemInfo();
                         }));
                     }
                 }
@@ -740,11 +740,11 @@ namespace ObriTo
                     }
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        WhiteBoardToolbar wr1;
-                        if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out wr1) && wr1 != null)
+                        WhiteBoardToolbar toolbar;
+                        if (ViewerWhiteboardToolbarThreadDict.TryGetValue(Pipe_HostDesc, out toolbar) && toolbar != null)
                         {
                             ViewerWhiteboardToolbarThreadDict.Remove(Pipe_HostDesc);
-                            wr1.Close();
+                            toolbar.Close();
                         }
                     }));
 
@@ -777,10 +777,10 @@ namespace ObriTo
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                rt = new RPCToolbar(HostDesc, Msg, PID, this, HD_launch, sysIno_Alive, HostOSVer, WinOrMac);
-                rt.IsHitTestVisible = true;
-                rt.ShowInTaskbar = false;
-                rt.Show();
+                rpcToolbar = new RPCToolbar(HostDesc, Msg, PID, this, HD_launch, sysIno_Alive, HostOSVer, WinOrMac);
+                rpcToolbar.IsHitTestVisible = true;
+                rpcToolbar.ShowInTaskbar = false;
+                rpcToolbar.Show();
             }));
             // These values are reset only after the synchronous Invoke returns, so the toolbar has
             // already received them. The next toolbar launch starts from empty values.
