@@ -258,14 +258,14 @@ namespace ObriTo
                             Dictionary<string, string> nameAndStatusChangeListDict = new Dictionary<string, string>();
 
 
-                            string serviceAT = "";
-                            string aT3Val = "";
-                            string refreshTokenLR = "";
+                            string hostListStatus = "";
+                            string hostList = "";
+                            string hostDetails = "";
                             string viewerAccessToken = ini.Read("ViewerAT", "AT");
-                            serverCommunicator.GetHostList(viewerAccessToken, username.Text, password.Password, ref serviceAT, ref aT3Val, ref refreshTokenLR);
+                            serverCommunicator.GetHostList(viewerAccessToken, username.Text, password.Password, ref hostListStatus, ref hostList, ref hostDetails);
 
                             bool dataPopulated = false;
-                            m_rpcViewer.PopulateAndDisplayHostList(aT3Val, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, refreshTokenLR,ref dataPopulated, ref nameAndStatusChangeListDict, ref bSelfCompterOnline);
+                            m_rpcViewer.PopulateAndDisplayHostList(hostList, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, hostDetails,ref dataPopulated, ref nameAndStatusChangeListDict, ref bSelfCompterOnline);
 
                             //Start websocket recv thread
                             if (!(ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3")
@@ -642,14 +642,14 @@ namespace ObriTo
 
             Dictionary<string, string> nameAndStatusChangeListDict = new Dictionary<string, string>();
 
-            string serviceAT = "";
-            string aT3Val = "";
-            string refreshTokenLR = "";
+            string hostListStatus = "";
+            string hostList = "";
+            string hostDetails = "";
             string viewerAccessToken = ini.Read("ViewerAT", "AT");
-            serverCommunicator.GetHostList(viewerAccessToken, username.Text, password.Password, ref serviceAT, ref aT3Val, ref refreshTokenLR);
+            serverCommunicator.GetHostList(viewerAccessToken, username.Text, password.Password, ref hostListStatus, ref hostList, ref hostDetails);
 
             bool dataPopulated = false;
-            m_rpcViewer.PopulateAndDisplayHostList(aT3Val, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, refreshTokenLR,ref dataPopulated, ref nameAndStatusChangeListDict, ref bSelfCompterOnline);
+            m_rpcViewer.PopulateAndDisplayHostList(hostList, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, hostDetails,ref dataPopulated, ref nameAndStatusChangeListDict, ref bSelfCompterOnline);
 
 
             #endregion

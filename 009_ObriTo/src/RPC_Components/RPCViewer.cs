@@ -34,17 +34,17 @@ namespace ObriTo.RPC_Components
         /// </summary>
         public List<HostListData> ComleteListViewer = new List<HostListData>();
         /// <summary>
-        /// Mirrors hostListTree1 after a populate call: this computer first, then the other online
+        /// Mirrors onlineList after a populate call: this computer first, then the other online
         /// hosts sorted by name.
         /// </summary>
         public List<HostListData> OnlineListViewer = new List<HostListData>();
         /// <summary>
-        /// Mirrors hostListTree2 after a populate call: this computer first when it is in session,
+        /// Mirrors inSessionList after a populate call: this computer first when it is in session,
         /// then the other in-session hosts sorted by name.
         /// </summary>
         public List<HostListData> InsessinListViewer = new List<HostListData>();
         /// <summary>
-        /// Mirrors hostListTree3 after a populate call: offline hosts sorted by name.
+        /// Mirrors offlineList after a populate call: offline hosts sorted by name.
         /// </summary>
         public List<HostListData> OfflineListViewer = new List<HostListData>();
 
@@ -222,7 +222,7 @@ namespace ObriTo.RPC_Components
         /// failure; every other outcome returns true and is reported through the suite object's
         /// flags.
         /// </summary>
-        public bool RefreshHostList(String MACID, ref List<HostListData> hostListTree1, ref List<HostListData> hostListTree2, ref List<HostListData> hostListTree3, ref List<HostListData> CompleteList, ref bool EnabledHost, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
+        public bool RefreshHostList(String MACID, ref List<HostListData> onlineList, ref List<HostListData> inSessionList, ref List<HostListData> offlineList, ref List<HostListData> CompleteList, ref bool EnabledHost, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
         {
             bool result = true;
 
@@ -230,18 +230,18 @@ namespace ObriTo.RPC_Components
             ServerCommunicator comm = new ServerCommunicator();
             if (comm != null)
             {
-                string tempHostList = "";
-                string tempHostDetailsList = "";
-                string tempHostCount = "";
-                string result1 = "";
+                string hostListStatus = "";
+                string hostList = "";
+                string hostDetails = "";
+                string accessToken = "";
 
                 // Only the NewNewAccount == false path validates or renews the access token before
                 // fetching. The other path goes straight to GetHostList.
                 if (App.NewNewAccount == false)
                 {
-                    // result1 receives the token from CheckIfATValid. It is passed into
+                    // accessToken receives the token from CheckIfATValid. It is passed into
                     // GetHostList below, either unchanged or replaced by a newly registered token.
-                    if (!comm.CheckIfATValid(ref result1))
+                    if (!comm.CheckIfATValid(ref accessToken))
                     {
                         string code = "";
                         // Form body fields: id (the MAC id), username and password, each
@@ -277,7 +277,7 @@ namespace ObriTo.RPC_Components
                         HttpWebResponse webResponse = (HttpWebResponse)req.GetResponse();
                         if ((webResponse == null) || (webResponse.StatusCode != HttpStatusCode.OK))
                         {
-                            result1 = "NO INTERNET";
+                            accessToken = "NO INTERNET";
                         }
 
                         //get server response
@@ -295,12 +295,12 @@ namespace ObriTo.RPC_Components
                                 // Substring throws ArgumentOutOfRangeException when fewer than 255
                                 // characters follow index+2. The reply must be at least index+257
                                 // characters long.
-                                result1 = answer.Substring(index + 2, 255);
+                                accessToken = answer.Substring(index + 2, 255);
                                 IniFile ini = new IniFile("RPCSettings.ini");
                                 // The token is saved under the fixed key ViewerAT in section AT.
                                 // The key on the next write is stored in the same section under
                                 // the username.
-                                ini.Write("ViewerAT", result1, "AT");
+                                ini.Write("ViewerAT", accessToken, "AT");
                                 // This search starts from index+1, so it finds the next colon
                                 // after the first. That colon may fall inside the 255-character
                                 // token if the token contains one.
@@ -316,27 +316,27 @@ namespace ObriTo.RPC_Components
                         {
 
                             // This is the only authentication failure that also sets EnabledHost.
-                            // Any other non-success reply continues to GetHostList with result1
+                            // Any other non-success reply continues to GetHostList with accessToken
                             // set to "AUTHENTICATION FAILED".
                             if (answer.Contains("Invalid combination of username and/or password"))
                             {
                                 EnabledHost = true;
-                                result1 = "AUTHENTICATION FAILED";
+                                accessToken = "AUTHENTICATION FAILED";
                                 result = false;
                                 return result;
                             }
-                            result1 = "AUTHENTICATION FAILED"; ;
+                            accessToken = "AUTHENTICATION FAILED"; ;
                         }
                     }
 
-                    // GetHostList sets tempHostList to a status or error text, tempHostDetailsList
-                    // to the JSON listing hosts, and tempHostCount to the second JSON.
+                    // GetHostList sets hostListStatus to a status or error text, hostList
+                    // to the JSON listing hosts, and hostDetails to the second JSON.
                     // PopulateAndDisplayHostList reads that second JSON as newHostList.
-                    comm.GetHostList(result1, m_userName, m_password, ref tempHostList, ref tempHostDetailsList, ref tempHostCount);
+                    comm.GetHostList(accessToken, m_userName, m_password, ref hostListStatus, ref hostList, ref hostDetails);
 
                     // Reaching the server but finding no hosts counts as connected: noInternet is
                     // false, NoHostForUser is true, and the caller's lists are left untouched.
-                    if (tempHostList.Contains("Error: No hosts found for user"))
+                    if (hostListStatus.Contains("Error: No hosts found for user"))
                     {
                         if (m_suiteHolderObject != null)
                         {
@@ -344,15 +344,15 @@ namespace ObriTo.RPC_Components
                             m_suiteHolderObject.NoHostForUser = true;
                         }
                     }
-                    else if (tempHostList.Contains("Invalid combination of username and/or password"))
+                    else if (hostListStatus.Contains("Invalid combination of username and/or password"))
                     {
-                        result1 = "AUTHENTICATION FAILED";
+                        accessToken = "AUTHENTICATION FAILED";
                         result = false;
                         return result;
                     }
-                    else if (tempHostList != "NO INTERNET" && tempHostList != "AUTHENTICATION FAILED" && tempHostList.Contains("Invalid Email address or Password") == false && tempHostList.Contains("Invalid combination of username and/or password") == false)
+                    else if (hostListStatus != "NO INTERNET" && hostListStatus != "AUTHENTICATION FAILED" && hostListStatus.Contains("Invalid Email address or Password") == false && hostListStatus.Contains("Invalid combination of username and/or password") == false)
                     {
-                        PopulateAndDisplayHostList(tempHostDetailsList, ref hostListTree1, ref hostListTree2, ref hostListTree3, ref CompleteList, tempHostCount, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
+                        PopulateAndDisplayHostList(hostList, ref onlineList, ref inSessionList, ref offlineList, ref CompleteList, hostDetails, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
                         if (m_suiteHolderObject != null)
                         {
                             m_suiteHolderObject.noInternet = false;
@@ -363,7 +363,7 @@ namespace ObriTo.RPC_Components
                     {
                         // Every remaining failure is reported as no internet, including server
                         // errors.
-                        if (tempHostList.Contains("Error"))
+                        if (hostListStatus.Contains("Error"))
                         {
                             RPCSuiteLog.WriteLogFile("SERVER OUTPUT: ERROR");
                         }
@@ -376,10 +376,10 @@ namespace ObriTo.RPC_Components
                 }
                 else
                 {
-                    // Same fetch, without the token check. result1 is still empty here.
-                    comm.GetHostList(result1, m_userName, m_password, ref tempHostList, ref tempHostDetailsList, ref tempHostCount);
+                    // Same fetch, without the token check. accessToken is still empty here.
+                    comm.GetHostList(accessToken, m_userName, m_password, ref hostListStatus, ref hostList, ref hostDetails);
 
-                    if (tempHostList.Contains("Error: No hosts found for user"))
+                    if (hostListStatus.Contains("Error: No hosts found for user"))
                     {
                         if (m_suiteHolderObject != null)
                         {
@@ -387,9 +387,9 @@ namespace ObriTo.RPC_Components
                             m_suiteHolderObject.NoHostForUser = true;
                         }
                     }
-                    else if (string.Equals(tempHostList, "SUCCESS"))
+                    else if (string.Equals(hostListStatus, "SUCCESS"))
                     {
-                        PopulateAndDisplayHostList(tempHostDetailsList, ref hostListTree1, ref hostListTree2, ref hostListTree3, ref CompleteList, tempHostCount, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
+                        PopulateAndDisplayHostList(hostList, ref onlineList, ref inSessionList, ref offlineList, ref CompleteList, hostDetails, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
                         if (m_suiteHolderObject != null)
                         {
                             m_suiteHolderObject.noInternet = false;
@@ -398,13 +398,13 @@ namespace ObriTo.RPC_Components
                     }
                     else
                     {
-                        if (tempHostList.Contains("Error"))
+                        if (hostListStatus.Contains("Error"))
                         {
                             RPCSuiteLog.WriteLogFile("SERVER OUTPUT: ERROR");
                         }
                         else
                         {
-                            RPCSuiteLog.WriteLogFile("Refresh error: " + tempHostList);
+                            RPCSuiteLog.WriteLogFile("Refresh error: " + hostListStatus);
                         }
 
                         if (m_suiteHolderObject != null)
@@ -424,23 +424,23 @@ namespace ObriTo.RPC_Components
         /// compare the result with App.LastReadHostList and fill ChangeList with
         /// Online/Offline/Removed entries by host name. The method always returns true.
         /// </summary>
-        public bool AutoRefreshHostList(String MACID, ref List<HostListData> hostListTree1, ref List<HostListData> hostListTree2, ref List<HostListData> hostListTree3, ref List<HostListData> CompleteList, ref bool EnabledHost, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
+        public bool AutoRefreshHostList(String MACID, ref List<HostListData> onlineList, ref List<HostListData> inSessionList, ref List<HostListData> offlineList, ref List<HostListData> CompleteList, ref bool EnabledHost, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
         {
             bool result = true;
 
             ServerCommunicator comm = new ServerCommunicator();
             if (comm != null)
             {
-                string tempHostList = "";
-                string tempHostDetailsList = "";
-                string tempHostCount = "";
-                string result1 = "";
+                string hostListStatus = "";
+                string hostList = "";
+                string hostDetails = "";
+                string accessToken = "";
 
-                comm.GetNewHostList(result1, m_userName, m_password, ref tempHostList, ref tempHostDetailsList, ref tempHostCount);
+                comm.GetNewHostList(accessToken, m_userName, m_password, ref hostListStatus, ref hostList, ref hostDetails);
 
                 // When the account now has no hosts, every host in the last read list is reported
                 // as Removed and the caller's lists are not refilled.
-                if (tempHostList.Contains("Error: No hosts found for user"))
+                if (hostListStatus.Contains("Error: No hosts found for user"))
                 {
                     if (m_suiteHolderObject != null)
                     {
@@ -486,16 +486,16 @@ namespace ObriTo.RPC_Components
                         }
                     }
                 }
-                else if (tempHostList == "Error: removed host")
+                else if (hostListStatus == "Error: removed host")
                 {
                     // The only branch that clears EnabledHost. The suite flags are left unchanged.
                     EnabledHost = false;
                 }
-                else if (string.Equals(tempHostList, "SUCCESS"))
+                else if (string.Equals(hostListStatus, "SUCCESS"))
                 {
-                    // tempHostDetailsList is passed but ignored by the callee. Only tempHostCount,
+                    // hostList is passed but ignored by the callee. Only hostDetails,
                     // the newHostList argument, is parsed.
-                    PopulateAndDisplayNewHostList(tempHostDetailsList, ref hostListTree1, ref hostListTree2, ref hostListTree3, ref CompleteList, tempHostCount, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
+                    PopulateAndDisplayNewHostList(hostList, ref onlineList, ref inSessionList, ref offlineList, ref CompleteList, hostDetails, ref EnabledHost, ref ChangeList, ref bSelfCompterOnline);
                     if (m_suiteHolderObject != null)
                     {
                         m_suiteHolderObject.noInternet = false;
@@ -504,13 +504,13 @@ namespace ObriTo.RPC_Components
                 }
                 else
                 {
-                    if (tempHostList.Contains("Error"))
+                    if (hostListStatus.Contains("Error"))
                     {
                         RPCSuiteLog.WriteLogFile("SERVER OUTPUT: ERROR");
                     }
                     else
                     {
-                        RPCSuiteLog.WriteLogFile("Refresh error: " + tempHostList);
+                        RPCSuiteLog.WriteLogFile("Refresh error: " + hostListStatus);
                     }
 
                     if (m_suiteHolderObject != null)
@@ -529,7 +529,7 @@ namespace ObriTo.RPC_Components
         /// USER, -6 trusted-device info, -7 close 2FA window. Text that matches none of these also
         /// returns 1.
         /// </summary>
-        public Int32 LoginAndDisplayHostList(String MacID, String username, String password, ref List<HostListData> hostListTree1, ref List<HostListData> hostListTree2, ref List<HostListData> hostListTree3, ref bool isNewUser, ref String currentHostList, String Proxy_Uname, String Proxy_Upassword, bool b2FAEnable)
+        public Int32 LoginAndDisplayHostList(String MacID, String username, String password, ref List<HostListData> onlineList, ref List<HostListData> inSessionList, ref List<HostListData> offlineList, ref bool isNewUser, ref String currentHostList, String Proxy_Uname, String Proxy_Upassword, bool b2FAEnable)
         {
             // The credentials are stored before the server call, so they stay set even when
             // sign-in fails. The refresh methods send whatever is stored here.
@@ -583,7 +583,7 @@ namespace ObriTo.RPC_Components
             return 1;
         }
 
-        private void InitHostList(List<HostListData> hostListTree1, List<HostListData> hostListTree2, List<HostListData> hostListTree3)
+        private void InitHostList(List<HostListData> onlineList, List<HostListData> inSessionList, List<HostListData> offlineList)
         {
         }
 
@@ -667,14 +667,14 @@ namespace ObriTo.RPC_Components
         /// which the auto-refresh path uses as a fallback list. finalHostList feeds the legacy
         /// "hosts" array; newHostList feeds the "host_details" array.
         /// </summary>
-        public void PopulateAndDisplayHostList(String finalHostList, ref List<HostListData> hostListTree1, ref List<HostListData> hostListTree2, ref List<HostListData> hostListTree3, ref List<HostListData> CompleteList, String newHostList, ref bool EnableFound, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
+        public void PopulateAndDisplayHostList(String finalHostList, ref List<HostListData> onlineList, ref List<HostListData> inSessionList, ref List<HostListData> offlineList, ref List<HostListData> CompleteList, String newHostList, ref bool EnableFound, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
         {
             // The cache is cleared before parsing and filled only by the legacy "hosts" loop, so
             // on the new-account path it stays empty after this call.
             App.OldHostListData.Clear();
             App.OldHostMachineTypeData.Clear();
             // OnlineHostList and InSessionHostList hold the badged copies for CompleteList. The
-            // "…1" lists hold the plain copies appended to hostListTree1/2.
+            // "…1" lists hold the plain copies appended to onlineList and inSessionList.
             List<HostListData> OnlineHostList = new List<HostListData>();
             List<HostListData> InSessionHostList = new List<HostListData>();
             List<HostListData> OnlineHostList1 = new List<HostListData>();
@@ -736,7 +736,6 @@ namespace ObriTo.RPC_Components
                         // so ToString throws. The empty catch below then skips that host without a
                         // trace.
                         Dictionary<string, object> currObj = ((object[])HostDictionaryEntity)[i] as Dictionary<string, object>;
-                        int DictionaryCount = currObj.Count;
                         object Status = new object();
                         object HostDescription = new object();
                         object OperatingSys = new object();
@@ -908,16 +907,12 @@ namespace ObriTo.RPC_Components
                         ICollection dictionary1 = serialize1.DeserializeObject(newHostList) as ICollection;
                         object JSONentitity1 = new object();
                         int count1 = 0;
-                        string version1 = string.Empty;
                         foreach (KeyValuePair<string, object> hostEntity1 in dictionary1)
                         {
                             if (hostEntity1.Key.ToLower() == "host_details")
                             {
                                 JSONentitity1 = hostEntity1.Value;
                                 count1 = ((object[])hostEntity1.Value).Length;
-                                // version1 only receives the array's type name and is not used
-                                // afterwards.
-                                version1 = JSONentitity1.ToString();
                                 break;
                             }
                         }
@@ -930,7 +925,6 @@ namespace ObriTo.RPC_Components
                                 try
                                 {
                                     Dictionary<string, object> currObj = ((object[])JSONentitity1)[i] as Dictionary<string, object>;
-                                    int DictionaryCount = currObj.Count;
                                     object HostName = new object();
                                     string strHost = string.Empty;
                                     // The keys host_name, username, host_os_version, version,
@@ -1058,7 +1052,7 @@ namespace ObriTo.RPC_Components
                                         // service runs (ServiceType 2 or 3, ServiceStarted "1"),
                                         // the same user is signed in, and the host name equals the
                                         // machine's registered description. Such an entry goes
-                                        // straight into hostListTree1 ahead of the sorted list, so
+                                        // straight into onlineList ahead of the sorted list, so
                                         // it appears first.
                                         if ((ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3")
                                             && ini.Read("ServiceStarted", "General Settings").Trim() == "1" && userId.Trim() == hostNameNow.Trim() && hostName.Trim() == strHost.Trim())
@@ -1113,9 +1107,9 @@ namespace ObriTo.RPC_Components
                                             // Deduplicated by name against the caller's list,
                                             // which may already hold entries from an earlier call
                                             // if the caller reuses the list.
-                                            if (!hostListTree1.Any(a => a.MachineName == OnlineHost.MachineName))
+                                            if (!onlineList.Any(a => a.MachineName == OnlineHost.MachineName))
                                             {
-                                                hostListTree1.Add(OnlineHost);
+                                                onlineList.Add(OnlineHost);
                                             }
 
                                             // The self entry also falls through to the increment
@@ -1127,7 +1121,7 @@ namespace ObriTo.RPC_Components
                                         else
                                         {
                                             // Two separate objects with mostly the same fields:
-                                            // this one goes into hostListTree1 without a state
+                                            // this one goes into onlineList without a state
                                             // badge. OnlineHost2 below carries
                                             // ShowState/DisplayState and goes into CompleteList.
                                             // Editing one copy does not change the other.
@@ -1236,7 +1230,7 @@ namespace ObriTo.RPC_Components
                                     else if (strHostStatus.Trim().Equals("2"))
                                     {
                                         // The same self-computer test for an in-session host. The
-                                        // entry goes first in hostListTree2 and marks this
+                                        // entry goes first in inSessionList and marks this
                                         // computer as not online.
                                         if ((ini.Read("ServiceType", "General Settings").Trim() == "2" || ini.Read("ServiceType", "General Settings").Trim() == "3")
                                             && ini.Read("ServiceStarted", "General Settings").Trim() == "1" && userId.Trim() == hostNameNow.Trim() && hostName.Trim() == strHost.Trim())
@@ -1266,9 +1260,9 @@ namespace ObriTo.RPC_Components
                                             InsessionHost.HostLastAccessEndTime = GetFormattedDateTime(strEndTime);
                                             InsessionHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                             InsessionHost.HostProxyAddress = strHostProxy;
-                                            if (!hostListTree2.Any(a => a.MachineName == InsessionHost.MachineName))
+                                            if (!inSessionList.Any(a => a.MachineName == InsessionHost.MachineName))
                                             {
-                                                hostListTree2.Add(InsessionHost);
+                                                inSessionList.Add(InsessionHost);
                                             }
 
                                             num_insession_hosts++;
@@ -1443,14 +1437,12 @@ namespace ObriTo.RPC_Components
                         ICollection dictionary1 = serialize1.DeserializeObject(newHostList) as ICollection;
                         object JSONentitity1 = new object();
                         int count1 = 0;
-                        string version1 = string.Empty;
                         foreach (KeyValuePair<string, object> hostEntity1 in dictionary1)
                         {
                             if (hostEntity1.Key.ToLower() == "host_details")
                             {
                                 JSONentitity1 = hostEntity1.Value;
                                 count1 = ((object[])hostEntity1.Value).Length;
-                                version1 = JSONentitity1.ToString();
                                 break;
                             }
                         }
@@ -1463,7 +1455,6 @@ namespace ObriTo.RPC_Components
                                 try
                                 {
                                     Dictionary<string, object> currObj = ((object[])JSONentitity1)[i] as Dictionary<string, object>;
-                                    int DictionaryCount = currObj.Count;
                                     object HostName = new object();
                                     string strHost = string.Empty;
                                     currObj.TryGetValue("host_name", out HostName);
@@ -1612,9 +1603,9 @@ namespace ObriTo.RPC_Components
                                             OnlineHost.HostLastAccessEndTime = GetFormattedDateTime(strEndTime);
                                             OnlineHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                             OnlineHost.HostProxyAddress = strHostProxy;
-                                            if (!hostListTree1.Any(a => a.MachineName == OnlineHost.MachineName))
+                                            if (!onlineList.Any(a => a.MachineName == OnlineHost.MachineName))
                                             {
-                                                hostListTree1.Add(OnlineHost);
+                                                onlineList.Add(OnlineHost);
                                             }
 
                                             num_online_hosts++;
@@ -1751,9 +1742,9 @@ namespace ObriTo.RPC_Components
                                             InsessionHost.HostLastAccessStartTime = GetFormattedDateTime(strStartTime);
                                             InsessionHost.HostLastAccessEndTime = GetFormattedDateTime(strEndTime);
                                             InsessionHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
-                                            if (!hostListTree2.Any(a => a.MachineName == InsessionHost.MachineName))
+                                            if (!inSessionList.Any(a => a.MachineName == InsessionHost.MachineName))
                                             {
-                                                hostListTree2.Add(InsessionHost);
+                                                inSessionList.Add(InsessionHost);
                                             }
 
                                             num_insession_hosts++;
@@ -1903,22 +1894,22 @@ namespace ObriTo.RPC_Components
             }
 
             // The order here decides the layout of CompleteList: self/online, online sorted,
-            // self/in-session, in-session sorted, offline sorted. hostListTree1/2 hold only the
+            // self/in-session, in-session sorted, offline sorted. onlineList and inSessionList hold only the
             // self entry at this point, so they must be added to CompleteList before the plain
             // sorted copies are appended to them below. Otherwise CompleteList would get the
             // unbadged copies too.
-            hostListTree3.AddRange(OfflineHostList.OrderBy(x => x.MachineName).ToList());
+            offlineList.AddRange(OfflineHostList.OrderBy(x => x.MachineName).ToList());
 
-            CompleteList.AddRange(hostListTree1);
+            CompleteList.AddRange(onlineList);
             // OrderBy on MachineName uses the current culture's default string comparison.
             CompleteList.AddRange(OnlineHostList.OrderBy(x => x.MachineName).ToList());
-            CompleteList.AddRange(hostListTree2);
+            CompleteList.AddRange(inSessionList);
             CompleteList.AddRange(InSessionHostList.OrderBy(x => x.MachineName).ToList());
-            CompleteList.AddRange(hostListTree3);
+            CompleteList.AddRange(offlineList);
 
             // Appended after the self entry, which therefore stays at index 0 of the group.
-            hostListTree1.AddRange(OnlineHostList1.OrderBy(x => x.MachineName).ToList());
-            hostListTree2.AddRange(InSessionHostList1.OrderBy(x => x.MachineName).ToList());
+            onlineList.AddRange(OnlineHostList1.OrderBy(x => x.MachineName).ToList());
+            inSessionList.AddRange(InSessionHostList1.OrderBy(x => x.MachineName).ToList());
 
             // The public lists are replaced rather than merged, while the caller's ref lists are
             // only appended to. Passing in non-empty lists carries earlier entries forward.
@@ -1935,27 +1926,27 @@ namespace ObriTo.RPC_Components
                 }
             }
 
-            for (int itr = 0; itr < hostListTree1.Count; itr++)
+            for (int itr = 0; itr < onlineList.Count; itr++)
             {
-                if (!OnlineListViewer.Contains(hostListTree1[itr]))
+                if (!OnlineListViewer.Contains(onlineList[itr]))
                 {
-                    OnlineListViewer.Add(hostListTree1[itr]);
+                    OnlineListViewer.Add(onlineList[itr]);
                 }
             }
 
-            for (int itr = 0; itr < hostListTree2.Count; itr++)
+            for (int itr = 0; itr < inSessionList.Count; itr++)
             {
-                if (!InsessinListViewer.Contains(hostListTree2[itr]))
+                if (!InsessinListViewer.Contains(inSessionList[itr]))
                 {
-                    InsessinListViewer.Add(hostListTree2[itr]);
+                    InsessinListViewer.Add(inSessionList[itr]);
                 }
             }
 
-            for (int itr = 0; itr < hostListTree3.Count; itr++)
+            for (int itr = 0; itr < offlineList.Count; itr++)
             {
-                if (!OfflineListViewer.Contains(hostListTree3[itr]))
+                if (!OfflineListViewer.Contains(offlineList[itr]))
                 {
-                    OfflineListViewer.Add(hostListTree3[itr]);
+                    OfflineListViewer.Add(offlineList[itr]);
                 }
             }
         }
@@ -1967,7 +1958,7 @@ namespace ObriTo.RPC_Components
         /// ChangeList: "Online"/"Offline" for a status flip or a newly seen host, and "Removed" for
         /// a host no longer present. finalHostList is not used.
         /// </summary>
-        public void PopulateAndDisplayNewHostList(String finalHostList, ref List<HostListData> hostListTree1, ref List<HostListData> hostListTree2, ref List<HostListData> hostListTree3, ref List<HostListData> CompleteList, String newHostList, ref bool EnableFound, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
+        public void PopulateAndDisplayNewHostList(String finalHostList, ref List<HostListData> onlineList, ref List<HostListData> inSessionList, ref List<HostListData> offlineList, ref List<HostListData> CompleteList, String newHostList, ref bool EnableFound, ref Dictionary<string, string> ChangeList, ref bool bSelfCompterOnline)
         {
             List<HostListData> OnlineHostList = new List<HostListData>();
             List<HostListData> InSessionHostList = new List<HostListData>();
@@ -2024,9 +2015,9 @@ namespace ObriTo.RPC_Components
                                 OnlineHost.MachineStatus = 1;
                                 OnlineHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                 OnlineHost.MachineOS = osImage + 1;
-                                if (!hostListTree1.Any(a => a.MachineName == OnlineHost.MachineName))
+                                if (!onlineList.Any(a => a.MachineName == OnlineHost.MachineName))
                                 {
-                                    hostListTree1.Add(OnlineHost);
+                                    onlineList.Add(OnlineHost);
                                 }
 
                                 num_online_hosts++;
@@ -2119,9 +2110,9 @@ namespace ObriTo.RPC_Components
                                 InsessionHost.MachineStatus = 2;
                                 InsessionHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                 InsessionHost.MachineOS = osImage + 1;
-                                if (!hostListTree2.Any(a => a.MachineName == InsessionHost.MachineName))
+                                if (!inSessionList.Any(a => a.MachineName == InsessionHost.MachineName))
                                 {
-                                    hostListTree2.Add(InsessionHost);
+                                    inSessionList.Add(InsessionHost);
                                 }
 
                                 num_insession_hosts++;
@@ -2181,14 +2172,12 @@ namespace ObriTo.RPC_Components
                         ICollection dictionary2 = serialize1.DeserializeObject(App.LastReadHostList) as ICollection;
                         object JSONentitity1 = new object();
                         int count1 = 0;
-                        string version1 = string.Empty;
                         foreach (KeyValuePair<string, object> hostEntity1 in dictionary1)
                         {
                             if (hostEntity1.Key.ToLower() == "host_details")
                             {
                                 JSONentitity1 = hostEntity1.Value;
                                 count1 = ((object[])hostEntity1.Value).Length;
-                                version1 = JSONentitity1.ToString();
                                 break;
                             }
                         }
@@ -2215,7 +2204,6 @@ namespace ObriTo.RPC_Components
                                 try
                                 {
                                     Dictionary<string, object> currObj = ((object[])JSONentitity1)[i] as Dictionary<string, object>;
-                                    int DictionaryCount = currObj.Count;
                                     object HostName = new object();
                                     string strHost = string.Empty;
                                     currObj.TryGetValue("host_name", out HostName);
@@ -2409,9 +2397,9 @@ namespace ObriTo.RPC_Components
                                             OnlineHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                             OnlineHost.HostProxyAddress = strHostProxy;
 
-                                            if (!hostListTree1.Any(a => a.MachineName == OnlineHost.MachineName))
+                                            if (!onlineList.Any(a => a.MachineName == OnlineHost.MachineName))
                                             {
-                                                hostListTree1.Add(OnlineHost);
+                                                onlineList.Add(OnlineHost);
                                             }
 
                                             num_online_hosts++;
@@ -2551,9 +2539,9 @@ namespace ObriTo.RPC_Components
                                             InsessionHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                             InsessionHost.HostProxyAddress = strHostProxy;
                                             InsessionHost.BlockMessage = strBlock;
-                                            if (!hostListTree2.Any(a => a.MachineName == InsessionHost.MachineName))
+                                            if (!inSessionList.Any(a => a.MachineName == InsessionHost.MachineName))
                                             {
-                                                hostListTree2.Add(InsessionHost);
+                                                inSessionList.Add(InsessionHost);
                                             }
 
                                             num_insession_hosts++;
@@ -2821,14 +2809,12 @@ namespace ObriTo.RPC_Components
                     ICollection dictionary2 = serialize1.DeserializeObject(App.LastReadHostList) as ICollection;
                     object JSONentitity1 = new object();
                     int count1 = 0;
-                    string version1 = string.Empty;
                     foreach (KeyValuePair<string, object> hostEntity1 in dictionary1)
                     {
                         if (hostEntity1.Key.ToLower() == "host_details")
                         {
                             JSONentitity1 = hostEntity1.Value;
                             count1 = ((object[])hostEntity1.Value).Length;
-                            version1 = JSONentitity1.ToString();
                             break;
                         }
                     }
@@ -2855,7 +2841,6 @@ namespace ObriTo.RPC_Components
                             try
                             {
                                 Dictionary<string, object> currObj = ((object[])JSONentitity1)[i] as Dictionary<string, object>;
-                                int DictionaryCount = currObj.Count;
                                 object HostName = new object();
                                 string strHost = string.Empty;
                                 currObj.TryGetValue("host_name", out HostName);
@@ -3040,9 +3025,9 @@ namespace ObriTo.RPC_Components
                                         OnlineHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                         OnlineHost.BlockMessage = strBlock;
 
-                                        if (!hostListTree1.Any(a => a.MachineName == OnlineHost.MachineName))
+                                        if (!onlineList.Any(a => a.MachineName == OnlineHost.MachineName))
                                         {
-                                            hostListTree1.Add(OnlineHost);
+                                            onlineList.Add(OnlineHost);
                                         }
 
                                         num_online_hosts++;
@@ -3180,9 +3165,9 @@ namespace ObriTo.RPC_Components
                                         InsessionHost.HostLastAccessEndTime = GetFormattedDateTime(strEndTime);
                                         InsessionHost.ShowConnectButton = System.Windows.Visibility.Collapsed;
                                         InsessionHost.BlockMessage = strBlock;
-                                        if (!hostListTree2.Any(a => a.MachineName == InsessionHost.MachineName))
+                                        if (!inSessionList.Any(a => a.MachineName == InsessionHost.MachineName))
                                         {
-                                            hostListTree2.Add(InsessionHost);
+                                            inSessionList.Add(InsessionHost);
                                         }
 
                                         num_insession_hosts++;
@@ -3438,16 +3423,16 @@ namespace ObriTo.RPC_Components
                 }
             }
 
-            hostListTree3.AddRange(OfflineHostList.OrderBy(x => x.MachineName).ToList());
+            offlineList.AddRange(OfflineHostList.OrderBy(x => x.MachineName).ToList());
 
-            CompleteList.AddRange(hostListTree1);
+            CompleteList.AddRange(onlineList);
             CompleteList.AddRange(OnlineHostList.OrderBy(x => x.MachineName).ToList());
-            CompleteList.AddRange(hostListTree2);
+            CompleteList.AddRange(inSessionList);
             CompleteList.AddRange(InSessionHostList.OrderBy(x => x.MachineName).ToList());
-            CompleteList.AddRange(hostListTree3);
+            CompleteList.AddRange(offlineList);
 
-            hostListTree1.AddRange(OnlineHostList1.OrderBy(x => x.MachineName).ToList());
-            hostListTree2.AddRange(InSessionHostList1.OrderBy(x => x.MachineName).ToList());
+            onlineList.AddRange(OnlineHostList1.OrderBy(x => x.MachineName).ToList());
+            inSessionList.AddRange(InSessionHostList1.OrderBy(x => x.MachineName).ToList());
 
             ComleteListViewer.Clear();
             OnlineListViewer.Clear();
@@ -3462,27 +3447,27 @@ namespace ObriTo.RPC_Components
                 }
             }
 
-            for (int itr = 0; itr < hostListTree1.Count; itr++)
+            for (int itr = 0; itr < onlineList.Count; itr++)
             {
-                if (!OnlineListViewer.Contains(hostListTree1[itr]))
+                if (!OnlineListViewer.Contains(onlineList[itr]))
                 {
-                    OnlineListViewer.Add(hostListTree1[itr]);
+                    OnlineListViewer.Add(onlineList[itr]);
                 }
             }
 
-            for (int itr = 0; itr < hostListTree2.Count; itr++)
+            for (int itr = 0; itr < inSessionList.Count; itr++)
             {
-                if (!InsessinListViewer.Contains(hostListTree2[itr]))
+                if (!InsessinListViewer.Contains(inSessionList[itr]))
                 {
-                    InsessinListViewer.Add(hostListTree2[itr]);
+                    InsessinListViewer.Add(inSessionList[itr]);
                 }
             }
 
-            for (int itr = 0; itr < hostListTree3.Count; itr++)
+            for (int itr = 0; itr < offlineList.Count; itr++)
             {
-                if (!OfflineListViewer.Contains(hostListTree3[itr]))
+                if (!OfflineListViewer.Contains(offlineList[itr]))
                 {
-                    OfflineListViewer.Add(hostListTree3[itr]);
+                    OfflineListViewer.Add(offlineList[itr]);
                 }
             }
         }
@@ -3550,33 +3535,33 @@ namespace ObriTo.RPC_Components
         }
 
         /// <summary>
-        /// strMachineType 1 means Mac; any other value gives the Windows icon. strHostStatus 1
+        /// machineType 1 means Mac; any other value gives the Windows icon. hostStatus 1
         /// online, 2 in session, 3 offline. Any other status falls back to the Windows online icon.
         /// The in-session images are GIFs, the rest PNGs.
         /// </summary>
-        public string GetMachineIcon(Int32 strMachineType, Int32 strHostStatus)
+        public string GetMachineIcon(Int32 machineType, Int32 hostStatus)
         {
             string strImage = "/Resources/Windows_online_1.png";
 
-            switch (strHostStatus)
+            switch (hostStatus)
             {
                 case 1: // Online
 
-                    if (strMachineType == 1) // Mac Machine
+                    if (machineType == 1) // Mac Machine
                         strImage = "/Resources/mac_online_1.png";
                     else
                         strImage = "/Resources/Windows_online_1.png";
                     break;
                 case 2: // In Session
 
-                    if (strMachineType == 1) // Mac Machine
+                    if (machineType == 1) // Mac Machine
                         strImage = "/Resources/mac_insession_1.gif";
                     else
                         strImage = "/Resources/Windows_insession_1.gif";
                     break;
                 case 3: // Offline
 
-                    if (strMachineType == 1) // Mac Machine
+                    if (machineType == 1) // Mac Machine
                         strImage = "/Resources/mac_offline_1.png";
                     else
                         strImage = "/Resources/Windows_offline_1.png";
