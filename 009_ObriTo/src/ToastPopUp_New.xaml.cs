@@ -366,15 +366,15 @@ namespace ObriTo
         /// </summary>
         public new void Show()
         {
-            var temp = Keyboard.FocusedElement;
+            var focusedElement = Keyboard.FocusedElement;
             this.Topmost = true;
             base.Show();
             this.Owner = null;
             this.Closed += NotificationWindowClosed;
-            if (temp != null)
+            if (focusedElement != null)
             {
-                temp.Focusable = true;
-                Keyboard.Focus(temp);
+                focusedElement.Focusable = true;
+                Keyboard.Focus(focusedElement);
             }
             GreatetThanSymbol.Visibility = Visibility.Visible;
             LessThanSymbol.Visibility = Visibility.Hidden;
@@ -857,7 +857,7 @@ namespace ObriTo
 
             using (Bitmap b = new Bitmap((int)xPixel, (int)yPixel))
             {
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage((System.Drawing.Image)b))
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
                 {
                     this.Opacity = 0;
                     // Lets the transparent toast be rendered before the screen is copied.
@@ -902,13 +902,13 @@ namespace ObriTo
             if (fileName == string.Empty)
                 fileName = "New Folder";
 
-            string etracted = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
-            System.IO.Directory.CreateDirectory(etracted + @"/CalvaBex Whiteboard");
-            System.IO.Directory.CreateDirectory(etracted + @"/CalvaBex Whiteboard/" + fileName);
+            string desktopPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+            System.IO.Directory.CreateDirectory(desktopPath + @"/CalvaBex Whiteboard");
+            System.IO.Directory.CreateDirectory(desktopPath + @"/CalvaBex Whiteboard/" + fileName);
 
             // The file name has the pattern "IMG yyyy-dd-M--HH-mm-ss.jpg". Two captures within the
             // same second overwrite each other.
-            string imageLocation = etracted + @"/CalvaBex Whiteboard/" + fileName + @"/IMG " + DateTime.Now.ToString("yyyy-dd-M--HH-mm-ss") + ".jpg";
+            string imageLocation = desktopPath + @"/CalvaBex Whiteboard/" + fileName + @"/IMG " + DateTime.Now.ToString("yyyy-dd-M--HH-mm-ss") + ".jpg";
             using (Bitmap b = new Bitmap((int)xPixel, (int)yPixel))
             {
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
@@ -1063,7 +1063,7 @@ namespace ObriTo
                             else if (incomingMessage["tool"] == "2")
                             {
                                 int penColorIndex = 0;
-                                int penSizeIndex = 0;
+                                int penWidth = 0;
                                 Whiteboard.InkCanvas.Background = new SolidColorBrush(Color.FromArgb(17, 255, 255, 255));
                                 Mouse.OverrideCursor = CrossCursor();
                                 Whiteboard.InkCanvas.EditingMode = InkCanvasEditingMode.Ink;
@@ -1083,28 +1083,26 @@ namespace ObriTo
                                 // in device-independent pixels. It is not looked up in
                                 // sizeItemList, so a remote "6" draws 6 wide even though the local
                                 // list offers 2 to 12.
-                                if (int.TryParse(incomingMessage["pen_width"], out penSizeIndex))
+                                if (int.TryParse(incomingMessage["pen_width"], out penWidth))
                                 {
-                                    int x = penSizeIndex;
-                                    Whiteboard.InkCanvas.DefaultDrawingAttributes.Width = x;
-                                    Whiteboard.InkCanvas.DefaultDrawingAttributes.Height = x;
+                                    Whiteboard.InkCanvas.DefaultDrawingAttributes.Width = penWidth;
+                                    Whiteboard.InkCanvas.DefaultDrawingAttributes.Height = penWidth;
                                 }
                                 else
                                     RPCSuiteLog.WriteLogFile("Cannot Parse Pen width");
                             }
                             else if (incomingMessage["tool"] == "3")
                             {
-                                int eraserSizeIndex = 0;
+                                int eraserWidth = 0;
                                 Whiteboard.InkCanvas.Background = new SolidColorBrush(Color.FromArgb(17, 255, 255, 255));
                                 Mouse.OverrideCursor = CrossCursor();
                                 Whiteboard.InkCanvas.EditingMode = InkCanvasEditingMode.EraseByPoint;
                                 // "eraser_width" is likewise used as the eraser ellipse size
                                 // itself. It is not an index into eraserSizeItemList. An
                                 // unparsable value leaves the previous eraser shape in place.
-                                if (int.TryParse(incomingMessage["eraser_width"], out eraserSizeIndex))
+                                if (int.TryParse(incomingMessage["eraser_width"], out eraserWidth))
                                 {
-                                    int x = eraserSizeIndex;
-                                    Whiteboard.InkCanvas.EraserShape = new EllipseStylusShape(x, x);
+                                    Whiteboard.InkCanvas.EraserShape = new EllipseStylusShape(eraserWidth, eraserWidth);
                                 }
                             }
                             else if (incomingMessage["tool"] == "4")
@@ -1325,7 +1323,7 @@ namespace ObriTo
         private void CheckBounds()
         {
             var workingArea = System.Windows.SystemParameters.WorkArea;
-            var top = workingArea.Bottom;
+            var bottom = workingArea.Bottom;
 
             if (this.Left < 0)
                 this.Left = 0;
@@ -1333,20 +1331,18 @@ namespace ObriTo
             if (this.Top < 0)
                 this.Top = 0;
 
-            if (this.Top + this.Height > top)
-                this.Top = top - this.Height;
+            if (this.Top + this.Height > bottom)
+                this.Top = bottom - this.Height;
         }
 
         private void LogoSymbol_MouseEnter(object sender, MouseEventArgs e)
         {
-            BitmapImage temp = new BitmapImage(new Uri("Resources/strip1.png", UriKind.Relative));
-            this.LogoSymbol.Source = temp;
+            this.LogoSymbol.Source = new BitmapImage(new Uri("Resources/strip1.png", UriKind.Relative));
         }
 
         private void LogoSymbol_MouseLeave(object sender, MouseEventArgs e)
         {
-            BitmapImage temp = new BitmapImage(new Uri("Resources/strip-new-logo.png", UriKind.Relative));
-            this.LogoSymbol.Source = temp;
+            this.LogoSymbol.Source = new BitmapImage(new Uri("Resources/strip-new-logo.png", UriKind.Relative));
         }
 
         private void PenPopUp_MouseEnter(object sender, MouseEventArgs e)
