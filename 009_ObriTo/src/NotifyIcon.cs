@@ -87,7 +87,7 @@ namespace ObriTo
         private ToolStripMenuItem UpdateVersionMenuItem;
         private ToolStripMenuItem ProxySettingsMenuItem;
         private ToolStripSeparator TSP;
-        private System.Threading.Thread CloseProxyClass;
+        private System.Threading.Thread proxyCloseWaitThread;
         private string BaloonTipMessage = string.Empty;
         private ProxySettings prs;
         private string _strImagePath = string.Empty;
@@ -170,13 +170,13 @@ namespace ObriTo
                 TrayIconContextMenu = new Forms::ContextMenuStrip();
 
                 ///Start ProxySettings Close thread
-                CloseProxyClass = new System.Threading.Thread(WaitForProxyEvent);
+                proxyCloseWaitThread = new System.Threading.Thread(WaitForProxyEvent);
                 // It waits for good, so it must not keep the process alive.
-                CloseProxyClass.IsBackground = true;
-                CloseProxyClass.Start();
+                proxyCloseWaitThread.IsBackground = true;
+                proxyCloseWaitThread.Start();
 
                 CloseMenuItem = new ToolStripMenuItem();
-                CloseMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Exit.png"));
+                CloseMenuItem.Image = FromImageSourceToBitmap("/Resources/Exit.png");
                 CloseMenuItem.Name = "CloseMenuItem";
                 CloseMenuItem.Size = new System.Drawing.Size(152, 22);
                 CloseMenuItem.Text = "E&xit";
@@ -185,7 +185,7 @@ namespace ObriTo
 
 
                 WebHelpMenuItem = new ToolStripMenuItem();
-                WebHelpMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/rpc-help-icon.png"));
+                WebHelpMenuItem.Image = FromImageSourceToBitmap("/Resources/rpc-help-icon.png");
                 WebHelpMenuItem.Name = "CalvaBexHelpMenuItem";
                 WebHelpMenuItem.Size = new System.Drawing.Size(152, 22);
                 WebHelpMenuItem.Text = "CalvaBex Help";
@@ -193,7 +193,7 @@ namespace ObriTo
 
                 UpgradeNowMenuItem = new ToolStripMenuItem();
                 UpgradeNowMenuItem.Name = "UpgradeNowMenuItem";
-                UpgradeNowMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/rpc_tray_upgrade.png"));
+                UpgradeNowMenuItem.Image = FromImageSourceToBitmap("/Resources/rpc_tray_upgrade.png");
                 UpgradeNowMenuItem.Size = new System.Drawing.Size(152, 22);
                 UpgradeNowMenuItem.Text = "Upgrade Now!";
                 UpgradeNowMenuItem.Font = new Font(UpgradeNowMenuItem.DropDown.Font, FontStyle.Bold);
@@ -201,14 +201,14 @@ namespace ObriTo
 
                 OpenMenuItem = new ToolStripMenuItem();
                 OpenMenuItem.Name = "OpenMenuItem";
-                OpenMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/OpencalvaBex.png"));
+                OpenMenuItem.Image = FromImageSourceToBitmap("/Resources/OpencalvaBex.png");
                 OpenMenuItem.Size = new System.Drawing.Size(152, 22);
                 OpenMenuItem.Text = "Launch CalvaBex";
                 OpenMenuItem.Font = new Font(OpenMenuItem.DropDown.Font, FontStyle.Bold);
                 OpenMenuItem.Click += new System.EventHandler(OpenMenuItem_Click);
 
                 SettingsMenuItem = new ToolStripMenuItem();
-                SettingsMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/setting.png"));
+                SettingsMenuItem.Image = FromImageSourceToBitmap("/Resources/setting.png");
                 SettingsMenuItem.Name = "SettingsMenuItem";
                 SettingsMenuItem.Size = new System.Drawing.Size(152, 22);
                 SettingsMenuItem.Text = "Preferences";
@@ -216,7 +216,7 @@ namespace ObriTo
 
                 ProxySettingsMenuItem = new ToolStripMenuItem();
                 ProxySettingsMenuItem.Name = "ProxySettingsMenuItem";
-                ProxySettingsMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/proxysettingicon.png"));
+                ProxySettingsMenuItem.Image = FromImageSourceToBitmap("/Resources/proxysettingicon.png");
                 ProxySettingsMenuItem.Size = new System.Drawing.Size(152, 22);
                 ProxySettingsMenuItem.Text = "Proxy Settings";
                 ProxySettingsMenuItem.Click += new System.EventHandler(ProxySettingsMenuItem_Click);
@@ -233,24 +233,24 @@ namespace ObriTo
                         if (ini.Read("ServiceStarted", "General Settings") == "1")
                         {
                             EnbleDisableMenuItem.Text = "Disable CalvaBex";
-                            EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Disablecalvabex.png"));
+                            EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Disablecalvabex.png");
                         }
                         else
                         {
                             EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                            EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                            EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                         }
                     }
                     else
                     {
                         EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                        EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                        EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                     }
                 }
                 else
                 {
                     EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                    EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                    EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                 }
                 // When logged in, the item becomes visible only for IsUser or IsSuperAdmin. For
                 // other roles it keeps whatever visibility it already had. When not logged in, it
@@ -270,21 +270,21 @@ namespace ObriTo
 
                 SendErrorReprtItem = new ToolStripMenuItem();
                 SendErrorReprtItem.Name = "SendErrorReprtItem";
-                SendErrorReprtItem.Image = ((Image)(FromImageSourceToBitmap("/Resources/Send-error-report.png")));
+                SendErrorReprtItem.Image = FromImageSourceToBitmap("/Resources/Send-error-report.png");
                 SendErrorReprtItem.Size = new System.Drawing.Size(152, 22);
                 SendErrorReprtItem.Text = "Send Error Report";
                 SendErrorReprtItem.Click += new System.EventHandler(SendErrorReport_Click);
 
                 OpenCalvaBexWebsiteItm = new ToolStripMenuItem();
                 OpenCalvaBexWebsiteItm.Name = "OpenCalvaBexWebsiteItm";
-                OpenCalvaBexWebsiteItm.Image = ((Image)(FromImageSourceToBitmap("/Resources/Access-from-web.png")));
+                OpenCalvaBexWebsiteItm.Image = FromImageSourceToBitmap("/Resources/Access-from-web.png");
                 OpenCalvaBexWebsiteItm.Size = new System.Drawing.Size(152, 22);
                 OpenCalvaBexWebsiteItm.Text = "CalvaBex Web Access";
                 OpenCalvaBexWebsiteItm.Click += new System.EventHandler(OpenWebsiteLink_Click);
 
                 UpdateVersionMenuItem = new ToolStripMenuItem();
                 UpdateVersionMenuItem.Name = "CheckForUpdateItm";
-                UpdateVersionMenuItem.Image = ((Image)(FromImageSourceToBitmap("/Resources/Access-from-web.png")));
+                UpdateVersionMenuItem.Image = FromImageSourceToBitmap("/Resources/Access-from-web.png");
                 UpdateVersionMenuItem.Size = new System.Drawing.Size(152, 22);
                 UpdateVersionMenuItem.Text = "Check for updates";
                 UpdateVersionMenuItem.Click += new System.EventHandler(CheckForUpdate_Click);
@@ -486,8 +486,8 @@ namespace ObriTo
                 // prs back to null when the window signals that it has closed.
                 if (prs == null)
                 {
-                    CalvaBexSuit RMP = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
-                    RMP.WindowState = WindowState.Minimized;
+                    CalvaBexSuit mainWindow = (CalvaBexSuit)System.Windows.Application.Current.MainWindow;
+                    mainWindow.WindowState = WindowState.Minimized;
                     prs = new ProxySettings();
                     prs.Show();
                 }
@@ -509,7 +509,7 @@ namespace ObriTo
                     // The named event lives in the Global namespace, so any process in any session
                     // can set it to say the proxy window has closed. It is manual-reset, so it
                     // stays signalled until the Reset below clears it.
-                    EventWaitHandle waitZenControlCloseEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\_PROXYWINDOW_EVENT");
+                    EventWaitHandle proxyWindowCloseEvent = new EventWaitHandle(false, EventResetMode.ManualReset, "Global\\_PROXYWINDOW_EVENT");
                     while (true)
                     {
                         try
@@ -517,8 +517,8 @@ namespace ObriTo
                             // Blocks this thread until the proxy window signals that it has
                             // closed. Resetting straight away rearms the event for the next
                             // window.
-                            waitZenControlCloseEvent.WaitOne();
-                            waitZenControlCloseEvent.Reset();
+                            proxyWindowCloseEvent.WaitOne();
+                            proxyWindowCloseEvent.Reset();
                             // Clearing prs is what lets ProxySettingsMenuItem_Click open a new
                             // proxy window. While prs is non-null, the menu item does nothing.
                             prs = null;
@@ -526,7 +526,7 @@ namespace ObriTo
                         }
                         catch (ThreadAbortException)
                         {
-                            waitZenControlCloseEvent.Close();
+                            proxyWindowCloseEvent.Close();
                             return;
                         }
                         catch (Exception error)
@@ -582,7 +582,7 @@ namespace ObriTo
                     if (ini.Read("ServiceStarted", "General Settings") == "1")
                     {
                         EnbleDisableMenuItem.Text = "Disable CalvaBex";
-                        EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Disablecalvabex.png"));
+                        EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Disablecalvabex.png");
                     }
                 }
                 notifyIcon.Icon = FromImageSource("/Resources/ONLINE.ico");
@@ -596,14 +596,14 @@ namespace ObriTo
             else if (nState == (int)CalvaBex_Suite.RPC_STATE.ERROR)
             {
                 EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                 notifyIcon.Icon = FromImageSource("/Resources/OFFLINE.ico");
                 notifyIcon.Text = "Remote Access Disabled";
             }
             else if (nState == (int)CalvaBex_Suite.RPC_STATE.DISABLED)
             {
                 EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                 // DISABLED keeps the online icon but shows the disabled tooltip. ERROR and unknown
                 // states show the offline icon.
                 notifyIcon.Icon = FromImageSource("/Resources/ONLINE.ico");
@@ -612,7 +612,7 @@ namespace ObriTo
             else
             {
                 EnbleDisableMenuItem.Text = "Enable CalvaBex";
-                EnbleDisableMenuItem.Image = (Image)(FromImageSourceToBitmap("/Resources/Enablecalvabex.png"));
+                EnbleDisableMenuItem.Image = FromImageSourceToBitmap("/Resources/Enablecalvabex.png");
                 notifyIcon.Icon = FromImageSource("/Resources/OFFLINE.ico");
                 notifyIcon.Text = "Remote Access Disabled";
             }
