@@ -76,12 +76,12 @@ namespace ObriTo
             RPCMessageBox rpcMsgBox = new RPCMessageBox(displayString, displayType, header);
             m_nDisplayType = displayType;
 
-            bool rpcFlag = false;
+            bool centerText = false;
             // Messages of 70 characters or fewer are centred. Longer text stays left-aligned so
             // wrapped lines read normally.
             if (displayString.Length <= 70)
             {
-                rpcFlag = true;
+                centerText = true;
             }
 
             rpcLabel.Text = displayString;
@@ -113,7 +113,7 @@ namespace ObriTo
                 rpcMsgCancel.Content = "OK";
                 rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
                 rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-                if(rpcFlag)
+                if(centerText)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -126,14 +126,14 @@ namespace ObriTo
                 rpcMsgOk.Content = "Yes";
                 rpcMsgCancel.Visibility  = System.Windows.Visibility.Visible;
                 rpcMsgCancel.Content = "No";
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
             if (displayType == 2)
             {
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -171,10 +171,10 @@ namespace ObriTo
         {
             RPCMessageBox rpcMsgBox = new RPCMessageBox(displayString, note, displayType, header);
             m_nDisplayType = displayType;
-            bool rpcFlag = false;
+            bool centerText = false;
             if (displayString.Length <= 70)
             {
-                rpcFlag = true;
+                centerText = true;
             }
 
             
@@ -211,9 +211,7 @@ namespace ObriTo
                 rpcMsgCancel.Content = "OK";
                 rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
                 rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-                // Half the panel width minus the OK button width.
-                double rpcPanalWidth = (this.Width - rpcMsgOk.Width) / 2;
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -226,14 +224,14 @@ namespace ObriTo
                 rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
                 rpcMsgCancel.Content = "No";
 
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
             if (displayType == 2)
             {
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -274,7 +272,6 @@ namespace ObriTo
             rpcMsgCancel.Content = "OK";
             rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
             rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-            double rpcPanalWidth = (this.Width - rpcMsgOk.Width) / 2;
             this._hideRequest = false;
             while (!this._hideRequest)
             {
@@ -310,7 +307,6 @@ namespace ObriTo
             rpcMsgCancel.Content = "OK";
             rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
             rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-            double rpcPanalWidth = (this.Width - rpcMsgOk.Width) / 2;
             this._hideRequest = false;
             while (!this._hideRequest)
             {
@@ -347,10 +343,10 @@ namespace ObriTo
             InitializeComponent();
             m_nDisplayType = displayType;
 
-            bool rpcFlag = false;
+            bool centerText = false;
             if (displayString.Length <= 70)
             {
-                rpcFlag = true;
+                centerText = true;
             }
 
             rpcLabel.Text = displayString;
@@ -368,7 +364,7 @@ namespace ObriTo
                 rpcMsgCancel.Content = "OK";
                 rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
                 rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -379,14 +375,14 @@ namespace ObriTo
                 rpcMsgOk.Content = "Yes";
                 rpcMsgCancel.Content = "No";
 
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
             if (displayType == 2)
             {
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -401,10 +397,10 @@ namespace ObriTo
             InitializeComponent();
             m_nDisplayType = displayType;
 
-            bool rpcFlag = false;
+            bool centerText = false;
             if (displayString.Length <= 70)
             {
-                rpcFlag = true;
+                centerText = true;
             }
 
             rpcLabel.Text = displayString;
@@ -432,7 +428,7 @@ namespace ObriTo
                 rpcMsgCancel.Content = "OK";
                 rpcMsgCancel.Visibility = System.Windows.Visibility.Visible;
                 rpcMsgOk.Visibility = System.Windows.Visibility.Collapsed;
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -443,14 +439,14 @@ namespace ObriTo
                 rpcMsgOk.Content = "Yes";
                 rpcMsgCancel.Content = "No";
 
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
             if (displayType == 2)
             {
-                if (rpcFlag == true)
+                if (centerText == true)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
