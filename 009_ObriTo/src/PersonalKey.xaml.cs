@@ -47,9 +47,9 @@ namespace ObriTo
            
             if (hostDescription.Length > 20)
             {
-                string c = hostDescription.Substring(0, 20);
-                c = c + "...";
-                HD = PersonalKeyTitle.Text = c;
+                string shortDescription = hostDescription.Substring(0, 20);
+                shortDescription = shortDescription + "...";
+                HD = PersonalKeyTitle.Text = shortDescription;
                 PersonalKeyTitle.ToolTip = hostDescription;
             }
             else
@@ -113,9 +113,9 @@ namespace ObriTo
 
             if (hostDescription.Length > 20)
             {
-                string c = hostDescription.Substring(0, 20);
-                c = c + "...";
-                HD = PersonalKeyTitle.Text = c;
+                string shortDescription = hostDescription.Substring(0, 20);
+                shortDescription = shortDescription + "...";
+                HD = PersonalKeyTitle.Text = shortDescription;
                 PersonalKeyTitle.ToolTip = hostDescription;
             }
             else
@@ -205,9 +205,9 @@ namespace ObriTo
             }
 
             NewHostKey = NewHKey.Password.Trim();
-            string text = string.Empty;
-            EncryptPasswords(NewHostKey, ref text);
-            ini.Write("Access Password", text, "RegSettings");
+            string encKey = string.Empty;
+            EncryptPasswords(NewHostKey, ref encKey);
+            ini.Write("Access Password", encKey, "RegSettings");
 
             this.Error.Text = string.Empty;
             App._result = true;
