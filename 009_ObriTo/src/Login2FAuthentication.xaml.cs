@@ -218,7 +218,7 @@ namespace ObriTo
                 // The payload is encoded as ASCII, and ContentLength must equal this byte count.
                 byte[] bytes = Encoding.ASCII.GetBytes(PostData);
                 request.ContentType = "application/x-www-form-urlencoded";
-                request.ContentLength = (long)bytes.Length;
+                request.ContentLength = bytes.Length;
                 // The user agent is the communicator's agent string followed by the app version.
                 request.UserAgent = CommunicatorObj.AGENT + App.Version;
                 Stream requestStream = request.GetRequestStream();
@@ -244,13 +244,13 @@ namespace ObriTo
 
                 var data1 = js.DeserializeObject(finalMessage) as Dictionary<string, object>;
                 object data = new object();
-                string nUserID = string.Empty;
+                string status = string.Empty;
 
                 if (data1.TryGetValue("status", out data))
-                    nUserID = data.ToString();
+                    status = data.ToString();
                 // "OK" is handled per mode and "UNAUTHORIZED" shows the invalid-code text. Any
                 // other status leaves the dialog open and unchanged.
-                switch (nUserID)
+                switch (status)
                 {
                     case "OK":
                         if (iVerfy == VERIFY)
@@ -324,8 +324,8 @@ namespace ObriTo
                                 // The body is deserialized again into RootObject only to take the
                                 // first error description. FirstOrDefault with ?. yields null when
                                 // the errors list is empty.
-                                RootObject test = js.Deserialize<RootObject>(response);
-                                strErrorMessage = test.errors.FirstOrDefault()?.description;
+                                RootObject errorReply = js.Deserialize<RootObject>(response);
+                                strErrorMessage = errorReply.errors.FirstOrDefault()?.description;
 
                             }
                         }
