@@ -26,46 +26,46 @@ namespace ObriTo
         public void StoreUserData(string username, string password, string hostdesc, string hostKey, string hostID, bool rememberMe,bool isNewUser,string scriptHostDesc,bool bInstantAccess,bool disable=false, string client_signature = "")
         {
             string eKey = "";
-            string Path = "RegSettings";
+            string section = "RegSettings";
             if (bInstantAccess)
             {
-                Path = "RegSettings Instant";
+                section = "RegSettings Instant";
             }
 
-            ini.Write("Username", username,Path);
+            ini.Write("Username", username,section);
 
             if (bInstantAccess && client_signature != string.Empty)
             {
-                ini.Write("Sig", client_signature, Path);
+                ini.Write("Sig", client_signature, section);
             }
 
             string e_val = "";
             EncryptPasswords(password, ref e_val);
             if (scriptHostDesc.Trim() != string.Empty)
             {
-                ini.Write("ScriptHostDesc", scriptHostDesc,Path);
+                ini.Write("ScriptHostDesc", scriptHostDesc,section);
             }
             if (bInstantAccess)
             {
-                ini.Write("Password", e_val,Path);
+                ini.Write("Password", e_val,section);
             }
-            ini.Write("Host Description", hostdesc,Path);
+            ini.Write("Host Description", hostdesc,section);
                
             EncryptPasswords(hostKey, ref eKey);
-            ini.Write("Access Password", eKey,Path);
+            ini.Write("Access Password", eKey,section);
 
             if (isNewUser)
             {
-                ini.Write("DynamicExchangeRequired", "true",Path);
+                ini.Write("DynamicExchangeRequired", "true",section);
             }
             else
             {
-                ini.Write("DynamicExchangeRequired", "false",Path);
+                ini.Write("DynamicExchangeRequired", "false",section);
             }
 
             try
             {
-                ini.DeleteKey("Remember Me",Path);
+                ini.DeleteKey("Remember Me",section);
             }
             catch (Exception e)
             {
@@ -102,7 +102,6 @@ namespace ObriTo
                 }
                 else
                 {
-                    string type = ini.Read("ServiceType", "General Settings").Trim();
                     if (ini.Read("ServiceType", "General Settings").Trim() == "3")
                     {
                         ini.Write("ServiceType", "2", "General Settings");
@@ -160,7 +159,7 @@ namespace ObriTo
                 if (key != null)
                 {
                     key.CreateSubKey("SoftwareSASGeneration", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                    key.SetValue("SoftwareSASGeneration", (int)1);
+                    key.SetValue("SoftwareSASGeneration", 1);
                 }
             }
             catch (Exception ex)
