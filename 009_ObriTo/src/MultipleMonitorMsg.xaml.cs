@@ -16,7 +16,7 @@ namespace ObriTo
     {
         private string HostDes = string.Empty;
         private string m_nMonitorNo = string.Empty;
-        bool CheckBox;
+        bool doNotShowAgain;
         public string Message = string.Empty;
         private Dictionary<string, bool> MultipleMon;
         private IniFile ini = new IniFile("RPCSettings.ini");
@@ -50,12 +50,12 @@ namespace ObriTo
 
         private void MulMonMsg_Checked(object sender, RoutedEventArgs e)
         {
-            CheckBox = true;
+            doNotShowAgain = true;
         }
 
         private void MulMonMsg_Unchecked(object sender, RoutedEventArgs e)
         {
-            CheckBox = false;
+            doNotShowAgain = false;
         }
 
         private void MulMonMsg_MouseEnter(object sender, MouseEventArgs e)
@@ -91,7 +91,7 @@ namespace ObriTo
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (CheckBox)
+            if (doNotShowAgain)
             {
                 // Writes "0" under MonitorMsg in General Settings only when the box is ticked;
                 // unticking never writes anything back.
