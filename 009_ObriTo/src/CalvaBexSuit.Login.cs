@@ -394,7 +394,7 @@ namespace ObriTo
         /// The list refresh: keeps a socket to the best relay open, and each message the relay
         /// sends on the account's computers refreshes the list; without a relay it polls.
         /// </summary>
-        private void StartNewWesockAutoRefresh()
+        private void StartNewWebsockAutoRefresh()
         {
             while (true)
             {
@@ -462,7 +462,7 @@ namespace ObriTo
         #region Relays
 
         /// <summary>Loads the relays of the sign-in ([General Settings] ProxyList) with their last pings (ProxyRtt).</summary>
-        private void LoadPoxyDict()
+        private void LoadProxyDict()
         {
             Dictionary<string, string> pings = new Dictionary<string, string>();
             foreach (string relay in ini.Read("ProxyList", "General Settings").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
@@ -487,7 +487,7 @@ namespace ObriTo
         /// <summary>Pings every relay once and keeps the times in [General Settings] ProxyRtt.</summary>
         private void StartPingForProxies()
         {
-            LoadPoxyDict();
+            LoadProxyDict();
             Dictionary<string, string> pings = new Dictionary<string, string>(m_proxyPingDict);
             foreach (string relay in pings.Keys.ToList())
             {

@@ -129,7 +129,7 @@ namespace ObriTo
                         }
                         #endregion
                         RPCSuiteLog.WriteLogFile("ProxyFullListArray 12: ");
-                        this.LoadPoxyDict();
+                        this.LoadProxyDict();
 
                         string proxyUser = string.Empty;
                         string proxyPassword = string.Empty;
@@ -276,7 +276,7 @@ namespace ObriTo
                                         SuiteWebsocketForRefreshThread.Abort();
 
 
-                                SuiteWebsocketForRefreshThread = new Thread(StartNewWesockAutoRefresh);
+                                SuiteWebsocketForRefreshThread = new Thread(StartNewWebsockAutoRefresh);
                                 SuiteWebsocketForRefreshThread.SetApartmentState(ApartmentState.STA);
                                 SuiteWebsocketForRefreshThread.Start();
 
@@ -663,7 +663,7 @@ namespace ObriTo
                         SuiteWebsocketForRefreshThread.Abort();
 
 
-                SuiteWebsocketForRefreshThread = new Thread(StartNewWesockAutoRefresh);
+                SuiteWebsocketForRefreshThread = new Thread(StartNewWebsockAutoRefresh);
                 SuiteWebsocketForRefreshThread.SetApartmentState(ApartmentState.STA);
                 SuiteWebsocketForRefreshThread.Start();
 

@@ -27,7 +27,7 @@ namespace ObriTo
         List<WolMachineDetails> SelectedMachineDetailsList = new List<WolMachineDetails>();
         List<WolMachineDetails> PotentialMachineDetailsList = new List<WolMachineDetails>();
         IniFile ini = new IniFile("RPCSettings.ini");
-        int MAXAllOWEDMEDIATORS = 5;
+        int MAX_ALLOWED_MEDIATORS = 5;
         string MachineMacID = string.Empty;
 
         public WakeOnLAN()
@@ -341,9 +341,9 @@ namespace ObriTo
 
         private void AddMediator_Click(object sender, RoutedEventArgs e)
         {
-            // The Add page opens only while fewer than MAXAllOWEDMEDIATORS (5) mediators are
+            // The Add page opens only while fewer than MAX_ALLOWED_MEDIATORS (5) mediators are
             // chosen; WOLAdd_Click additionally stops once the remaining slots are filled.
-            if (SelectedMachineDetailsList.Count < MAXAllOWEDMEDIATORS)
+            if (SelectedMachineDetailsList.Count < MAX_ALLOWED_MEDIATORS)
             {
 
                 MediatorComp.UnselectAll();
@@ -644,7 +644,7 @@ namespace ObriTo
             {
                 // Counts down the free slots, e.g. 3 already selected leaves 2, so at most two of
                 // the selected list entries are added and the rest are ignored.
-                int numMediatorsRequired = MAXAllOWEDMEDIATORS;
+                int numMediatorsRequired = MAX_ALLOWED_MEDIATORS;
                 numMediatorsRequired = numMediatorsRequired - SelectedMachineDetailsList.Count;
                 foreach (WolMachineDetails machine in MediatorComp.SelectedItems)
                 {

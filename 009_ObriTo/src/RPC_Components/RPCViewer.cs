@@ -32,7 +32,7 @@ namespace ObriTo.RPC_Components
         /// Rebuilt from CompleteList at the end of every populate call. The list is cleared first,
         /// and an entry already present (by List.Contains) is skipped.
         /// </summary>
-        public List<HostListData> ComleteListViewer = new List<HostListData>();
+        public List<HostListData> CompleteListViewer = new List<HostListData>();
         /// <summary>
         /// Mirrors onlineList after a populate call: this computer first, then the other online
         /// hosts sorted by name.
@@ -42,7 +42,7 @@ namespace ObriTo.RPC_Components
         /// Mirrors inSessionList after a populate call: this computer first when it is in session,
         /// then the other in-session hosts sorted by name.
         /// </summary>
-        public List<HostListData> InsessinListViewer = new List<HostListData>();
+        public List<HostListData> InsessionListViewer = new List<HostListData>();
         /// <summary>
         /// Mirrors offlineList after a populate call: offline hosts sorted by name.
         /// </summary>
@@ -1913,16 +1913,16 @@ namespace ObriTo.RPC_Components
 
             // The public lists are replaced rather than merged, while the caller's ref lists are
             // only appended to. Passing in non-empty lists carries earlier entries forward.
-            ComleteListViewer.Clear();
+            CompleteListViewer.Clear();
             OnlineListViewer.Clear();
-            InsessinListViewer.Clear();
+            InsessionListViewer.Clear();
             OfflineListViewer.Clear();
 
             for (int itr = 0; itr < CompleteList.Count; itr++)
             {
-                if (!ComleteListViewer.Contains(CompleteList[itr]))
+                if (!CompleteListViewer.Contains(CompleteList[itr]))
                 {
-                    ComleteListViewer.Add(CompleteList[itr]);
+                    CompleteListViewer.Add(CompleteList[itr]);
                 }
             }
 
@@ -1936,9 +1936,9 @@ namespace ObriTo.RPC_Components
 
             for (int itr = 0; itr < inSessionList.Count; itr++)
             {
-                if (!InsessinListViewer.Contains(inSessionList[itr]))
+                if (!InsessionListViewer.Contains(inSessionList[itr]))
                 {
-                    InsessinListViewer.Add(inSessionList[itr]);
+                    InsessionListViewer.Add(inSessionList[itr]);
                 }
             }
 
@@ -3434,16 +3434,16 @@ namespace ObriTo.RPC_Components
             onlineList.AddRange(OnlineHostList1.OrderBy(x => x.MachineName).ToList());
             inSessionList.AddRange(InSessionHostList1.OrderBy(x => x.MachineName).ToList());
 
-            ComleteListViewer.Clear();
+            CompleteListViewer.Clear();
             OnlineListViewer.Clear();
-            InsessinListViewer.Clear();
+            InsessionListViewer.Clear();
             OfflineListViewer.Clear();
 
             for (int itr = 0; itr < CompleteList.Count; itr++)
             {
-                if (!ComleteListViewer.Contains(CompleteList[itr]))
+                if (!CompleteListViewer.Contains(CompleteList[itr]))
                 {
-                    ComleteListViewer.Add(CompleteList[itr]);
+                    CompleteListViewer.Add(CompleteList[itr]);
                 }
             }
 
@@ -3457,9 +3457,9 @@ namespace ObriTo.RPC_Components
 
             for (int itr = 0; itr < inSessionList.Count; itr++)
             {
-                if (!InsessinListViewer.Contains(inSessionList[itr]))
+                if (!InsessionListViewer.Contains(inSessionList[itr]))
                 {
-                    InsessinListViewer.Add(inSessionList[itr]);
+                    InsessionListViewer.Add(inSessionList[itr]);
                 }
             }
 
